@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class PooledScriptableObject : ScriptableObject
+{
+
+    public virtual void Init()
+    {
+
+    }
+
+    public virtual void Recycle()
+    {
+
+    }
+}
