@@ -98,7 +98,7 @@ public class AIControllerComponent_Ship_MiningShuttle : AIControllerComponent_Sh
 				// Remove the transfered items from the source
 				for(int i = 0; i < transferedItemAmounts.Count; i++)
 				{
-					sourceInventoryComponent.RemoveInventoryItem(transferedItemAmounts[i].Item, transferedItemAmounts[i].Amount);
+					sourceInventoryComponent.RemoveInventoryItem(transferedItemAmounts[i].Item, transferedItemAmounts[i].Amount, false);
 				}
 			}
 		}

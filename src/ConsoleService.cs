@@ -353,7 +353,7 @@ public class ConsoleService : GameService
 
                     if (damageComponent != null)
                     {
-                        DamageComponent.DamageInfo info;
+                        DamageComponent.DamageInfo info = new DamageComponent.DamageInfo();
                         info.Damage = damageAmount;
                         info.ImpactPoint = gameObject.transform.position;
                         // A fixed impact direction, because there is no real hit to take a normal
@@ -392,7 +392,7 @@ public class ConsoleService : GameService
 
                 if (damageComponent != null)
                 {
-                    DamageComponent.DamageInfo info;
+                    DamageComponent.DamageInfo info = new DamageComponent.DamageInfo();
                     // A flat amount chosen to exceed any expected health. Invincible targets still
                     // go through DamageComponent's own handling.
                     info.Damage = 1000000.0f;

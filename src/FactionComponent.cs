@@ -131,7 +131,7 @@ public class FactionComponent : GameComponent
                 CityPlayerRelationship relation = city.GetPlayerRelationship(player);
                 if (relation != null)
                 {
-                    relation.OnReputationEvent(ECityRelationshipCategory.AttackShips);
+                    relation.OnReputationEvent(ECityRelationshipCategory.AttackShip);
                 }
             }
         }
@@ -149,7 +149,7 @@ public class FactionComponent : GameComponent
                 CityPlayerRelationship relation = city.GetPlayerRelationship(player);
                 if (relation != null)
                 {
-                    relation.OnReputationEvent(ECityRelationshipCategory.DestroyedShips);
+                    relation.OnReputationEvent(ECityRelationshipCategory.LoseShip);
                 }
             }
         }

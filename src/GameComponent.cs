@@ -58,7 +58,7 @@ public abstract class GameComponent : MonoBehaviour
 
     protected void SendReliableMessageToServer(byte messageID)
     {
-        NetworkClient netClient = NetworkService.Instance.Client;
+        NetworkServiceClient netClient = NetworkService.Instance.Client;
         if (netClient == null)
         {
             LogService.LogMessage(ELogChannel.Warning, "Trying to send a reliable message to the server when the client doesn't exist.");
@@ -102,7 +102,7 @@ public abstract class GameComponent : MonoBehaviour
             LogService.LogMessage(ELogChannel.Warning, "Trying to send a reliable component message to clients from a client.");
             return;
         }
-        NetworkServer netServer = NetworkService.Instance.Server;
+        NetworkServiceServer netServer = NetworkService.Instance.Server;
 
         NetworkComponent netComp = GetComponent<NetworkComponent>();
         if (netComp == null)

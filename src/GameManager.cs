@@ -67,7 +67,7 @@ public class GameManager : MonoBehaviour
         return null;
     }
 
-    public GameObject InstantiateGameObject(GameObject prefab, Vector3 position, Quaternion rotation, bool callInit)
+    public GameObject InstantiateGameObject(GameObject prefab, Vector3 position, Quaternion rotation, bool callInit = true)
     {
         if (prefab != null)
         {

@@ -47,7 +47,7 @@ public abstract class GameService : MonoBehaviour
                 // Header order is packet type, service type id, then message id. The client must
                 // read the header in this same order before calling
                 // ReadReliableMessageFromServerData.
-                msg.Write((byte)NetPacketType.ServiceMessages);
+                msg.Write((byte)ENetworkGameMessageType.ServerGameServiceReliableMessage);
                 msg.Write(TypeIDService.Instance.GetIDFromType(GetType()));
                 msg.Write(messageID);
                 WriteReliableMessageToClientData(msg, messageID);

@@ -347,7 +347,7 @@ public class MovementComponent_Complex_Ship : MovementComponent_Complex
         base.ReadNetworkUpdateData(msg);
 
         // Only clients take the server's thrust flag. The server keeps its own value.
-        if (msg != null && NetworkBehavior == ENetworkBehavior.Client && isPlayerShip)
+        if (msg != null && NetworkBehavior == EClientMovementBehavior.ClientPredicted && isPlayerShip)
         {
             ManualThrust = msg.ReadBoolean();
         }

@@ -450,7 +450,7 @@ public class PlayerControllerComponent : ControllerComponent
 
 				if (interactionComponent != null)
 				{
-					List<Interaction> interactions = interactionComponent.GetInteractions();
+					IEnumerable<Interaction> interactions = interactionComponent.GetInteractions();
 
 					foreach (Interaction interaction in interactions)
 					{
@@ -955,7 +955,7 @@ public class PlayerControllerComponent : ControllerComponent
 
                                     if (relationship != null)
                                     {
-                                        relationship.OnReputationEvent(ECityRelationshipCategory.MarketTransaction);
+                                        relationship.OnReputationEvent(ECityRelationshipCategory.Trade);
                                     }
                                 }
 							}

@@ -65,16 +65,18 @@ public class PrefabRegistryService : GameService
 		}
 	}
 
-	public IEnumerable<T> GetPrefabs<T>() where T : UnityEngine.Object
+	public T[] GetPrefabs<T>() where T : UnityEngine.Object
 	{
+		List<T> found = new List<T>();
 		foreach (UnityEngine.Object prefab in prefabs)
 		{
 			T castPrefab = prefab as T;
 			if (castPrefab != null)
 			{
-				yield return castPrefab;
+				found.Add(castPrefab);
 			}
 		}
+		return found.ToArray();
 	}
 
 	public UnityEngine.Object GetPrefabByID(int id)

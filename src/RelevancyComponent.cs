@@ -104,7 +104,7 @@ public class RelevancyComponent : GameComponent
 
 		if (NetworkService.Instance.IsServer)
 		{
-			List<Player> players = PlayerService.Instance.GetActivePlayers();
+			IEnumerable<Player> players = PlayerService.Instance.GetActivePlayers();
 
 			foreach (Player player in players)
 			{

@@ -33,7 +33,7 @@ public class RelevancyComponent_Station : RelevancyComponent
 
 		if (NetworkService.Instance.IsServer)
 		{
-			List<Player> players = PlayerService.Instance.GetActivePlayers();
+			IEnumerable<Player> players = PlayerService.Instance.GetActivePlayers();
 
 			foreach (Player player in players)
 			{

@@ -72,13 +72,13 @@ public class SpecialAction_Instant : SpecialAction_Aimed
 			// show number of shots per cycle
 			if(NumberOfShots > 0 && !InfoPanelIgnoreStatList.Contains("Shots"))
 			{
-				abilityPanel.AddStat("Shots", NumberOfShots.ToString("N0"));
+				abilityPanel.AddStat("Shots", NumberOfShots.ToString("N0"), UIInfoPanel_Stats.EStatSymbol.None);
 			}
 
 			// show damage per shot
 			if(DamagePerShot > 0.0f && !InfoPanelIgnoreStatList.Contains("Damage Per Shot"))
 			{
-				abilityPanel.AddStat("Damage Per Shot", DamagePerShot.ToString("N0"));
+				abilityPanel.AddStat("Damage Per Shot", DamagePerShot.ToString("N0"), UIInfoPanel_Stats.EStatSymbol.None);
 			}
 		}
 	}

@@ -1,0 +1,6 @@
+public enum EFactionRelationship
+{
+	Hostile,
+	Neutral,
+	Friendly
+}

@@ -1,0 +1,120 @@
+// Stand-in for the Unity engine (UnityEngine): headless, not rebuilt. Written for this project from the game's calls.
+// Transform: local position/rotation/scale under a parent, world values derived through the parent chain.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public class Transform : Component, IEnumerable
+    {
+        public Vector3 localPosition;
+        public Quaternion localRotation = Quaternion.identity;
+        public Vector3 localScale = Vector3.one;
+        [System.NonSerialized] Transform parentTransform;
+        [System.NonSerialized] internal readonly List<Transform> children = new List<Transform>();
+
+        /// <summary>Setting keeps the world position, rotation and scale, as the engine does.</summary>
+        public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
+
+        public void SetParent(Transform newParent, bool worldPositionStays = true)
+        {
+            if (newParent == parentTransform) return;
+            for (Transform p = newParent; p != null; p = p.parent) if (p == this) return;
+            Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
+            AttachTo(newParent);
+            if (worldPositionStays)
+            {
+                position = pos; rotation = rot;
+                localScale = newParent == null ? scale : Divide(scale, newParent.lossyScale);
+            }
+            Lifecycle.RefreshTree(gameObject);
+        }
+
+        /// <summary>Re-links without keeping world values and without activation messages.</summary>
+        internal void AttachTo(Transform newParent)
+        {
+            if (parentTransform != null) parentTransform.children.Remove(this);
+            parentTransform = newParent;
+            if (newParent != null) newParent.children.Add(this);
+        }
+
+        static Vector3 Divide(Vector3 a, Vector3 b)
+        {
+            return new Vector3(b.x == 0 ? a.x : a.x / b.x, b.y == 0 ? a.y : a.y / b.y, b.z == 0 ? a.z : a.z / b.z);
+        }
+
+        public Vector3 position
+        {
+            get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
+            set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
+        }
+        public Quaternion rotation
+        {
+            get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
+            set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+        }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+        public Vector3 lossyScale { get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); } }
+
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 local = localPosition + localRotation * Vector3.Scale(localScale, p);
+            return parentTransform == null ? local : parentTransform.TransformPoint(local);
+        }
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 local = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
+            return Divide(Quaternion.Inverse(localRotation) * (local - localPosition), localScale);
+        }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+
+        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 dir = worldPosition - position;
+            if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulerAngles);
+            else rotation = Quaternion.Euler(eulerAngles) * rotation;
+        }
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
+
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
+        {
+            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+        }
+
+        public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
+        public int childCount { get { return children.Count; } }
+        public Transform GetChild(int index) { return children[index]; }
+        public void DetachChildren() { foreach (var c in children.ToArray()) c.parent = null; }
+
+        /// <summary>Finds a child by name, or by a path of names separated by '/'.</summary>
+        public Transform Find(string path)
+        {
+            Transform t = this;
+            foreach (var part in path.Split('/'))
+            {
+                Transform next = null;
+                foreach (var c in t.children) if (c.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
+
+        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
+    }
+}
