@@ -28,6 +28,7 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool pressed) { SetKey(KeyCode.Mouse0 + button, pressed); }
 
         internal static void EndFrame() { down.Clear(); up.Clear(); }
+        internal static void Reset() { EndFrame(); held.Clear(); mousePosition = Vector3.zero; }
     }
 
     public enum KeyCode
@@ -71,7 +72,7 @@ namespace UnityEngine
     public static class Application
     {
         /// <summary>Host-facing: set once Quit has been called.</summary>
-        public static bool QuitRequested { get; private set; }
+        public static bool QuitRequested { get; internal set; }
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
         public static int targetFrameRate = -1;

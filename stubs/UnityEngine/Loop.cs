@@ -47,6 +47,23 @@ namespace UnityEngine
             int frames = Mathf.Max(1, (int)Math.Ceiling(seconds / DefaultStep - 1e-4));
             for (int i = 0; i < frames; i++) Step(DefaultStep);
         }
+
+        /// <summary>A fresh start for another scene in the same process: scene objects and objects made at run
+        /// time are destroyed (registered assets stay loaded), pending invokes, coroutines and destructions are
+        /// dropped, and Time, Input and the quit request start over.</summary>
+        public static void Reset()
+        {
+            foreach (var o in Object.All.ToArray())
+                if (!o.destroyed && !Resources.IsAsset(o) && (o is ScriptableObject || (o is GameObject && ((GameObject)o).transform.parent == null)))
+                    Destroyer.Destroy(o);
+            Object.All.RemoveAll(o => o.destroyed);
+            Scheduler.Clear();
+            Time.exactTime = Time.exactFixedTime = Time.realtime = 0;
+            Time.frameCount = 0;
+            Time.timeScale = 1f;
+            Input.Reset();
+            Application.QuitRequested = false;
+        }
     }
 
     public static class Time
@@ -202,6 +219,8 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done || c.owner.destroyed);
         }
 
+        internal static void Clear() { invokes.Clear(); coroutines.Clear(); destroys.Clear(); }
+
         internal static void DestroyLater(Object obj, float delay)
         {
             destroys.Add(new KeyValuePair<double, Object>(Time.exactTime + delay, obj));
@@ -234,6 +253,12 @@ namespace UnityEngine
                 go.isAsset = true;
                 Lifecycle.RefreshTree(go);
             }
+        }
+
+        internal static bool IsAsset(Object o)
+        {
+            GameObject go = o as GameObject ?? (o as Component)?.gameObject;
+            return assets.Contains(o) || (go != null && go.transform.root.gameObject.isAsset);
         }
 
         /// <summary>The registered assets (they sit in no folders, so the path does not narrow them).</summary>
