@@ -40,16 +40,16 @@ public static class HostInput
 		{
 			case "key": Input.SetKey(Key(w[2]), w[1] == "down"); break;
 			case "tap": Input.SetKey(Key(w[1]), true); Wait(0f); Input.SetKey(Key(w[1]), false); Wait(0f); break;
-			case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f); break;
+			case "mouse": Input.mousePosition = new Vector3(F(w[1]), F(w[2]), 0f); break;
 			case "button": Button(int.Parse(w[2]), w[1] == "down"); break;
 			case "click": Button(int.Parse(w[1]), true); Wait(0f); Button(int.Parse(w[1]), false); Wait(0f); break;
 			case "press": Press(w[1], w.Length > 2 ? rest.Substring(w[1].Length).Trim() : null); break;
 			case "text": Label(Live(w[1]), w[1]).text = w.Length > 2 ? rest.Substring(w[1].Length).Trim() : ""; break;
 			case "console": DevConsole.Console.ExecuteLine(rest); break;
-			case "wait": Wait(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "wait": Wait(F(w[1])); break;
 			case "screens": Print(string.Join(" ", Object.FindObjectsOfType<UIScreen>().Select(s => s.GetType().Name))); break;
 			case "labels":
-				Component c = Live(w[1] + ".");
+				Component c = Live(w[1]);
 				foreach (FieldInfo f in c.GetType().GetFields().Where(f => f.FieldType == typeof(UILabel))) Print(f.Name + ": " + ((UILabel)f.GetValue(c)).text);
 				break;
 			case "objects":
@@ -78,6 +78,7 @@ public static class HostInput
 		}
 	}
 
+	static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
 	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
 	/// <summary>A mouse button; a press lands on the play area, which hands it to the local player's ship.</summary>
@@ -95,7 +96,7 @@ public static class HostInput
 	{
 		string[] parts = target.Split('.');
 		Type type = Type.GetType(parts[0] + ", Game", true);
-		MethodInfo m = type.GetMethod(parts[1]);
+		MethodInfo m = type.GetMethod(parts[1]) ?? throw new Exception("no method " + target);
 		Component[] live = Object.FindObjectsOfType(type).Cast<Component>().Where(c => m.GetParameters().Length > 0 || word == null || Shows(c.gameObject, word)).ToArray();
 		if (live.Length == 0) throw new Exception("no live " + target + (word != null ? " showing " + word : ""));
 		object[] args = null;

@@ -1,7 +1,6 @@
 // The start: what the engine would load from the game's scene and prefabs, built in code. Prefabs are the
 // plainest that let the jobs run (blank art, few fields) and are registered with the Resources stand-in.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -104,7 +103,12 @@ public static class HostScene
 		s.UpperHeightRange = s.RichUpperHeightRange = new FloatRange(20f, 60f);
 		s.LowerHeightRange = s.RichLowerHeightRange = new FloatRange(20f, 60f);
 		Prefab("Asteroid", typeof(AsteroidComponent_ClientOnly), typeof(SphereCollider));
-		Networked(Prefab("RichAsteroid", typeof(Rigidbody), typeof(SphereCollider), typeof(CollisionComponent), typeof(AsteroidComponent_Rich), typeof(InventoryComponent), typeof(SelectionComponent)), false);
+		InventoryItem_Resource ore = Asset<InventoryItem_Resource>("Ore");
+		ore.DisplayName = "Ore";
+		ore.SpacePerUnit = 1;
+		InventoryComponent rock = Networked(Prefab("RichAsteroid", typeof(Rigidbody), typeof(SphereCollider), typeof(CollisionComponent), typeof(AsteroidComponent_Rich), typeof(InventoryComponent), typeof(SelectionComponent)), false).GetComponent<InventoryComponent>();
+		rock.CargoSpace = 1000;
+		rock.StartingInventory.Add(new InventoryComponent.StartingInventoryData { Item = ore, Quantity = new IntRange(50, 100) });
 		world.AsteroidBeltPrefab = Networked(Prefab("AsteroidBelt", typeof(AsteroidBeltComponent), typeof(MapComponent), typeof(SaveComponent)), true).GetComponent<AsteroidBeltComponent>();
 		world.AsteroidBeltPrefab.AsteroidBeltSectionPrefab = s;
 		world.AsteroidBeltPrefab.RotationRate = 0.1f;
@@ -118,11 +122,14 @@ public static class HostScene
 		GameObject piece = Networked(Prefab("ControlCenter", typeof(SphereCollider), typeof(CollisionComponent), typeof(SSPieceComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent)), false);
 		piece.GetComponent<SSPieceComponent>().DisplayName = "Control Center";
 		piece.GetComponent<DamageComponent>().StartingHull = 1000f;
-		GameObject city = Networked(Prefab("City", typeof(SSManagerComponent), typeof(FactionComponent), typeof(InventoryComponent), typeof(InventoryComponent_City), typeof(MarketComponent), typeof(MapComponent), typeof(SaveComponent)), true);
+		GameObject city = Networked(Prefab("City", typeof(SSManagerComponent), typeof(FactionComponent), typeof(InventoryComponent_City), typeof(MarketComponent), typeof(MapComponent), typeof(SaveComponent)), true);
 		SSManagerComponent ss = city.GetComponent<SSManagerComponent>();
 		ss.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = piece, Rotation = Quaternion.identity });
 		ss.ControlCenterPrefab = piece.GetComponent<SSPieceComponent>();
-		city.GetComponent<InventoryComponent>().CargoSpace = 100000;
+		InventoryComponent_City stock = city.GetComponent<InventoryComponent_City>();
+		stock.CargoSpace = 100000;
+		stock.StartingResourceRange = new IntRange(20, 100);
+		stock.ResourceIncreasePerMinute = new IntRange(1, 5);
 		world.CityPrefabs = new List<SSManagerComponent> { ss };
 	}
 

@@ -528,7 +528,7 @@ public class ConsoleService : GameService
             if (NetworkService.Instance.IsServer)
             {
                 AIControllerComponent.AIDisabled = disable;
-                ReplicateCommandToClients("DisableAI", argument);
+                ReplicateCommandToClients("InternalDisableAI", argument);
             }
             
             Console.Log(disable ? "AI disabled" : "AI enabled", Color.yellow);

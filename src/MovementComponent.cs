@@ -255,8 +255,7 @@ public class MovementComponent : GameComponent
 			}
 
 			// ClientControlled clients skip setting velocities, which keeps local physics in
-			// charge; the velocity floats are then left unread in the message, so anything read
-			// after this must account for them.
+			// charge; the velocity floats are then read past, so later components stay in step.
 			if(NetworkBehavior == EClientMovementBehavior.ClientPredicted)
 			{
 				if(replicateVelocity)
@@ -268,6 +267,10 @@ public class MovementComponent : GameComponent
 				{
 					rigidbody.angularVelocity = new Vector3(msg.ReadFloat(), msg.ReadFloat(), msg.ReadFloat());
 				}
+			}
+			else
+			{
+				for(int i = (replicateVelocity ? 3 : 0) + (replicateAngularVelocity ? 3 : 0); i > 0; i--) { msg.ReadFloat(); }
 			}
 		}
 	}

@@ -486,8 +486,7 @@ public class MovementComponent_Complex : MovementComponent
 	{
 		base.ReadNetworkUpdateData (msg);
 
-		// ClientControlled clients keep their own goals, but the goal fields then stay unread in
-		// the message.
+		// ClientControlled clients keep their own goals; the goal fields are then read past.
 		if(msg != null && NetworkBehavior == EClientMovementBehavior.ClientPredicted)
 		{
 			DesiredPositionReached = msg.ReadBoolean();
@@ -500,6 +499,11 @@ public class MovementComponent_Complex : MovementComponent
 			{
 				DesiredOrientation = new Vector3(msg.ReadFloat(), msg.ReadFloat(), msg.ReadFloat());
 			}
+		}
+		else if(msg != null)
+		{
+			if(!msg.ReadBoolean()) { msg.ReadFloat(); msg.ReadFloat(); msg.ReadFloat(); }
+			if(!msg.ReadBoolean()) { msg.ReadFloat(); msg.ReadFloat(); msg.ReadFloat(); }
 		}
 	}
 }

@@ -351,5 +351,9 @@ public class MovementComponent_Complex_Ship : MovementComponent_Complex
         {
             ManualThrust = msg.ReadBoolean();
         }
+        else if (msg != null && isPlayerShip)
+        {
+            msg.ReadBoolean();
+        }
     }
 }

@@ -39,9 +39,9 @@ public class NebulaComponent : GameComponent {
     {
         base.PostInit();
 
-        if (NetworkService.Instance.IsServer)
+        if (NetworkService.Instance.IsServer && SaveComponentData == null)
         {
-            // Only the server picks a random radius; clients get it from
+            // Only the server picks a random radius, unless one was loaded; clients get it from
             // ReadNetworkInitializationData, which must run before PostInit for the tint range and
             // checks to use it.
             Radius = UnityEngine.Random.Range(RadiusRange.Minimum, RadiusRange.Maximum);

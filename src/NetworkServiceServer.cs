@@ -162,9 +162,9 @@ public class NetworkServiceServer
                                 GameObject controlled = player.Controlled.gameObject;
                                 player.SetControlled(null);
                                 GameManager.Instance.DestroyOrRecycleObject(controlled);
-                                player.OnDisconnected();
-                                PlayerService.Instance.DeactivatePlayer(player.PlayerGuid);
                             }
+                            player.OnDisconnected();
+                            PlayerService.Instance.DeactivatePlayer(player.PlayerGuid);
                             break;
                         }
                     }
@@ -496,8 +496,9 @@ public class NetworkServiceServer
         NewlySpawnedNetworkObjects.Clear();
 
         //destroy any things that were removed:
-        foreach(NetworkComponent component in RemovedNetworkObjects)
+        for (int i = 0; i < RemovedNetworkObjects.Count; i++)
         {
+            NetworkComponent component = RemovedNetworkObjects[i];
             if(component == null) { continue; }
 
             foreach (Player player in PlayerService.Instance.GetActivePlayers())

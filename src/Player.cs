@@ -97,9 +97,24 @@ public class Player : PooledScriptableObject
 		FactionID = factionGuid.ToString().GetHashCode();
 	}
 
+	/// <summary>
+	/// The ship left behind (a wreck after a respawn, an old ship) is detached and keeps only its
+	/// LastPlayerGameID. The new ship flies under the player's faction, as the player's station
+	/// does (FactionID is read on both: AI and city targeting, the HUD's hostility).
+	/// </summary>
 	public void SetControlled(PlayerControllerComponent controlled)
 	{
+		if (Controlled != null && Controlled != controlled)
+		{
+			Controlled.DetachFromPlayer();
+		}
 		Controlled = controlled;
+
+		FactionComponent faction = (controlled != null) ? controlled.GetComponent<FactionComponent>() : null;
+		if (faction != null)
+		{
+			faction.SetFaction(Faction.ToString());
+		}
 	}
 
 	public void SetSpaceStation(SSManagerComponent station)

@@ -254,7 +254,7 @@ public class RelevancyComponent : GameComponent
 			// Notify clients as well whenever this value changes.
 			if (NetworkService.Instance.IsServer)
 			{
-				SendReliableMessageToServer((byte)ENetworkMessageID.IsRelevantOverride);
+				SendReliableMessageToClients((byte)ENetworkMessageID.IsRelevantOverride);
 			}
 		}
 	}

@@ -290,7 +290,7 @@ public class SSManagerComponent : GameComponent
                     info.Collider = col;
                     // Each local offset is rotated by the snapped Euler angles to predict the
                     // world position of the build sphere before the piece exists.
-                    info.Position = position + col.transform.localPosition.RotateX(ef.x).RotateY(ef.y).RotateZ(ef.z);
+                    info.Position = position + col.transform.localPosition.RotateX(ef.x * Mathf.Deg2Rad).RotateY(ef.y * Mathf.Deg2Rad).RotateZ(ef.z * Mathf.Deg2Rad);
                     prefabBuildColliders.Add(info);
                 }
             }
@@ -1531,6 +1531,8 @@ public class SSManagerComponent : GameComponent
                             // procedural generation, so the piece is registered with the city
                             // before its own PostInit runs.
                             go.SendMessage("Init", SendMessageOptions.DontRequireReceiver);
+                            var pieceDamage = go.GetComponent<DamageComponent>();
+                            if (pieceDamage != null) { pieceDamage.SaveComponentData = new SaveComponentData_Damage { Hull = piece.Hull, Shields = piece.Shields }; pieceDamage.LoadData(); }
                             var spComp = go.GetComponent<SSPieceComponent>();
                             if (spComp != null)
                             {

@@ -205,8 +205,7 @@ public class SpecialActionComponent : GameComponent {
 	}
 
 	public void StopAction(SpecialAction action) {
-		// Only the server stops actions, so on clients StopAction does nothing, including when
-		// called from the StopAction handler below.
+		// Only the server stops actions; clients stop theirs from the StopAction handler below.
 		if (NetworkService.Instance.IsServer && action != null && RunningSpecialActions.Contains(action)) {
 			action.Ended();
 
@@ -366,7 +365,7 @@ public class SpecialActionComponent : GameComponent {
 					SpecialAction specialAction = SpecialActions[specialActionIndex];
 					if (specialAction != null) {
 						specialActionFound = true;
-						StopAction(specialAction);
+						if (RunningSpecialActions.Remove(specialAction)) specialAction.Ended();
 					}
 				}
 				if (!specialActionFound) {

@@ -78,6 +78,7 @@ public class WorldGeneratorData : PooledScriptableObject {
                         if (prefab != null) {
                             GameObject savedObject = GameManager.Instance.InstantiateGameObject(prefab, Vector3.zero, Quaternion.identity, false);
                             if (savedObject != null) {
+                                if (prefab == JumpGatePrefab) { GameWorldService.Instance.JumpGate = savedObject; }
                                 // Call inti methods since we have just instantiated
                                 savedObject.SendMessage("Init", SendMessageOptions.DontRequireReceiver);
 

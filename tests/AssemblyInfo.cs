@@ -1,0 +1,2 @@
+// The engine stand-in's state is static: one scene at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]

@@ -1,0 +1,136 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Runs the game as the host does: scenes from HostScene, player input as host lines, game data in a
+/// folder of the test process's own.</summary>
+public static class TestGame
+{
+	public static readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + Process.GetCurrentProcess().Id);
+
+	static TestGame()
+	{
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Data);
+		EventHandler clean = (s, e) => { try { Directory.Delete(Data, true); } catch (IOException) { } };
+		AppDomain.CurrentDomain.DomainUnload += clean;
+		AppDomain.CurrentDomain.ProcessExit += clean;
+	}
+
+	/// <summary>A first start: no preferences, profiles or worlds yet.</summary>
+	public static void Fresh()
+	{
+		EngineLoop.Reset();
+		if (Directory.Exists(Data)) Directory.Delete(Data, true);
+		HostScene.Build();
+	}
+
+	public static void Do(params string[] lines) { foreach (string line in lines) HostInput.Execute(line); }
+
+	/// <summary>Lets game time pass until the condition holds (at most the seconds given).</summary>
+	public static bool Until(Func<bool> condition, float seconds)
+	{
+		for (float t = 0f; t < seconds && !condition(); t += 0.25f) HostInput.Wait(0.25f);
+		return condition();
+	}
+
+	public static string[] Menu()
+	{
+		UIScreen_MenuStart menu = UIService.Instance.GetScreen<UIScreen_MenuStart>();
+		return new[] { menu.LastProfile.text, menu.LastWorld.text, menu.LastServer.text, menu.LastServerIP.text };
+	}
+
+	public static bool Shown<T>() where T : UIScreen { return UIService.Instance.GetScreen<T>().gameObject.activeSelf; }
+
+	public static string[] Profile(string name) { return new[] { "press UIScreen_MenuStart.OnProfileButtonPressed", "text UIScreen_ChooseProfile.NewProfileName " + name, "press UIScreen_ChooseProfile.OnCreateButtonPressed" }; }
+	public static string[] World(string name) { return new[] { "press UIScreen_MenuStart.OnWorldButtonPressed", "text UIScreen_ChooseWorld.NewWorldName " + name, "press UIScreen_ChooseWorld.OnCreateButtonPressed" }; }
+	public static string[] Server(string name, string address) { return new[] { "press UIScreen_MenuStart.OnServerButtonPressed", "text UIScreen_ChooseServer.NewServerName " + name, "text UIScreen_ChooseServer.NewServerAddress " + address, "press UIScreen_ChooseServer.OnCreateButtonPressed" }; }
+
+	/// <summary>Every part of a generated world is live.</summary>
+	public static bool WorldLive()
+	{
+		return Object.FindObjectsOfType<AsteroidBeltComponent>().Any() && Object.FindObjectsOfType<NebulaComponent>().Any() && Object.FindObjectsOfType<MovementComponent_Planet>().Any()
+			&& Object.FindObjectsOfType<SSManagerComponent>().Any() && Object.FindObjectsOfType<StarComponent>().Any()
+			&& GameManager.Instance.SpawnedObjectContainer.transform.Find("JumpGate") != null;
+	}
+}
+
+public class StartTests
+{
+	[Fact]
+	public void StartShowsTheMenuWithDesignerTextWhenNothingWasChosen()
+	{
+		TestGame.Fresh();
+		Assert.True(TestGame.Shown<UIScreen_MenuStart>() && TestGame.Shown<UIScreen_Intro>());
+		Assert.Equal(new[] { "No profile", "No world", "No server", "-" }, TestGame.Menu());
+	}
+
+	[Fact]
+	public void ProfilesWorldsAndServersAreCreatedChosenDeletedAndRemembered()
+	{
+		TestGame.Fresh();
+		TestGame.Do(TestGame.Profile("Alice"));
+		TestGame.Do(TestGame.Profile("Bob"));
+		TestGame.Do("press UIScreen_MenuStart.OnProfileButtonPressed", "press UIProfileListItem.OnProfileButtonPressed Alice");
+		TestGame.Do("press UIScreen_MenuStart.OnProfileButtonPressed", "press UIProfileListItem.OnDeleteButtonPressed Bob", "press UIScreen_ChooseProfile.OnBackButtonPressed");
+		TestGame.Do(TestGame.World("Old"));
+		TestGame.Do(TestGame.World("Terra"));
+		TestGame.Do("press UIScreen_MenuStart.OnWorldButtonPressed", "press UIScreen_ChooseWorld.OnDeleteButtonPressed Old", "press UIScreen_ChooseWorld.OnWorldButtonPressed Terra");
+		TestGame.Do(TestGame.Server("Far", "10.0.0.9"));
+		TestGame.Do(TestGame.Server("Home", "127.0.0.1"));
+		TestGame.Do("press UIScreen_MenuStart.OnServerButtonPressed", "press UIServerListItem.OnDeleteButtonPressed Far", "press UIServerListItem.OnServerButtonPressed Home");
+		Assert.Equal(new[] { "Alice", "Terra", "Home", "127.0.0.1" }, TestGame.Menu());
+		Assert.False(File.Exists(PlayerProfile.GetSavePath("Bob")) || File.Exists(WorldSave.GetSavePath("Old")));
+		Assert.Single(GamePreferences.Instance.GetRecentServers());
+
+		HostScene.Build();
+		Assert.Equal(new[] { "Alice", "Terra", "Home", "127.0.0.1" }, TestGame.Menu());
+	}
+
+	[Fact]
+	public void PlayHostsAGame()
+	{
+		TestGame.Fresh();
+		TestGame.Do(TestGame.Profile("Alice"));
+		TestGame.Do(TestGame.World("Terra"));
+		TestGame.Do("press UIScreen_MenuStart.OnPlayButtonPressed");
+		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_HUD>() && PlayerService.Instance.LocalPlayer.Controlled != null, 15f));
+		Assert.True(NetworkService.Instance.IsServer && NetworkService.Instance.Client.NetClient.ServerConnection != null);
+		Assert.Equal("Alice", PlayerService.Instance.LocalPlayer.PlayerName);
+		Assert.True(TestGame.WorldLive());
+	}
+
+	[Fact]
+	public void ASecondProcessJoinsTheGame()
+	{
+		TestGame.Fresh();
+		string home = Path.Combine(TestGame.Data, "host");
+		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(HostScene).Assembly.CodeBase).LocalPath + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+		start.EnvironmentVariables["HOME"] = home;
+		start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+		using (Process host = Process.Start(start))
+		using (ManualResetEvent hosting = new ManualResetEvent(false))
+		{
+			try
+			{
+				host.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Client got a status changed message from the server : Connected")) hosting.Set(); };
+				host.BeginOutputReadLine();
+				foreach (string line in TestGame.Profile("Alice").Concat(TestGame.World("Terra")).Concat(new[] { "press UIScreen_MenuStart.OnPlayButtonPressed", "wait 30" })) host.StandardInput.WriteLine(line);
+				host.StandardInput.Flush();
+				Assert.True(hosting.WaitOne(20000));
+
+				TestGame.Do(TestGame.Profile("Bob"));
+				TestGame.Do(TestGame.Server("Alice's game", NetworkService.Instance.LocalHostIPAddress));
+				TestGame.Do("press UIScreen_MenuStart.OnJoinButtonPressed");
+				Assert.True(TestGame.Until(() => PlayerService.Instance.GetActivePlayers().Count(p => p.Controlled != null) == 2 && TestGame.WorldLive() && TestGame.Shown<UIScreen_HUD>(), 15f));
+				Assert.False(NetworkService.Instance.IsServer);
+				Assert.Contains(PlayerService.Instance.GetActivePlayers(), p => p.PlayerName == "Alice" && !p.IsLocalPlayer);
+			}
+			finally { if (!host.HasExited) host.Kill(); }
+		}
+	}
+}
