@@ -7,7 +7,7 @@ using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-public static class HostScene
+public static partial class HostScene
 {
 	static readonly Assembly game = typeof(GameManager).Assembly;
 	static WorldGeneratorData world;
@@ -70,6 +70,7 @@ public static class HostScene
 		confirmation = (UIConfirmationDialogBox)UIPrefab(typeof(UIConfirmationDialogBox), "ConfirmationDialogBox");
 
 		logo = Prefab("CityLogo", typeof(CityLogo)).GetComponent<CityLogo>();
+		Fill(logo);
 		star = Prefab("Star", typeof(StarComponent)).GetComponent<StarComponent>();
 		star.Radius = 1500f;
 		star.DamagePerSecond = new FloatRange(10f, 50f);
@@ -122,7 +123,7 @@ public static class HostScene
 		GameObject piece = Networked(Prefab("ControlCenter", typeof(SphereCollider), typeof(CollisionComponent), typeof(SSPieceComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent)), false);
 		piece.GetComponent<SSPieceComponent>().DisplayName = "Control Center";
 		piece.GetComponent<DamageComponent>().StartingHull = 1000f;
-		GameObject city = Networked(Prefab("City", typeof(SSManagerComponent), typeof(FactionComponent), typeof(InventoryComponent_City), typeof(MarketComponent), typeof(MapComponent), typeof(SaveComponent)), true);
+		GameObject city = Networked(Prefab("City", typeof(FactionComponent), typeof(SSManagerComponent), typeof(InventoryComponent_City), typeof(MarketComponent), typeof(MapComponent), typeof(SaveComponent)), true);
 		SSManagerComponent ss = city.GetComponent<SSManagerComponent>();
 		ss.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = piece, Rotation = Quaternion.identity });
 		ss.ControlCenterPrefab = piece.GetComponent<SSPieceComponent>();
@@ -131,7 +132,19 @@ public static class HostScene
 		stock.StartingResourceRange = new IntRange(20, 100);
 		stock.ResourceIncreasePerMinute = new IntRange(1, 5);
 		world.CityPrefabs = new List<SSManagerComponent> { ss };
+		MakeFlightAssets();
+		MakeCombatAssets();
+		MakeTradeAssets();
+		MakeBuildAssets();
+		MakeSaveAssets();
 	}
+
+	// Each job's prefabs, in a file of its own.
+	static partial void MakeFlightAssets();
+	static partial void MakeCombatAssets();
+	static partial void MakeTradeAssets();
+	static partial void MakeBuildAssets();
+	static partial void MakeSaveAssets();
 
 	/// <summary>The player's ship: physics, ship movement with its states, damage, network, relevancy, selection,
 	/// map, radar, inventory and ability slots.</summary>
