@@ -52,6 +52,10 @@ public static class HostInput
 				Component c = Live(w[1]);
 				foreach (FieldInfo f in c.GetType().GetFields().Where(f => f.FieldType == typeof(UILabel))) Print(f.Name + ": " + ((UILabel)f.GetValue(c)).text);
 				break;
+			case "texts":
+				foreach (Component t in Object.FindObjectsOfType(Type.GetType(w[1] + ", Game", true)).Cast<Component>())
+					Print(string.Join(" | ", t.GetComponentsInChildren<UILabel>().Where(l => l.gameObject.activeInHierarchy).Select(l => l.text)));
+				break;
 			case "objects":
 				foreach (Transform t in GameManager.Instance.SpawnedObjectContainer.transform)
 					if (t.gameObject.activeSelf) Print(t.name + " " + t.position);
