@@ -60,6 +60,9 @@ public static class HostInput
 				foreach (Player p in PlayerService.Instance.GetActivePlayers())
 					Print(p.PlayerName + (p.IsLocalPlayer ? " (local)" : "") + (p.Controlled != null ? " ship at " + p.Controlled.transform.position : " no ship"));
 				break;
+			case "sounds":
+				foreach (AudioSource a in Object.FindObjectsOfType<AudioSource>()) if (a.isPlaying && a.clip != null) Print(a.name + ": " + a.clip.name);
+				break;
 			case "quit": Application.Quit(); break;
 			default: Print("unknown: " + w[0]); break;
 		}

@@ -49,6 +49,7 @@ public static partial class HostScene
 		gm.GetComponent<CityService>().CityLogos = new List<CityLogo> { logo };
 		gm.GetComponent<FactionService>().HostileFactions = new List<string> { "Pirates" };
 		gm.GetComponent<AudioService>().MusicSource = gm.AddComponent<AudioSource>();
+		Sound(gm.GetComponent<AudioService>());
 		UIService ui = gm.GetComponent<UIService>();
 		ui.UIRoot = uiRoot;
 		ui.ScreenPrefabsToLoad = screens;

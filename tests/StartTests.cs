@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -49,6 +50,22 @@ public static class TestGame
 	public static string[] Profile(string name) { return new[] { "press UIScreen_MenuStart.OnProfileButtonPressed", "text UIScreen_ChooseProfile.NewProfileName " + name, "press UIScreen_ChooseProfile.OnCreateButtonPressed" }; }
 	public static string[] World(string name) { return new[] { "press UIScreen_MenuStart.OnWorldButtonPressed", "text UIScreen_ChooseWorld.NewWorldName " + name, "press UIScreen_ChooseWorld.OnCreateButtonPressed" }; }
 	public static string[] Server(string name, string address) { return new[] { "press UIScreen_MenuStart.OnServerButtonPressed", "text UIScreen_ChooseServer.NewServerName " + name, "text UIScreen_ChooseServer.NewServerAddress " + address, "press UIScreen_ChooseServer.OnCreateButtonPressed" }; }
+
+	/// <summary>Another player's game: the host program in a process of its own (its HOME below Data) fed the lines given;
+	/// each line it prints goes to the handler.</summary>
+	public static Process Peer(string name, Action<string> printed, IEnumerable<string> lines)
+	{
+		string home = Path.Combine(Data, name);
+		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(HostScene).Assembly.CodeBase).LocalPath + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+		start.EnvironmentVariables["HOME"] = home;
+		start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+		Process peer = Process.Start(start);
+		peer.OutputDataReceived += (s, e) => { if (e.Data != null) printed(e.Data); };
+		peer.BeginOutputReadLine();
+		foreach (string line in lines) peer.StandardInput.WriteLine(line);
+		peer.StandardInput.Flush();
+		return peer;
+	}
 
 	/// <summary>Every part of a generated world is live.</summary>
 	public static bool WorldLive()
@@ -108,19 +125,12 @@ public class StartTests
 	public void ASecondProcessJoinsTheGame()
 	{
 		TestGame.Fresh();
-		string home = Path.Combine(TestGame.Data, "host");
-		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(HostScene).Assembly.CodeBase).LocalPath + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-		start.EnvironmentVariables["HOME"] = home;
-		start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
-		using (Process host = Process.Start(start))
 		using (ManualResetEvent hosting = new ManualResetEvent(false))
+		using (Process host = TestGame.Peer("host", line => { if (line.StartsWith("Client got a status changed message from the server : Connected")) hosting.Set(); },
+			TestGame.Profile("Alice").Concat(TestGame.World("Terra")).Concat(new[] { "press UIScreen_MenuStart.OnPlayButtonPressed", "wait 30" })))
 		{
 			try
 			{
-				host.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Client got a status changed message from the server : Connected")) hosting.Set(); };
-				host.BeginOutputReadLine();
-				foreach (string line in TestGame.Profile("Alice").Concat(TestGame.World("Terra")).Concat(new[] { "press UIScreen_MenuStart.OnPlayButtonPressed", "wait 30" })) host.StandardInput.WriteLine(line);
-				host.StandardInput.Flush();
 				Assert.True(hosting.WaitOne(20000));
 
 				TestGame.Do(TestGame.Profile("Bob"));

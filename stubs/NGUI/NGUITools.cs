@@ -30,9 +30,15 @@ public static class NGUITools
 		return cam != null ? cam : Camera.main;
 	}
 
-	/// <summary>UI sound: nothing is played.</summary>
+	/// <summary>UI sound: the clip is played (silently) on an AudioSource beside the scene's AudioListener, else the main camera.</summary>
 	public static void PlaySound(AudioClip clip)
 	{
+		AudioListener listener = Object.FindObjectOfType<AudioListener>();
+		GameObject go = listener != null ? listener.gameObject : Camera.main != null ? Camera.main.gameObject : null;
+		if (clip == null || go == null) return;
+		AudioSource source = go.GetComponent<AudioSource>() ?? go.AddComponent<AudioSource>();
+		source.clip = clip;
+		source.Play();
 	}
 }
 
