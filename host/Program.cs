@@ -96,7 +96,7 @@ public static class HostInput
 	{
 		string[] parts = target.Split('.');
 		Type type = Type.GetType(parts[0] + ", Game", true);
-		MethodInfo m = type.GetMethod(parts[1]) ?? throw new Exception("no method " + target);
+		MethodInfo m = type.GetMethod(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? throw new Exception("no method " + target);
 		Component[] live = Object.FindObjectsOfType(type).Cast<Component>().Where(c => m.GetParameters().Length > 0 || word == null || Shows(c.gameObject, word)).ToArray();
 		if (live.Length == 0) throw new Exception("no live " + target + (word != null ? " showing " + word : ""));
 		object[] args = null;

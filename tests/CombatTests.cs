@@ -1,0 +1,154 @@
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Targeting, abilities, damage, death and respawn, AI and the combat console commands, in a hosted game
+/// with ships spawned next to the player's by SPAWNATCURSOR. The AI, off while a test sets up, is on again after.</summary>
+public class CombatTests : System.IDisposable
+{
+	static PlayerControllerComponent ship;
+
+	public void Dispose() { AIControllerComponent.AIDisabled = false; }
+
+	/// <summary>A hosted game with the AI switched off.</summary>
+	static void Host()
+	{
+		TestGame.Fresh();
+		TestGame.Do(TestGame.Profile("Alice").Concat(TestGame.World("Terra")).Append("press UIScreen_MenuStart.OnPlayButtonPressed").ToArray());
+		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_HUD>() && (ship = PlayerService.Instance.LocalPlayer.Controlled) != null, 15f));
+		TestGame.Do("console DISABLEAI true");
+	}
+
+	/// <summary>The mouse over the point that far to the right of (+x) and ahead of (+z) the player's ship.</summary>
+	static string Mouse(float right, float ahead) { return Mouse(ship.transform.position + new Vector3(right, 0f, ahead)); }
+	static string Mouse(Vector3 point)
+	{
+		Vector3 s = Camera.main.WorldToScreenPoint(point);
+		return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", s.x, s.y);
+	}
+
+	static GameObject Spawn(string what, float right, float ahead)
+	{
+		TestGame.Do(Mouse(right, ahead), "console SPAWNATCURSOR " + what);
+		return GameManager.Instance.SpawnedObjectContainer.transform.Cast<Transform>().Last().gameObject;
+	}
+
+	static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
+
+	[Fact]
+	public void ClickTabAndShiftTabPickTargetsThatTheTargetUIShows()
+	{
+		Host();
+		GameObject raider = Spawn("raider Pirates", 0f, 60f), offscreen = Spawn("raider Pirates", 600f, 0f);
+		TestGame.Do("wait 1.1", Mouse(0f, 60f), "click 0", "wait 0.1");
+		Assert.Equal(raider, ship.Target.GetObject());
+		UISelectionReticule reticule = Live<UISelectionReticule>();
+		UISelectionTargetLabel label = Live<UISelectionTargetLabel>();
+		Assert.Equal(new object[] { 1f, Color.red, "Pirate", "Pirates", "Hostile (-100)", "Pirate" },
+			new object[] { reticule.Frame.alpha, reticule.OuterSprite.color, label.TitleName.text, label.FactionName.text, label.ActivityStatus.text, Live<UITargetFrame>().NameLabel.text });
+
+		TestGame.Do(Mouse(-60f, -60f), "click 0", "wait 0.1");
+		Assert.Null(ship.Target.GetObject());
+		Assert.Equal(0f, reticule.Frame.alpha);
+		TestGame.Do("key down LeftShift", "tap Tab", "key up LeftShift");
+		Assert.Equal("JumpGate", ship.Target.GetObject().name);
+		TestGame.Do("tap Tab");
+		Assert.Equal(raider, ship.Target.GetObject());
+		TestGame.Do("console KILL", "tap Tab");
+		UITargetOffscreenIndicator arrow = Live<UITargetOffscreenIndicator>();
+		Assert.True(ship.Target.GetObject() == offscreen && arrow.IsActive && arrow.Sprite.color == Color.red);
+	}
+
+	[Fact]
+	public void HotkeysAndButtonsFireLaserBeamAimedShellHomingMissileAndBoost()
+	{
+		Host();
+		DamageComponent raider = Spawn("raider Pirates", 0f, 60f).GetComponent<DamageComponent>(), turret = Spawn("pirateturret Pirates", 60f, 0f).GetComponent<DamageComponent>();
+		SpecialActionComponent energy = ship.GetComponent<SpecialActionComponent>();
+		TestGame.Do(Mouse(0f, 60f), "click 0", "tap Q", "wait 0.4");
+		Assert.Equal(new[] { 0f, 50f }, new[] { raider.CurrentShields, raider.CurrentHull });
+		Assert.InRange(energy.CurrentEnergy, 90f, 93f);
+
+		TestGame.Do("tap E");
+		Assert.True(ship.IsInAbilityAimMode && Live<UIAbilityIndicator_Arrow>() != null);
+		TestGame.Do("tap Escape");
+		Assert.False(ship.IsInAbilityAimMode || Live<UIAbilityIndicator_Arrow>() != null);
+		TestGame.Do("tap E", "click 0");
+		Assert.True(TestGame.Until(() => raider.CurrentHull == 25f, 2f));
+		Assert.True(raider.GetComponentInChildren<FracturePieceGroup>().IsFractured);
+
+		TestGame.Do("tap R");
+		Assert.NotNull(GameManager.Instance.SpawnedObjectContainer.transform.Find("HomingMissile"));
+		Assert.True(TestGame.Until(() => raider.IsDead(), 3f));
+
+		TestGame.Do(Mouse(60f, 0f), "click 0", "tap W", "wait 1");
+		Assert.NotNull(Live<ArcReactor_Arc>());
+		Assert.True(TestGame.Until(() => turret.CurrentHull < 60f, 2f));
+
+		TestGame.Do(Mouse(-60f, -60f), "click 0", "press UIAbilityButton.OnClick T");
+		Assert.Equal(1.5f * 200f, ship.GetComponent<MovementComponent_Complex>().MovementData.MaxSpeed.CurrentValue);
+	}
+
+	[Fact]
+	public void ConsoleDamageTakesShieldsBeforeHullAndSparesTheInvincibleAndTheDead()
+	{
+		Host();
+		DamageComponent raider = Spawn("raider Pirates", 0f, 60f).GetComponent<DamageComponent>(), own = ship.GetComponent<DamageComponent>();
+		int deaths = 0;
+		raider.OnDeath += (d, spawnedDead) => deaths++;
+		TestGame.Do(Mouse(0f, 60f), "click 0", "console DAMAGE 15");
+		Assert.Equal(new[] { 5f, 60f }, new[] { raider.CurrentShields, raider.CurrentHull });
+		TestGame.Do("console DAMAGE 15", "console DAMAGE -5");
+		Assert.Equal(new[] { 0f, 50f }, new[] { raider.CurrentShields, raider.CurrentHull });
+		TestGame.Do("console KILL", "console DAMAGE 10");
+		Assert.True(raider.IsDead() && raider.CurrentHull == 0f && deaths == 1);
+
+		TestGame.Do(Mouse(-60f, -60f), "click 0", "console GOD", "console DAMAGE 30");
+		Assert.Equal(new[] { 50f, 100f }, new[] { own.CurrentShields, own.CurrentHull });
+		TestGame.Do("console GOD", "console DAMAGE 70");
+		Assert.Equal(new[] { 0f, 80f }, new[] { own.CurrentShields, own.CurrentHull });
+	}
+
+	[Fact]
+	public void AKilledShipExplodesBreaksUpAndSinksAndThePlayerRespawnsAtTheGate()
+	{
+		Host();
+		PlayerControllerComponent wreck = ship;
+		Player player = ship.Player;
+		TestGame.Do("console KILL", "wait 1");
+		Assert.Contains(wreck.GetComponentsInChildren<Lifetime>(), effect => effect.name == "Explosion");
+		Assert.True(wreck.GetComponentInChildren<FracturePieceGroup>().IsFractured && !wreck.GetComponent<AIPerceptibleComponent>().IsPerceptible);
+		Assert.True(wreck.transform.position.y < -5f);
+		Assert.True(TestGame.Until(() => player.Controlled != wreck, 6f));
+		Assert.True(wreck.Player == null && wreck.LastPlayerGameID == player.GameID);
+		Assert.Equal(GameManager.Instance.SpawnedObjectContainer.transform.Find("JumpGate").position, player.Controlled.transform.position);
+	}
+
+	[Fact]
+	public void PiratesAndTurretsAttackThePerceptibleAndPatrolsChaseThemOrFlyToCities()
+	{
+		Host();
+		GameObject raider = Spawn("raider Pirates", 0f, 150f), turret = Spawn("pirateturret Pirates", 100f, 0f);
+		AIControllerComponent raiderAI = raider.GetComponent<AIControllerComponent>(), turretAI = turret.GetComponent<AIControllerComponent>();
+		TestGame.Do("console DISABLEAI false");
+		Assert.True(TestGame.Until(() => ship.GetComponent<DamageComponent>().CurrentShields < 50f && turret.GetComponentInChildren<SpecialAction>().TimeStarted > 0f, 4f));
+		Assert.True(raiderAI.CurrentState is AIState_Ship_Combat_Basic && raiderAI.Target.GetObject() == ship.gameObject && turretAI.Target.GetObject() == ship.gameObject);
+
+		TestGame.Do("console CLOAK", "wait 0.5");
+		Assert.True(raiderAI.CurrentState is AIState_Ship_PatrolSpace && raiderAI.Target.GetObject() == null && turretAI.Target.GetObject() == null);
+		TestGame.Do("console DISABLEAI true", "console CLOAK", "wait 0.5");
+		Assert.IsType<AIState_Ship_PatrolSpace>(raiderAI.CurrentState);
+		TestGame.Do("console DISABLEAI false", "wait 0.5");
+		Assert.IsType<AIState_Ship_Combat_Basic>(raiderAI.CurrentState);
+
+		foreach (SSManagerComponent city in CityService.Instance.GetCities()) city.Stats.NumberOfBuildings = 11;
+		AIControllerComponent patrol = Spawn("patrol", -100f, 0f).GetComponent<AIControllerComponent>();
+		Assert.True(TestGame.Until(() => patrol.CurrentState is AIState_Ship_Combat_Strafing && new[] { raider, turret }.Contains(patrol.Target.GetObject()), 1f));
+		TestGame.Do(Mouse(raider.transform.position), "click 0", "console KILL", Mouse(turret.transform.position), "click 0", "console KILL", "wait 0.5");
+		Assert.IsType<AIState_Ship_PatrolCities>(patrol.CurrentState);
+		Vector3 goal = patrol.GetComponent<MovementComponent_Complex>().GetDesiredPosition();
+		Assert.InRange(CityService.Instance.GetCities().Min(c => (c.transform.position - goal).magnitude), 100f, 200f);
+	}
+}
