@@ -58,7 +58,7 @@ public static class HostInput
 				break;
 			case "players":
 				foreach (Player p in PlayerService.Instance.GetActivePlayers())
-					Print(p.PlayerName + (p.IsLocalPlayer ? " (local)" : "") + (p.Controlled != null ? " ship at " + p.Controlled.transform.position : " no ship"));
+					Print(p.PlayerName + (p.IsLocalPlayer ? " (local)" : "") + (p.Controlled != null ? " ship at " + p.Controlled.transform.position : " no ship") + ", " + p.CurrentCredits + " credits");
 				break;
 			case "quit": Application.Quit(); break;
 			default: Print("unknown: " + w[0]); break;
@@ -90,8 +90,8 @@ public static class HostInput
 	}
 
 	/// <summary>A UI button: the method its scene wires to it, on the live component of that type. A method that
-	/// takes the pressed entry gets the live entry whose label shows the word; otherwise the word picks among
-	/// several live components by a label under them.</summary>
+	/// takes the pressed entry gets the live entry whose label shows the word, else the registered prefab of that
+	/// name (a piece button); otherwise the word picks among several live components by a label under them.</summary>
 	static void Press(string target, string word)
 	{
 		string[] parts = target.Split('.');
@@ -104,7 +104,8 @@ public static class HostInput
 		{
 			Type p = m.GetParameters()[0].ParameterType;
 			object entry = live[0].GetComponentsInChildren<UIGrid>().SelectMany(g => g.transform.Cast<Transform>()).Where(t => t.gameObject.activeInHierarchy)
-				.Select(t => p == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(p)).FirstOrDefault(e => e as Object && Shows(e as GameObject ?? ((Component)e).gameObject, word));
+				.Select(t => p == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(p)).FirstOrDefault(e => e as Object && Shows(e as GameObject ?? ((Component)e).gameObject, word))
+				?? PrefabRegistryService.Instance.GetPrefabs<GameObject>().Where(g => g.name == word).Select(g => g.GetComponent(p)).FirstOrDefault(e => e);
 			if (entry == null) throw new Exception("no entry showing " + word);
 			args = new[] { entry };
 		}
