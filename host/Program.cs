@@ -60,6 +60,15 @@ public static class HostInput
 				foreach (Player p in PlayerService.Instance.GetActivePlayers())
 					Print(p.PlayerName + (p.IsLocalPlayer ? " (local)" : "") + (p.Controlled != null ? " ship at " + p.Controlled.transform.position : " no ship"));
 				break;
+			case "ship":
+				PlayerControllerComponent ship = PlayerService.Instance.LocalPlayer.Controlled;
+				MovementComponent_Complex_Ship move = ship.GetComponent<MovementComponent_Complex_Ship>();
+				Print(move.CurrentState.GetType().Name + (move.ManualThrust ? " thrust" : "") + " at " + ship.transform.position + " facing " + ship.transform.forward + " speed " + ship.rigidbody.velocity.magnitude.ToString("0.0") + " camera at " + Camera.main.transform.position);
+				break;
+			case "clones":
+				foreach (Transform t in Live(w[1]).GetComponentsInChildren<Transform>().Skip(1).Where(t => t.name.EndsWith("(Clone)")))
+					Print(t.name + " " + t.localPosition + " " + string.Join(",", t.GetComponentsInChildren<UILabel>().Select(l => l.text).Where(l => l != "")));
+				break;
 			case "quit": Application.Quit(); break;
 			default: Print("unknown: " + w[0]); break;
 		}

@@ -16,6 +16,7 @@ public static partial class HostScene
 	static List<UIScreen> screens;
 	static UIConfirmationDialogBox confirmation;
 	static CityLogo logo;
+	static readonly List<AudioClip> soundEffects = new List<AudioClip>();
 
 	/// <summary>A fresh scene: the engine stand-in is reset, the assets are made once per process (the game
 	/// caches some of them in statics), then the camera, UI root and the GameManager object, whose activation
@@ -49,6 +50,7 @@ public static partial class HostScene
 		gm.GetComponent<CityService>().CityLogos = new List<CityLogo> { logo };
 		gm.GetComponent<FactionService>().HostileFactions = new List<string> { "Pirates" };
 		gm.GetComponent<AudioService>().MusicSource = gm.AddComponent<AudioSource>();
+		gm.GetComponent<AudioService>().SoundEffects = soundEffects;
 		UIService ui = gm.GetComponent<UIService>();
 		ui.UIRoot = uiRoot;
 		ui.ScreenPrefabsToLoad = screens;
@@ -77,7 +79,7 @@ public static partial class HostScene
 
 		playerPrefab = Asset<Player>("Player");
 		playerPrefab.RelevancyRange = 3000f;
-		playerPrefab.PingMapDuration = 5f;
+		playerPrefab.PingMapDuration = 2f;
 		playerPrefab.PingMapSoundName = "Ping";
 
 		world = Asset<WorldGeneratorData>("WorldData");
@@ -167,10 +169,10 @@ public static partial class HostScene
 		MovementComponent_Complex_Ship move = ship.GetComponent<MovementComponent_Complex_Ship>();
 		move.StartingPlane = MovementComponent.EStartingPlane.Ship;
 		move.replicateRotation = move.replicateVelocity = move.replicateAngularVelocity = true;
-		move.MovementDataPrefab = Movement<MovementData>("ShipMovement", 40f, 200f, 60f);
-		move.FastTravelMovementPrefab = Movement<MovementData_FastTravel>("ShipFastTravelMovement", 400f, 2000f, 800f);
+		move.MovementDataPrefab = Movement<MovementData>("ShipMovement", 40f, 60f, 60f);
+		move.FastTravelMovementPrefab = Movement<MovementData_FastTravel>("ShipFastTravelMovement", 150f, 150f, 150f);
 		move.MovementStates = Asset<MovementStateCollection>("ShipMovementStates");
-		move.MovementStates.States = game.GetTypes().Where(t => t.IsSubclassOf(typeof(MovementState_Ship))).OrderBy(t => t.Name).Select(t => (MovementState)Asset(t, t.Name)).ToList();
+		move.MovementStates.States = game.GetTypes().Where(t => t.IsSubclassOf(typeof(MovementState_Ship)) && t != typeof(MovementState_Ship_Normal)).OrderBy(t => t.Name).Select(t => (MovementState)Asset(t, t.Name)).ToList();
 		move.MovementStates.StartingState = move.MovementStates.States.First(m => m is MovementState_Ship_Normal_Manual);
 		return ship;
 	}

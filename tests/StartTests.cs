@@ -38,6 +38,17 @@ public static class TestGame
 		return condition();
 	}
 
+	/// <summary>A hosted game of a new profile and world, once the HUD shows and the local player has a ship.</summary>
+	public static PlayerControllerComponent Hosted()
+	{
+		Fresh();
+		Do(Profile("Alice"));
+		Do(World("Terra"));
+		Do("press UIScreen_MenuStart.OnPlayButtonPressed");
+		Assert.True(Until(() => Shown<UIScreen_HUD>() && PlayerService.Instance.LocalPlayer.Controlled != null, 15f));
+		return PlayerService.Instance.LocalPlayer.Controlled;
+	}
+
 	public static string[] Menu()
 	{
 		UIScreen_MenuStart menu = UIService.Instance.GetScreen<UIScreen_MenuStart>();
@@ -94,11 +105,7 @@ public class StartTests
 	[Fact]
 	public void PlayHostsAGame()
 	{
-		TestGame.Fresh();
-		TestGame.Do(TestGame.Profile("Alice"));
-		TestGame.Do(TestGame.World("Terra"));
-		TestGame.Do("press UIScreen_MenuStart.OnPlayButtonPressed");
-		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_HUD>() && PlayerService.Instance.LocalPlayer.Controlled != null, 15f));
+		TestGame.Hosted();
 		Assert.True(NetworkService.Instance.IsServer && NetworkService.Instance.Client.NetClient.ServerConnection != null);
 		Assert.Equal("Alice", PlayerService.Instance.LocalPlayer.PlayerName);
 		Assert.True(TestGame.WorldLive());

@@ -36,6 +36,7 @@ namespace UnityEngine
             Scheduler.RunInvokes();
             Scheduler.RunCoroutines(null);
             Lifecycle.Call("LateUpdate");
+            Renderer.Cull();
             ParticleSystem.SimulateAll(Time.deltaTime);
             Scheduler.RunCoroutines(typeof(WaitForEndOfFrame));
             Scheduler.FlushDestroys();

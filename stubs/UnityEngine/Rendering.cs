@@ -62,6 +62,26 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        static readonly List<Renderer> all = new List<Renderer>();
+        internal override void Attached() { all.Add(this); }
+        internal override void Detached() { all.Remove(this); }
+        [NonSerialized] bool seen;
+
+        /// <summary>As the engine does when it draws a frame: OnBecameVisible / OnBecameInvisible to the object of each
+        /// renderer whose centre comes into or goes out of the main camera's view (enabled and live).</summary>
+        internal static void Cull()
+        {
+            Camera cam = Camera.main;
+            foreach (var r in all.ToArray())
+            {
+                Vector3 v = cam != null ? cam.WorldToViewportPoint(r.bounds.center) : Vector3.zero;
+                bool now = cam != null && r.enabled && r.gameObject.activeInHierarchy && v.z > cam.nearClipPlane && v.z < cam.farClipPlane && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
+                if (now == r.seen) continue;
+                r.seen = now;
+                r.gameObject.SendMessage(now ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
         public bool enabled = true;
         public Material[] sharedMaterials = new Material[0];
         [NonSerialized] bool ownMaterials;
