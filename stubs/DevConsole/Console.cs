@@ -45,7 +45,8 @@ namespace DevConsole
 		/// <summary>
 		/// Runs a typed line: the first word names the command, the rest (trimmed, possibly empty)
 		/// is its one string argument; a command without arguments ignores it. Returns false, and
-		/// logs "Command not found: X", when no command has that name.
+		/// logs "Command not found: X", when no command has that name, or logs what a failing
+		/// command threw.
 		/// </summary>
 		public static bool ExecuteLine(string line)
 		{
@@ -60,7 +61,12 @@ namespace DevConsole
 				Log("Command not found: " + name);
 				return false;
 			}
-			command.Run(argument);
+			try { command.Run(argument); }
+			catch (Exception e)
+			{
+				Log("Command " + name + " failed: " + (e.InnerException ?? e).Message);
+				return false;
+			}
 			return true;
 		}
 	}
