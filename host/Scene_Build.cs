@@ -13,14 +13,12 @@ public static partial class HostScene
 		radar.Modifier = radar.AIModifier = 0.5f;
 		GameEffect_EngineModifier engine = GameEffectPrefab<GameEffect_EngineModifier>("EngineDrag");
 		engine.Modifier = engine.AccelerationModifier = 0.5f;
-		GameEffect_StationRepair repair = GameEffectPrefab<GameEffect_StationRepair>("StationRepair");
-		repair.RepairRatePerSec = 50f;
 		GameEffect_Tag convoyTag = GameEffectPrefab<GameEffect_Tag>("ConvoyTag");
 		convoyTag.Tags.Add("Convoy");
 		NebulaComponent nebula = world.NebulaPrefabs[0];
 		nebula.NebulaEffects.AddRange(new GameEffect[] { radar, engine, GameEffectPrefab<GameEffect_NebulaDisableMapIndicator>("NebulaMapHiding") });
 		nebula.LocalPlayerNebulaEffects.Add(GameEffectPrefab<GameEffect_DisableLocalPlayerRadar>("RadarBlackout"));
-		world.PlayerPrefab.GetComponent<MapComponent>().DisabledInNebulae = true;
+		foreach (GameObject ship in new[] { world.PlayerPrefab, Resources.Load<GameObject>("Freighter") }) ship.GetComponent<MapComponent>().DisabledInNebulae = true;
 
 		// Station pieces: the control center (shared with the cities) and four more kinds.
 		Interaction_RecycleBuilding recycle = Asset<Interaction_RecycleBuilding>("RecycleBuilding");
@@ -31,19 +29,7 @@ public static partial class HostScene
 		mesh.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null) };
 		SSManagerComponent city = world.CityPrefabs[0];
 		GameObject control = city.ControlCenterPrefab.gameObject;
-		GetOrAdd<InteractionComponent>(control);
 		StationPiece(control, recycle, mesh, 100, 0, 10);
-		LandingAreaComponent landing = GetOrAdd<LandingAreaComponent>(control);
-		if (landing.LandingSpots.Count == 0)
-		{
-			landing.ValidLandingAngle = 30f;
-			landing.LandingSpots.Add(Child(control, "LandingSpot").transform);
-			landing.LandingSpots[0].localPosition = new Vector3(0f, -60f, 0f);
-			Interaction_Land land = Asset<Interaction_Land>("StationLanding");
-			land.KeyboardShortcut = KeyCode.L;
-			land.DisplayName = "Land";
-			control.GetComponent<InteractionComponent>().InteractionAssets.Add(land);
-		}
 		StationPiece(PiecePrefab("StationMarket", typeof(SSPieceComponent_Market)), recycle, mesh, 100, 2, 0);
 		StationPiece(PiecePrefab("Population", typeof(SSPieceComponent_Population)), recycle, mesh, 100, 0, 5);
 		StationPiece(PiecePrefab("ShieldGenerator", typeof(SSPieceComponent_ShieldGenerator)), recycle, mesh, 100, 2, 0).GetComponent<SSPieceComponent_ShieldGenerator>().ShieldStrength = 100f;
@@ -63,14 +49,11 @@ public static partial class HostScene
 		banner.Banners.Banners.Add(Prefab("CityBanner", typeof(TweenRotation)));
 		banner.Rotation = new Vector3(0f, 90f, 0f);
 
-		// The player's station, founded by the first control center; cities repair ships too.
+		// The player's station, founded by the first control center, repairs ships as cities do.
 		SSManagerComponent station = Networked(Prefab("PlayerStation", typeof(FactionComponent), typeof(SSManagerComponent), typeof(MapComponent), typeof(SaveComponent)), true).GetComponent<SSManagerComponent>();
-		foreach (SSManagerComponent s in new[] { station, city })
-		{
-			s.ControlCenterPrefab = city.ControlCenterPrefab;
-			s.RepairEffectPrefab = repair;
-			s.CostPerRepairPoint = 1f;
-		}
+		station.ControlCenterPrefab = city.ControlCenterPrefab;
+		station.RepairEffectPrefab = city.RepairEffectPrefab;
+		station.CostPerRepairPoint = city.CostPerRepairPoint;
 		playerPrefab.SpaceStationPrefab = station;
 		SSBuildPreview preview = screens.OfType<UIScreen_Build>().First().BuildPreviewPrefab;
 		preview.gameObject.AddComponent<MeshFilter>();
@@ -78,10 +61,10 @@ public static partial class HostScene
 		preview.ValidMaterial = new Material((Shader)null) { name = "Valid" };
 		preview.InvalidMaterial = new Material((Shader)null) { name = "Invalid" };
 
-		// A ship to spawn (by missions or SPAWNATCURSOR raider <faction>): a plain hull of a faction.
-		GameObject raider = Networked(Prefab("Raider", typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(GameEffectComponent), typeof(SelectionComponent), typeof(MapComponent)), false);
+		// A ship to spawn (by missions or SPAWNATCURSOR cutter <faction>): a plain hull of a faction.
+		GameObject raider = Networked(Prefab("Cutter", typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(GameEffectComponent), typeof(SelectionComponent), typeof(MapComponent)), false);
 		raider.GetComponent<DamageComponent>().StartingHull = 100f;
-		raider.GetComponent<SelectionComponent>().DisplayName = "Raider";
+		raider.GetComponent<SelectionComponent>().DisplayName = "Cutter";
 
 		// The world event (SPAWNATCURSOR mission): pirates attack a city's convoy near by.
 		GameObject mission = Networked(Prefab("Mission", typeof(EventComponent)), false);
@@ -115,13 +98,6 @@ public static partial class HostScene
 		SpawnComponent_CityCentric atCity = PropSpawner<SpawnComponent_CityCentric>(beacon, "Beacon", 3f);
 		atCity.CitySize = new IntRange(1, 10);
 		atCity.RangeFromAnyPlayer = new FloatRange(1200f, 2500f);
-	}
-
-	static T GetOrAdd<T>(GameObject go) where T : Component
-	{
-		T c = go.GetComponent<T>();
-		if (c == null) Defaults(c = go.AddComponent<T>());
-		return c;
 	}
 
 	static T GameEffectPrefab<T>(string name) where T : GameEffect { return Prefab(name, typeof(T)).GetComponent<T>(); }

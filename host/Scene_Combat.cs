@@ -76,7 +76,7 @@ public static partial class HostScene
 		// AI: a raider fighting face on and patrolling space; a patrol ship strafing and patrolling cities (those
 		// not hostile to its faction, so not a pirate); a turret.
 		MovementComponent_Complex_Ship playerMove = ship.GetComponent<MovementComponent_Complex_Ship>();
-		MovementStateCollection aiMoves = States("AIShipMovementStates", playerMove.MovementStates.States.First(s => s.GetType() == typeof(MovementState_Ship_Normal)));
+		MovementStateCollection aiMoves = States("AIShipMovementStates", Asset<MovementState_Ship_Normal>("AIShipNormal"));
 		AIState_Ship_PatrolCities cities = Asset<AIState_Ship_PatrolCities>("PatrolCities");
 		cities.TimeSpentAtCities = 10f;
 		foreach (var p in new[] { Tuple.Create("PirateRaider", (AIState)Asset<AIState_Ship_Combat_Basic>("CombatBasic"), (AIState)Asset<AIState_Ship_PatrolSpace>("PatrolSpace")),
@@ -208,7 +208,7 @@ public static partial class HostScene
 		death.DeathBehavior = behavior;
 		FractureMeshComponent fracture = go.AddComponent<FractureMeshComponent>();
 		Defaults(fracture);
-		fracture.DefaultMesh = Child(go, "Hull");
+		fracture.DefaultMesh = (go.transform.Find("Hull") ?? Child(go, "Hull").transform).gameObject;
 		GameObject wing = Child(go, "Wing");
 		FracturePieceGroup group = wing.AddComponent<FracturePieceGroup>();
 		Child(wing, "WingPiece").AddComponent<FracturePiece>();

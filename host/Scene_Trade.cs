@@ -46,14 +46,14 @@ public static partial class HostScene
 		harvest.Duration = mine.MineDuration;
 		harvest.EmissionRate = 10;
 		harvest.Effect = Child(harvest.gameObject, "Tracer").AddComponent<VFXTracer>();
-		Equip(shuttle, harvest);
+		Armed(shuttle, shuttle, "Bay", 0f, harvest);
 
 		SpecialAction_LaunchMiningShuttle launch = Prefab("LaunchShuttle", typeof(SpecialAction_LaunchMiningShuttle)).GetComponent<SpecialAction_LaunchMiningShuttle>();
 		launch.AimType = SpecialAction_Aimed.ESpecialActionAimType.ToTargetLocation;
 		launch.Range = 600f;
 		launch.MaxShuttles = 1;
 		launch.ShuttlePrefab = shuttle;
-		Equip(world.PlayerPrefab, launch);
+		Armed(world.PlayerPrefab, world.PlayerPrefab, "Bay", 0f, launch);
 		world.PlayerPrefab.SetActive(false);
 		GameObject freighter = Object.Instantiate(world.PlayerPrefab);
 		world.PlayerPrefab.SetActive(true);
@@ -69,9 +69,7 @@ public static partial class HostScene
 		city.RepairEffectPrefab.RepairRatePerSec = 20f;
 		city.ShuttlePrefab = Asset<ShuttleObject>("StationShuttle");
 		city.ShuttlePrefab.Speed = 200f;
-		Interaction_Land land = Asset<Interaction_Land>("Land");
-		land.KeyboardShortcut = KeyCode.L;
-		land.DisplayName = "Land";
+		Interaction_Land land = Resources.Load<Interaction_Land>("Land");
 		city.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = Piece<SSPieceComponent_Market>("MarketPiece", "Market", land), Position = new Vector3(230f, 0f, -300f), Rotation = Quaternion.identity });
 		city.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = Piece<SSPieceComponent_CorporateOffice>("OfficePiece", "Corporate Office", land), Position = new Vector3(-200f, 0f, 200f), Rotation = Quaternion.identity });
 
@@ -84,15 +82,6 @@ public static partial class HostScene
 			Fill(row);
 			row.Resource = resource;
 		}
-	}
-
-	/// <summary>An action in the ship's socket "Bay" (made if the ship has no sockets yet).</summary>
-	static void Equip(GameObject ship, SpecialAction action)
-	{
-		SocketComponent sockets = ship.GetComponent<SocketComponent>() ?? ship.AddComponent<SocketComponent>();
-		if (sockets.Sockets == null) sockets.Sockets = new List<SocketComponent.Socket>();
-		if (!sockets.Sockets.Any(s => s.Name == "Bay")) sockets.Sockets.Add(new SocketComponent.Socket { Name = "Bay", Transform = Child(ship, "Bay").transform });
-		ship.GetComponent<SpecialActionComponent>().SpecialActionAssets.Add(new SpecialActionComponent.EquippedSpecialAction { ActionPrefab = action, SocketName = "Bay" });
 	}
 
 	/// <summary>A city piece to land at (a spot 50 below it, L) with a shuttle bay 30 above it.</summary>

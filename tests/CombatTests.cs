@@ -15,9 +15,7 @@ public class CombatTests : System.IDisposable
 	/// <summary>A hosted game with the AI switched off.</summary>
 	static void Host()
 	{
-		TestGame.Fresh();
-		TestGame.Do(TestGame.Profile("Alice").Concat(TestGame.World("Terra")).Append("press UIScreen_MenuStart.OnPlayButtonPressed").ToArray());
-		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_HUD>() && (ship = PlayerService.Instance.LocalPlayer.Controlled) != null, 15f));
+		ship = TestGame.Hosted();
 		TestGame.Do("console DISABLEAI true");
 	}
 
@@ -88,7 +86,7 @@ public class CombatTests : System.IDisposable
 		Assert.True(TestGame.Until(() => turret.CurrentHull < 60f, 2f));
 
 		TestGame.Do(Mouse(-60f, -60f), "click 0", "press UIAbilityButton.OnClick T");
-		Assert.Equal(1.5f * 200f, ship.GetComponent<MovementComponent_Complex>().MovementData.MaxSpeed.CurrentValue);
+		Assert.Equal(1.5f * 60f, ship.GetComponent<MovementComponent_Complex>().MovementData.MaxSpeed.CurrentValue);
 	}
 
 	[Fact]
@@ -123,7 +121,7 @@ public class CombatTests : System.IDisposable
 		Assert.True(wreck.transform.position.y < -5f);
 		Assert.True(TestGame.Until(() => player.Controlled != wreck, 6f));
 		Assert.True(wreck.Player == null && wreck.LastPlayerGameID == player.GameID);
-		Assert.Equal(GameManager.Instance.SpawnedObjectContainer.transform.Find("JumpGate").position, player.Controlled.transform.position);
+		Assert.Equal(Vector3.Scale(GameManager.Instance.SpawnedObjectContainer.transform.Find("JumpGate").position, new Vector3(1f, 0f, 1f)), player.Controlled.transform.position);
 	}
 
 	[Fact]

@@ -85,7 +85,7 @@ public class SaveTests
 		Assert.Contains(PlayerService.Instance.GetInactivePlayers(), p => p.PlayerGuid == bob);
 		Assert.Equal(world, World());
 		Assert.Equal(500, alice.CurrentCredits);
-		Assert.Equal(GameWorldService.Instance.JumpGate.transform.position, alice.Controlled.transform.position);
+		Assert.Equal(Vector3.Scale(GameWorldService.Instance.JumpGate.transform.position, new Vector3(1f, 0f, 1f)), alice.Controlled.transform.position);
 	}
 
 	[Fact]

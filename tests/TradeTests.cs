@@ -19,11 +19,7 @@ public class TradeTests
 
 	static void Host()
 	{
-		TestGame.Fresh();
-		TestGame.Do(TestGame.Profile("Alice"));
-		TestGame.Do(TestGame.World("Terra"));
-		TestGame.Do("press UIScreen_MenuStart.OnPlayButtonPressed");
-		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_HUD>() && Ship != null, 15f));
+		TestGame.Hosted();
 		HostInput.Wait(1f);
 	}
 

@@ -11,14 +11,7 @@ public class WorldTests
 	static PlayerControllerComponent Ship { get { return Alice.Controlled; } }
 	static SSManagerComponent City { get { return CityService.Instance.GetNearestCity(Ship.transform.position, false); } }
 
-	static void Host()
-	{
-		TestGame.Fresh();
-		TestGame.Do(TestGame.Profile("Alice"));
-		TestGame.Do(TestGame.World("Terra"));
-		TestGame.Do("press UIScreen_MenuStart.OnPlayButtonPressed");
-		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_HUD>() && Ship != null, 15f));
-	}
+	static void Host() { TestGame.Hosted(); }
 
 	/// <summary>Puts the ship at a point, as if flown there, and lets the camera catch up.</summary>
 	static void MoveTo(Vector3 p)
@@ -132,15 +125,15 @@ public class WorldTests
 		{
 			Assert.Contains(city.StationName, CityService.Instance.CityNames);
 			Assert.Equal(city.StationName, city.GetComponent<FactionComponent>().Faction);
-			SSPieceComponent core = city.GetStationPieces().Single();
+			SSPieceComponent core = city.GetStationPieces().Single(p => p.name == "ControlCenter");
 			Assert.Equal(city.StationName, core.GetComponent<FactionComponent>().Faction);
 			VFXCityFlag flag = core.GetComponentInChildren<VFXCityFlag>();
 			Assert.True(flag.GetComponent<UIPanel>().alpha == 1f && flag.Icon.spriteName == city.Logo.Icon.spriteName && flag.IconBackground.color == city.Logo.Background.color);
 			Assert.Equal("CityBanner", core.GetComponentInChildren<VFXCityBanner>().transform.GetChild(0).name);
 		}
 		Assert.NotEqual(CityService.Instance.GetCities()[0].StationName, CityService.Instance.GetCities()[1].StationName);
-		// The light of the city next to the gate: half by nearness (424 of 3000), half by size (1 of 5 buildings).
-		Assert.Equal((1f - 424.26f / 3000f + 0.2f) / 2f, City.GetStationPieces().Single().GetComponentInChildren<Light>().intensity, 2);
+		// The light of the city next to the gate: half by nearness (444 of 3000: 424 across, 130 down), half by size (3 of 5 buildings).
+		Assert.Equal((1f - 443.73f / 3000f + 0.6f) / 2f, City.GetStationPieces().Single(p => p.name == "ControlCenter").GetComponentInChildren<Light>().intensity, 2);
 	}
 
 	[Fact]
@@ -153,9 +146,9 @@ public class WorldTests
 		Assert.Equal(EFactionRelationship.Hostile, FactionService.Instance.GetRelationship(city, pirates));
 
 		// Tab targets the nearest hostile only: a pirate, never the city's own ship.
-		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR raider " + City.StationName, "tap Tab");
+		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR cutter " + City.StationName, "tap Tab");
 		Assert.Null(Ship.Target.GetObject());
-		TestGame.Do("mouse 640 600", "console SPAWNATCURSOR raider Pirates", "tap Tab");
+		TestGame.Do("mouse 640 600", "console SPAWNATCURSOR cutter Pirates", "tap Tab");
 		GameObject pirate = Ship.Target.GetObject();
 		Assert.Equal("Pirates", pirate.GetComponent<FactionComponent>().Faction);
 		float along;
@@ -168,8 +161,8 @@ public class WorldTests
 	public void AttackingACitysShipsCostsReputationShownOnTheHUD()
 	{
 		Host();
-		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR raider " + City.StationName);
-		DamageComponent raider = Spawned<DamageComponent>().Single(d => d.name == "Raider");
+		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR cutter " + City.StationName);
+		DamageComponent raider = Spawned<DamageComponent>().Single(d => d.name == "Cutter");
 		CityPlayerRelationship relation = City.GetPlayerRelationship(Alice);
 		// Hull 100: past min(50, 30) damage since the last event is an attack; a kill after as much is a loss.
 		Hit(raider, 20f);
@@ -222,7 +215,7 @@ public class WorldTests
 		Assert.Equal("DISTRESS CALL", notice.Title.text);
 		Assert.True(TestGame.Until(() => Object.FindObjectOfType<UIDialogBox>() != null, 1f));
 		Assert.Equal("CONVOY UNDER ATTACK", Object.FindObjectOfType<UIDialogBox>().Title.text);
-		DamageComponent[] raiders = Spawned<DamageComponent>().Where(d => d.name == "Raider").ToArray();
+		DamageComponent[] raiders = Spawned<DamageComponent>().Where(d => d.name == "Cutter").ToArray();
 		FactionComponent convoy = raiders.Select(r => r.GetComponent<FactionComponent>()).Single(f => f.Faction != "Pirates");
 		Assert.Equal(City.StationName, convoy.Faction);
 		Assert.Equal("Convoy", convoy.GetComponentInChildren<GameEffect_Tag>().Tags.Single());
@@ -260,7 +253,7 @@ public class WorldTests
 	public void BeaconsSpawnAtACityWithAPlayerInRangeOncePerCooldown()
 	{
 		Host();
-		Vector3 city = City.transform.position;
+		Vector3 city = Vector3.Scale(City.transform.position, new Vector3(1f, 0f, 1f));
 		// 424 from the city (at the gate) is too close, 3000 too far; 1800 is in range.
 		HostInput.Wait(Math.Max(0f, 4f - Time.time));
 		Ship.transform.position = city - city.normalized * 3000f;
@@ -325,13 +318,13 @@ public class WorldTests
 		UIRadar radar = UIService.Instance.GetScreen<UIScreen_HUD>().Radar;
 		Ship.transform.position = GameWorldService.Instance.GetNebulae().First().transform.position;
 		HostInput.Wait(1.1f);
-		Assert.Equal(new[] { 1000f, 100f, 20f, 1f, 2f }, new[] { Ship.RadarRange.CurrentValue, engine.MaxSpeed.CurrentValue, engine.Acceleration.CurrentValue, engine.MaxAngularSpeed.CurrentValue, engine.AngularAcceleration.CurrentValue });
+		Assert.Equal(new[] { 1000f, 30f, 20f, 1f, 2f }, new[] { Ship.RadarRange.CurrentValue, engine.MaxSpeed.CurrentValue, engine.Acceleration.CurrentValue, engine.MaxAngularSpeed.CurrentValue, engine.AngularAcceleration.CurrentValue });
 		Assert.True(Ship.GetComponent<MapComponent>().IndicatorDisabled.CurrentValue && radar.DisabledBackground.gameObject.activeSelf);
 		Assert.Equal(4, Ship.GetComponent<GameEffectComponent>().GetEffects().Count());
 
 		Ship.transform.position = OpenSpace(7000f);
 		HostInput.Wait(1f);
-		Assert.Equal(new[] { 2000f, 200f, 40f, 2f, 4f }, new[] { Ship.RadarRange.CurrentValue, engine.MaxSpeed.CurrentValue, engine.Acceleration.CurrentValue, engine.MaxAngularSpeed.CurrentValue, engine.AngularAcceleration.CurrentValue });
+		Assert.Equal(new[] { 2000f, 60f, 40f, 2f, 4f }, new[] { Ship.RadarRange.CurrentValue, engine.MaxSpeed.CurrentValue, engine.Acceleration.CurrentValue, engine.MaxAngularSpeed.CurrentValue, engine.AngularAcceleration.CurrentValue });
 		Assert.False(Ship.GetComponent<MapComponent>().IndicatorDisabled.CurrentValue || radar.DisabledBackground.gameObject.activeSelf);
 		Assert.Empty(Ship.GetComponent<GameEffectComponent>().GetEffects());
 	}
@@ -343,7 +336,7 @@ public class WorldTests
 		TestGame.Do("console ADDCREDITS 100", "console DAMAGE 80");
 		DamageComponent damage = Ship.GetComponent<DamageComponent>();
 		Assert.Equal(70f, damage.CurrentHull);
-		Ship.transform.position = City.transform.position;
+		Ship.transform.position = Vector3.Scale(City.transform.position, new Vector3(1f, 0f, 1f));
 		TestGame.Do("key down LeftShift", "tap Tab", "key up LeftShift", "tap L");
 		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_StationInteraction>(), 5f));
 		TestGame.Do("press UIScreen_StationInteraction.OnRepairButtonPressed", "wait 0.1");
