@@ -25,7 +25,6 @@ public class CameraComponent : MonoBehaviour
 		public float Strength;
 	}
 
-	private bool following;
 	private SoftReference<GameObject> followTarget;
 	private CameraFollowBehavior followBehavior;
 	private Vector3 basePosition;
@@ -59,7 +58,6 @@ public class CameraComponent : MonoBehaviour
 	/// </summary>
 	public void SetFollowTarget(GameObject target)
 	{
-		following = target != null;
 		followTarget = SoftReferenceService.Instance.GetSoftRef(target);
 
 		ShipComponent ship = target != null ? target.GetComponent<ShipComponent>() : null;
@@ -71,7 +69,7 @@ public class CameraComponent : MonoBehaviour
 	/// </summary>
 	public void AddCameraShake(CameraShake shake, Vector3 position)
 	{
-		if (shake == null || shake.Duration <= 0)
+		if (shake == null)
 		{
 			return;
 		}
@@ -79,7 +77,7 @@ public class CameraComponent : MonoBehaviour
 		float strength = 1.0f;
 		if (shake.Range > 0)
 		{
-			GameObject target = following ? followTarget.GetObject() : null;
+			GameObject target = followTarget.GetObject();
 			Vector3 focus = target != null ? target.transform.position : transform.position;
 			strength = 1.0f - new Vector3(position.x - focus.x, 0, position.z - focus.z).magnitude / shake.Range;
 		}
@@ -94,7 +92,7 @@ public class CameraComponent : MonoBehaviour
 	{
 		Vector3 lastPosition = basePosition;
 
-		GameObject target = following ? followTarget.GetObject() : null;
+		GameObject target = followTarget.GetObject();
 		if (target != null)
 		{
 			Vector3 desiredPosition = target.transform.position - transform.forward * followBehavior.Distance;

@@ -14,15 +14,6 @@ public class DynamicFloat
 	// Made on the first AddModifier, so copies of a prefab never share one list.
 	private List<float> modifiers;
 
-	public DynamicFloat()
-	{
-	}
-
-	public DynamicFloat(float baseValue)
-	{
-		BaseValue = baseValue;
-	}
-
 	public float CurrentValue
 	{
 		get
@@ -56,14 +47,6 @@ public class DynamicFloat
 		if (modifiers != null)
 		{
 			modifiers.Remove(modifier);
-		}
-	}
-
-	public void ClearModifiers()
-	{
-		if (modifiers != null)
-		{
-			modifiers.Clear();
 		}
 	}
 }
