@@ -1,26 +1,8 @@
-using System;
 using UnityEngine;
 
 /// <summary>
-/// Yes/no popup: runs OnConfirmed when confirmed, then closes either way.
+/// Yes/no popup whose prefab UIService holds; nothing opens it yet.
 /// </summary>
 public class UIConfirmationDialogBox : UIPopup
 {
-	public UILabel Description;
-
-	public Action OnConfirmed;
-
-	public void OnConfirmButtonPressed()
-	{
-		if (this.OnConfirmed != null)
-		{
-			this.OnConfirmed();
-		}
-		TransitionOff();
-	}
-
-	public void OnCancelButtonPressed()
-	{
-		TransitionOff();
-	}
 }

@@ -80,6 +80,28 @@ public class UIScreen : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Removes every entry of a list grid, hidden first so the layout skips it even before the
+	/// destroy takes effect.
+	/// </summary>
+	protected static void ClearGrid(UIGrid grid)
+	{
+		foreach (Transform entry in grid.GetChildList())
+		{
+			entry.gameObject.SetActive(false);
+			GameManager.Instance.DestroyOrRecycleObject(entry.gameObject);
+		}
+	}
+
+	/// <summary>
+	/// Closes this screen and opens the start menu in its place.
+	/// </summary>
+	protected void ReturnToMenu()
+	{
+		UIService.Instance.DeactivateScreen(this.GetType());
+		UIService.Instance.ActivateScreen(typeof(UIScreen_MenuStart));
+	}
+
 	private void SetButtonsEnabled(bool enabled)
 	{
 		foreach (UIButton buttonComp in this.GetComponentsInChildren<UIButton>())

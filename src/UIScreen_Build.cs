@@ -22,7 +22,7 @@ public class UIScreen_Build : UIScreen
 	public void OnPieceButtonPressed(SSPieceComponent piecePrefab)
 	{
 		Player localPlayer = PlayerService.Instance.LocalPlayer;
-		if (piecePrefab == null || localPlayer == null || localPlayer.Controlled == null)
+		if (localPlayer == null || localPlayer.Controlled == null)
 		{
 			return;
 		}
@@ -31,17 +31,11 @@ public class UIScreen_Build : UIScreen
 		localPlayer.Controlled.SetInBuildMode(true);
 		SetBuildNodesVisible(true);
 
-		if (this.preview == null && this.BuildPreviewPrefab != null)
+		if (this.preview == null)
 		{
-			GameObject previewGO = GameManager.Instance.InstantiateGameObject(this.BuildPreviewPrefab.gameObject, Vector3.zero, Quaternion.identity, false);
-			this.preview = previewGO.GetComponent<SSBuildPreview>();
+			this.preview = GameManager.Instance.InstantiateGameObject(this.BuildPreviewPrefab.gameObject, Vector3.zero, Quaternion.identity, false).GetComponent<SSBuildPreview>();
 		}
-		if (this.preview != null && piecePrefab.PreviewMesh != null)
-		{
-			MeshFilter meshFilter = piecePrefab.PreviewMesh.GetComponent<MeshFilter>();
-			MeshRenderer meshRenderer = piecePrefab.PreviewMesh.GetComponent<MeshRenderer>();
-			this.preview.SetMeshAndMaterials(meshFilter != null ? meshFilter.sharedMesh : null, meshRenderer != null ? meshRenderer.sharedMaterials : null);
-		}
+		this.preview.SetMeshAndMaterials(piecePrefab.PreviewMesh.GetComponent<MeshFilter>().sharedMesh, piecePrefab.PreviewMesh.GetComponent<MeshRenderer>().sharedMaterials);
 	}
 
 	/// <summary>
@@ -107,7 +101,7 @@ public class UIScreen_Build : UIScreen
 	/// player's faction), then adds the piece to it in the order Init, AddPiece, PostInit, as the
 	/// station does with its own pieces, and charges the build cost.
 	/// </summary>
-	public static void BuildStationPiece(Player player, SSPieceComponent piecePrefab, Vector3 position, Quaternion rotation)
+	private static void BuildStationPiece(Player player, SSPieceComponent piecePrefab, Vector3 position, Quaternion rotation)
 	{
 		SSManagerComponent station = player.SpaceStation;
 		if (station == null)
@@ -142,7 +136,7 @@ public class UIScreen_Build : UIScreen
 		Vector3 position;
 		Quaternion rotation;
 		SSAttachPoint attachPoint;
-		if (this.selectedPiece != null && this.preview != null && FindPlacement(localPlayer, out position, out rotation, out attachPoint))
+		if (this.selectedPiece != null && FindPlacement(localPlayer, out position, out rotation, out attachPoint))
 		{
 			bool valid = SSManagerComponent.CanBuildAtPosition(localPlayer, this.selectedPiece, ref position, ref rotation, attachPoint, false);
 			this.preview.transform.position = position;

@@ -26,12 +26,7 @@ public class UIScreen_ChooseProfile : UIScreen
 	/// </summary>
 	private void RefreshList()
 	{
-		foreach (UIProfileListItem oldItem in this.ProfileGrid.GetComponentsInChildren<UIProfileListItem>())
-		{
-			// Hidden first, so the layout skips it even before the destroy takes effect.
-			oldItem.gameObject.SetActive(false);
-			GameManager.Instance.DestroyOrRecycleObject(oldItem.gameObject);
-		}
+		ClearGrid(this.ProfileGrid);
 
 		if (Directory.Exists(PlayerProfile.SaveDirectory))
 		{
@@ -111,11 +106,5 @@ public class UIScreen_ChooseProfile : UIScreen
 		GamePreferences.Instance.SavePreferences();
 
 		ReturnToMenu();
-	}
-
-	private void ReturnToMenu()
-	{
-		UIService.Instance.DeactivateScreen(this.GetType());
-		UIService.Instance.ActivateScreen(typeof(UIScreen_MenuStart));
 	}
 }

@@ -22,12 +22,7 @@ public class UIScreen_ChooseServer : UIScreen
 
 	private void RefreshList()
 	{
-		foreach (UIServerListItem oldItem in this.ServerGrid.GetComponentsInChildren<UIServerListItem>())
-		{
-			// Hidden first, so the layout skips it even before the destroy takes effect.
-			oldItem.gameObject.SetActive(false);
-			GameManager.Instance.DestroyOrRecycleObject(oldItem.gameObject);
-		}
+		ClearGrid(this.ServerGrid);
 
 		foreach (ServerSave server in GamePreferences.Instance.GetRecentServers())
 		{
@@ -106,11 +101,5 @@ public class UIScreen_ChooseServer : UIScreen
 		GamePreferences.Instance.SavePreferences();
 
 		ReturnToMenu();
-	}
-
-	private void ReturnToMenu()
-	{
-		UIService.Instance.DeactivateScreen(this.GetType());
-		UIService.Instance.ActivateScreen(typeof(UIScreen_MenuStart));
 	}
 }

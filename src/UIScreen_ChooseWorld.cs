@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -17,8 +16,6 @@ public class UIScreen_ChooseWorld : UIScreen
 	// The text typed into the new world's name field.
 	public UILabel NewWorldName;
 
-	private List<GameObject> worldEntries = new List<GameObject>();
-
 	public override void TransitionOn()
 	{
 		base.TransitionOn();
@@ -28,13 +25,7 @@ public class UIScreen_ChooseWorld : UIScreen
 
 	private void RefreshList()
 	{
-		foreach (GameObject oldEntry in this.worldEntries)
-		{
-			// Hidden first, so the layout skips it even before the destroy takes effect.
-			oldEntry.SetActive(false);
-			GameManager.Instance.DestroyOrRecycleObject(oldEntry);
-		}
-		this.worldEntries.Clear();
+		ClearGrid(this.WorldGrid);
 
 		if (Directory.Exists(WorldSave.SaveDirectory))
 		{
@@ -42,9 +33,7 @@ public class UIScreen_ChooseWorld : UIScreen
 			Array.Sort(files, StringComparer.OrdinalIgnoreCase);
 			foreach (string file in files)
 			{
-				GameObject entry = NGUITools.AddChild(this.WorldGrid.gameObject, this.WorldListItemPrefab);
-				entry.GetComponentInChildren<UILabel>().text = Path.GetFileNameWithoutExtension(file);
-				this.worldEntries.Add(entry);
+				NGUITools.AddChild(this.WorldGrid.gameObject, this.WorldListItemPrefab).GetComponentInChildren<UILabel>().text = Path.GetFileNameWithoutExtension(file);
 			}
 		}
 
@@ -115,11 +104,5 @@ public class UIScreen_ChooseWorld : UIScreen
 		GamePreferences.Instance.SavePreferences();
 
 		ReturnToMenu();
-	}
-
-	private void ReturnToMenu()
-	{
-		UIService.Instance.DeactivateScreen(this.GetType());
-		UIService.Instance.ActivateScreen(typeof(UIScreen_MenuStart));
 	}
 }

@@ -14,7 +14,6 @@ public class UIScreen_HUD : UIScreen
 	public UIQuickMessage_Reputation QuickMessage_Reputation;
 	public UITable QuickMessageTable;
 	public float QuickMessageDuration = 3.0f;
-	public int MaxQuickMessages = 5;
 
 	public UINotificationFrame NotificationFrame;
 	public UITable DialogBoxTable;
@@ -27,44 +26,22 @@ public class UIScreen_HUD : UIScreen
 	public GameObject MoveToIndicatorPrefab;
 	public float MoveToIndicatorDuration = 1.0f;
 
-	private List<UIQuickMessage> quickMessages;
-	private List<float> quickMessageExpiryTimes;
+	private List<UIQuickMessage> quickMessages = new List<UIQuickMessage>();
+	private List<float> quickMessageExpiryTimes = new List<float>();
 	private PlayerControllerComponent cachedControlled;
 	private GameObject moveToIndicator;
 	private float moveToIndicatorHideTime;
 
-	protected override void Awake()
-	{
-		base.Awake();
-
-		this.quickMessages = new List<UIQuickMessage>();
-		this.quickMessageExpiryTimes = new List<float>();
-	}
-
 	/// <summary>
 	/// Clones a quick message prefab into the message table, where it stays for
-	/// QuickMessageDuration seconds; the oldest messages make way beyond MaxQuickMessages. The
-	/// caller fills in the text. Returns the clone's UIQuickMessage, or null.
+	/// QuickMessageDuration seconds. The caller fills in the text.
 	/// </summary>
 	public UIQuickMessage CreateQuickMessage(GameObject quickMessagePrefab)
 	{
-		GameObject parent = (this.QuickMessageTable != null) ? this.QuickMessageTable.gameObject : this.gameObject;
-		GameObject messageGO = NGUITools.AddChild(parent, quickMessagePrefab);
-		UIQuickMessage message = (messageGO != null) ? messageGO.GetComponent<UIQuickMessage>() : null;
-		if (message != null)
-		{
-			this.quickMessages.Add(message);
-			this.quickMessageExpiryTimes.Add(Time.time + this.QuickMessageDuration);
-			while (this.quickMessages.Count > this.MaxQuickMessages)
-			{
-				RemoveOldestQuickMessage();
-			}
-
-			if (this.QuickMessageTable != null)
-			{
-				this.QuickMessageTable.Reposition();
-			}
-		}
+		UIQuickMessage message = NGUITools.AddChild(this.QuickMessageTable.gameObject, quickMessagePrefab).GetComponent<UIQuickMessage>();
+		this.quickMessages.Add(message);
+		this.quickMessageExpiryTimes.Add(Time.time + this.QuickMessageDuration);
+		this.QuickMessageTable.Reposition();
 		return message;
 	}
 
@@ -73,27 +50,28 @@ public class UIScreen_HUD : UIScreen
 	/// </summary>
 	public void OnLocalPlayerMoveToPosition(Vector3 position)
 	{
-		if (this.MoveToIndicatorPrefab != null)
+		if (this.moveToIndicator == null)
 		{
-			if (this.moveToIndicator == null)
-			{
-				this.moveToIndicator = GameManager.Instance.InstantiateGameObject(this.MoveToIndicatorPrefab, position, Quaternion.identity, false);
-			}
-			else
-			{
-				position.y += this.MoveToIndicatorPrefab.transform.position.y;
-				this.moveToIndicator.transform.position = position;
-				this.moveToIndicator.SetActive(true);
-			}
-			this.moveToIndicatorHideTime = Time.time + this.MoveToIndicatorDuration;
+			this.moveToIndicator = GameManager.Instance.InstantiateGameObject(this.MoveToIndicatorPrefab, position, Quaternion.identity, false);
 		}
+		this.moveToIndicator.transform.position = position;
+		this.moveToIndicator.SetActive(true);
+		this.moveToIndicatorHideTime = Time.time + this.MoveToIndicatorDuration;
 	}
 
 	private void FixedUpdate()
 	{
 		while (this.quickMessages.Count > 0 && Time.time >= this.quickMessageExpiryTimes[0])
 		{
-			RemoveOldestQuickMessage();
+			// The message may already be gone with its parent.
+			if (this.quickMessages[0] != null)
+			{
+				this.quickMessages[0].gameObject.SetActive(false);
+				GameManager.Instance.DestroyOrRecycleObject(this.quickMessages[0].gameObject);
+			}
+			this.quickMessages.RemoveAt(0);
+			this.quickMessageExpiryTimes.RemoveAt(0);
+			this.QuickMessageTable.Reposition();
 		}
 
 		if (this.moveToIndicator != null && this.moveToIndicator.activeSelf && Time.time >= this.moveToIndicatorHideTime)
@@ -104,25 +82,6 @@ public class UIScreen_HUD : UIScreen
 		UpdateAbilityButtons();
 	}
 
-	private void RemoveOldestQuickMessage()
-	{
-		UIQuickMessage message = this.quickMessages[0];
-		this.quickMessages.RemoveAt(0);
-		this.quickMessageExpiryTimes.RemoveAt(0);
-
-		// The message may already be gone with its parent.
-		if (message != null)
-		{
-			message.gameObject.SetActive(false);
-			GameManager.Instance.DestroyOrRecycleObject(message.gameObject);
-		}
-
-		if (this.QuickMessageTable != null)
-		{
-			this.QuickMessageTable.Reposition();
-		}
-	}
-
 	/// <summary>
 	/// The buttons are rebuilt whenever the local player controls a different ship (spawn,
 	/// respawn, a new ship), in the order of its HUD abilities, which the hotkeys follow too.
@@ -131,17 +90,13 @@ public class UIScreen_HUD : UIScreen
 	{
 		Player localPlayer = PlayerService.Instance.LocalPlayer;
 		PlayerControllerComponent controlled = (localPlayer != null) ? localPlayer.Controlled : null;
-		if (this.AbilityGrid == null || this.AbilityButtonPrefab == null || controlled == this.cachedControlled)
+		if (controlled == this.cachedControlled)
 		{
 			return;
 		}
 		this.cachedControlled = controlled;
 
-		foreach (UIAbilityButton oldButton in this.AbilityGrid.GetComponentsInChildren<UIAbilityButton>())
-		{
-			oldButton.gameObject.SetActive(false);
-			GameManager.Instance.DestroyOrRecycleObject(oldButton.gameObject);
-		}
+		ClearGrid(this.AbilityGrid);
 
 		SpecialActionComponent specialActions = (controlled != null) ? controlled.GetComponent<SpecialActionComponent>() : null;
 		if (specialActions != null)
