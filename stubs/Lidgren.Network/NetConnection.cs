@@ -168,7 +168,7 @@ namespace Lidgren.Network
             {
                 case Frame.Connect:
                 {
-                    if (outgoing || Status != NetConnectionStatus.ReceivedInitiation) { return; }
+                    if (Status != NetConnectionStatus.ReceivedInitiation) { return; }
                     BinaryReader r = new BinaryReader(new MemoryStream(payload));
                     if (r.ReadString() != peer.Configuration.AppIdentifier) { Deny("Wrong application identifier."); return; }
                     byte[] hail = r.ReadBoolean() ? r.ReadBytes(payload.Length) : null;
@@ -182,7 +182,7 @@ namespace Lidgren.Network
                 case Frame.Approve:
                     lock (sendLock)
                     {
-                        if (!outgoing || Status != NetConnectionStatus.InitiatedConnect) { return; }
+                        if (Status != NetConnectionStatus.InitiatedConnect) { return; }
                         Status = NetConnectionStatus.Connected;
                     }
                     peer.PostStatus(this, NetConnectionStatus.Connected, "");

@@ -3,20 +3,16 @@ using System.Collections.Generic;
 
 namespace Lidgren.Network
 {
-    public enum NetIncomingMessageType { Error, StatusChanged, UnconnectedData, ConnectionApproval, Data, Receipt, DiscoveryRequest, DiscoveryResponse, VerboseDebugMessage, DebugMessage, WarningMessage, ErrorMessage }
+    public enum NetIncomingMessageType { StatusChanged, ConnectionApproval, Data, DiscoveryRequest, DiscoveryResponse, VerboseDebugMessage, DebugMessage, WarningMessage, ErrorMessage }
 
     // Every method is carried over one ordered TCP stream, so all of them are honoured.
-    public enum NetDeliveryMethod { Unknown, Unreliable, UnreliableSequenced, ReliableUnordered, ReliableSequenced, ReliableOrdered }
+    public enum NetDeliveryMethod { UnreliableSequenced, ReliableOrdered }
 
-    public enum NetConnectionStatus : byte { None, InitiatedConnect, ReceivedInitiation, RespondedAwaitingApproval, RespondedConnect, Connected, Disconnecting, Disconnected }
-
-    public enum NetPeerStatus { NotRunning, Starting, Running, ShutdownRequested }
+    public enum NetConnectionStatus : byte { InitiatedConnect, ReceivedInitiation, RespondedAwaitingApproval, Connected, Disconnected }
 
     public class NetPeerConfiguration
     {
-        readonly HashSet<NetIncomingMessageType> enabled = new HashSet<NetIncomingMessageType> {
-            NetIncomingMessageType.Error, NetIncomingMessageType.StatusChanged, NetIncomingMessageType.Data,
-            NetIncomingMessageType.WarningMessage, NetIncomingMessageType.ErrorMessage };
+        readonly HashSet<NetIncomingMessageType> enabled = new HashSet<NetIncomingMessageType> { NetIncomingMessageType.StatusChanged, NetIncomingMessageType.Data };
 
         public NetPeerConfiguration(string appIdentifier) { AppIdentifier = appIdentifier; }
 
@@ -25,8 +21,8 @@ namespace Lidgren.Network
         public int Port { get; set; }
         public bool AcceptIncomingConnections { get; set; }
 
-        public void EnableMessageType(NetIncomingMessageType type) { lock (enabled) enabled.Add(type); }
-        public void DisableMessageType(NetIncomingMessageType type) { lock (enabled) enabled.Remove(type); }
-        public bool IsMessageTypeEnabled(NetIncomingMessageType type) { lock (enabled) return enabled.Contains(type); }
+        // Types are enabled before the peer starts, so the set is only read while its threads run.
+        public void EnableMessageType(NetIncomingMessageType type) { enabled.Add(type); }
+        internal bool IsMessageTypeEnabled(NetIncomingMessageType type) { return enabled.Contains(type); }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the Lidgren.Network library: a small working replacement over System.Net.Sockets on loopback, written for this project from its callers.
 using System.IO;
 using System.Net;
-using System.Text;
 
 namespace Lidgren.Network
 {
@@ -11,38 +10,27 @@ namespace Lidgren.Network
         readonly MemoryStream stream = new MemoryStream();
         readonly BinaryWriter writer;
 
-        internal NetOutgoingMessage() { writer = new BinaryWriter(stream, Encoding.UTF8); }
-
-        public int LengthBytes { get { return (int)stream.Length; } }
+        internal NetOutgoingMessage() { writer = new BinaryWriter(stream); }
 
         internal byte[] ToArray() { writer.Flush(); return stream.ToArray(); }
 
         public void Write(bool value) { writer.Write(value); }
         public void Write(byte value) { writer.Write(value); }
-        public void Write(sbyte value) { writer.Write(value); }
-        public void Write(short value) { writer.Write(value); }
-        public void Write(ushort value) { writer.Write(value); }
         public void Write(int value) { writer.Write(value); }
         public void Write(uint value) { writer.Write(value); }
-        public void Write(long value) { writer.Write(value); }
-        public void Write(ulong value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
-        public void Write(double value) { writer.Write(value); }
         public void Write(string value) { writer.Write(value ?? ""); }
-        public void Write(byte[] value) { writer.Write(value); }
     }
 
     /// <summary>A received message (data, status change, approval request, discovery...), read back in the order it was written.</summary>
     public class NetIncomingMessage
     {
-        readonly byte[] data;
         readonly BinaryReader reader;
 
         internal NetIncomingMessage(NetIncomingMessageType type, byte[] data, NetConnection sender, IPEndPoint endPoint)
         {
             MessageType = type;
-            this.data = data ?? new byte[0];
-            reader = new BinaryReader(new MemoryStream(this.data, false), Encoding.UTF8);
+            reader = new BinaryReader(new MemoryStream(data ?? new byte[0], false));
             SenderConnection = sender;
             SenderEndPoint = endPoint ?? (sender != null ? sender.RemoteEndPoint : null);
         }
@@ -50,21 +38,12 @@ namespace Lidgren.Network
         public NetIncomingMessageType MessageType { get; private set; }
         public NetConnection SenderConnection { get; private set; }
         public IPEndPoint SenderEndPoint { get; private set; }
-        public int LengthBytes { get { return data.Length; } }
 
         public bool ReadBoolean() { return reader.ReadBoolean(); }
         public byte ReadByte() { return reader.ReadByte(); }
-        public sbyte ReadSByte() { return reader.ReadSByte(); }
-        public short ReadInt16() { return reader.ReadInt16(); }
-        public ushort ReadUInt16() { return reader.ReadUInt16(); }
         public int ReadInt32() { return reader.ReadInt32(); }
         public uint ReadUInt32() { return reader.ReadUInt32(); }
-        public long ReadInt64() { return reader.ReadInt64(); }
-        public ulong ReadUInt64() { return reader.ReadUInt64(); }
         public float ReadFloat() { return reader.ReadSingle(); }
-        public float ReadSingle() { return reader.ReadSingle(); }
-        public double ReadDouble() { return reader.ReadDouble(); }
         public string ReadString() { return reader.ReadString(); }
-        public byte[] ReadBytes(int count) { return reader.ReadBytes(count); }
     }
 }

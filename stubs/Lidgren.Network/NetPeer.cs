@@ -18,30 +18,27 @@ namespace Lidgren.Network
         readonly Queue<NetIncomingMessage> incoming = new Queue<NetIncomingMessage>();
         readonly List<NetConnection> all = new List<NetConnection>();
         Socket udp;
+        volatile bool running;
 
         public NetPeer(NetPeerConfiguration config) { Configuration = config; }
 
         public NetPeerConfiguration Configuration { get; private set; }
-        public NetPeerStatus Status { get; private set; }
 
         /// <summary>A snapshot of the connected connections: callers may filter it freely.</summary>
         public List<NetConnection> Connections { get { lock (all) return all.Where(c => c.Status == NetConnectionStatus.Connected).ToList(); } }
-        public int ConnectionsCount { get { return Connections.Count; } }
 
         public void Start()
         {
-            if (Status == NetPeerStatus.Running) { return; }
             int port = Listen(Configuration.Port);
             udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             udp.Bind(new IPEndPoint(IPAddress.Any, port));
-            Status = NetPeerStatus.Running;
+            running = true;
             Run(UdpLoop, "NetPeer discovery");
         }
 
         public void Shutdown(string reason)
         {
-            if (Status != NetPeerStatus.Running) { return; }
-            Status = NetPeerStatus.NotRunning;
+            running = false;
             NetConnection[] conns;
             lock (all) conns = all.ToArray();
             foreach (NetConnection c in conns) { c.Disconnect(reason); }
@@ -54,7 +51,7 @@ namespace Lidgren.Network
         /// <summary>The next queued message, or null when nothing is pending.</summary>
         public NetIncomingMessage ReadMessage() { lock (incoming) return incoming.Count > 0 ? incoming.Dequeue() : null; }
 
-        public void SendMessage(NetOutgoingMessage msg, NetConnection recipient, NetDeliveryMethod method, int sequenceChannel = 0)
+        public void SendMessage(NetOutgoingMessage msg, NetConnection recipient, NetDeliveryMethod method, int sequenceChannel)
         {
             if (recipient != null) { recipient.SendData(msg.ToArray()); }
         }
@@ -71,13 +68,6 @@ namespace Lidgren.Network
         protected virtual void StopListening() { }
 
         internal static void Run(ThreadStart work, string name) { new Thread(work) { IsBackground = true, Name = name }.Start(); }
-
-        internal static IPAddress Resolve(string host)
-        {
-            IPAddress address;
-            if (IPAddress.TryParse(host, out address)) { return address; }
-            return Dns.GetHostAddresses(host).First(a => a.AddressFamily == AddressFamily.InterNetwork);
-        }
 
         internal void Post(NetIncomingMessageType type, byte[] data, NetConnection sender, IPEndPoint endPoint)
         {
@@ -99,21 +89,19 @@ namespace Lidgren.Network
         // Datagram: application identifier, kind (0 = discovery request, 1 = response), payload.
         internal void SendUnconnected(byte kind, byte[] payload, IPEndPoint to)
         {
-            Socket s = udp;
-            if (s == null || Status != NetPeerStatus.Running) { return; }
             MemoryStream ms = new MemoryStream();
             BinaryWriter w = new BinaryWriter(ms);
             w.Write(Configuration.AppIdentifier);
             w.Write(kind);
             if (payload != null) { w.Write(payload); }
-            s.SendTo(ms.ToArray(), to);
+            udp.SendTo(ms.ToArray(), to);
         }
 
         void UdpLoop()
         {
             Socket s = udp;
             byte[] buffer = new byte[65536];
-            while (Status == NetPeerStatus.Running)
+            while (running)
             {
                 EndPoint from = new IPEndPoint(IPAddress.Any, 0);
                 int n;
@@ -174,11 +162,13 @@ namespace Lidgren.Network
 
         /// <summary>The connection to the server while it is connected, else null.</summary>
         public NetConnection ServerConnection { get { NetConnection s = server; return s != null && s.Status == NetConnectionStatus.Connected ? s : null; } }
-        public NetConnectionStatus ConnectionStatus { get { NetConnection s = server; return s != null ? s.Status : NetConnectionStatus.Disconnected; } }
 
-        public void DiscoverKnownPeer(string host, int port) { SendUnconnected(0, null, new IPEndPoint(Resolve(host), port)); }
-
-        public NetConnection Connect(string host, int port, NetOutgoingMessage hailMessage = null) { return Connect(new IPEndPoint(Resolve(host), port), hailMessage); }
+        public void DiscoverKnownPeer(string host, int port)
+        {
+            IPAddress address;
+            if (!IPAddress.TryParse(host, out address)) { address = Dns.GetHostAddresses(host).First(a => a.AddressFamily == AddressFamily.InterNetwork); }
+            SendUnconnected(0, null, new IPEndPoint(address, port));
+        }
 
         /// <summary>Starts connecting in the background; the outcome arrives as a StatusChanged message. One server at a time.</summary>
         public NetConnection Connect(IPEndPoint remoteEndPoint, NetOutgoingMessage hailMessage)
@@ -190,6 +180,6 @@ namespace Lidgren.Network
 
         public void Disconnect(string byeMessage) { if (server != null) server.Disconnect(byeMessage); }
 
-        public void SendMessage(NetOutgoingMessage msg, NetDeliveryMethod method, int sequenceChannel = 0) { SendMessage(msg, server, method, sequenceChannel); }
+        public void SendMessage(NetOutgoingMessage msg, NetDeliveryMethod method, int sequenceChannel) { SendMessage(msg, server, method, sequenceChannel); }
     }
 }

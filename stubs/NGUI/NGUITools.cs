@@ -1,5 +1,4 @@
 // Stand-in for the NGUI user interface library: helpers for making UI objects, nothing is drawn or played. Written for this project from its callers.
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>Helper calls of the UI library.</summary>
@@ -21,36 +20,25 @@ public static class NGUITools
 		return go;
 	}
 
-	/// <summary>The camera of the UI camera on that layer; else of the first UI camera; else the main camera.</summary>
-	public static Camera FindCameraForLayer(int layer)
-	{
-		UICamera found = UICamera.list.Find(c => c != null && c.gameObject.layer == layer);
-		if (found == null) found = UICamera.list.Find(c => c != null);
-		Camera cam = found != null ? found.GetComponent<Camera>() : null;
-		return cam != null ? cam : Camera.main;
-	}
+	/// <summary>The camera that sees the layer: cameras here have no culling mask, so every one sees every layer and the main camera is it.</summary>
+	public static Camera FindCameraForLayer(int layer) { return Camera.main; }
 
-	/// <summary>UI sound: the clip is played (silently) on an AudioSource beside the scene's AudioListener, else the main camera.</summary>
+	/// <summary>UI sound: the clip is played (silently) on an AudioSource on the main camera.</summary>
 	public static void PlaySound(AudioClip clip)
 	{
-		AudioListener listener = Object.FindObjectOfType<AudioListener>();
-		GameObject go = listener != null ? listener.gameObject : Camera.main != null ? Camera.main.gameObject : null;
-		if (clip == null || go == null) return;
-		AudioSource source = go.GetComponent<AudioSource>() ?? go.AddComponent<AudioSource>();
+		Camera cam = Camera.main;
+		if (clip == null || cam == null) return;
+		AudioSource source = cam.GetComponent<AudioSource>() ?? cam.gameObject.AddComponent<AudioSource>();
 		source.clip = clip;
 		source.Play();
 	}
 }
 
 /// <summary>
-/// Marks a camera as one that sees the UI. currentTouchID names the pointer of the event being
-/// sent (-1 left mouse button, -2 right, -3 middle): whoever sends OnClick sets it first.
+/// The UI's event source. currentTouchID names the pointer of the event being sent
+/// (-1 left mouse button, -2 right, -3 middle): whoever sends OnClick sets it first.
 /// </summary>
 public class UICamera : MonoBehaviour
 {
 	public static int currentTouchID = -1;
-	internal static readonly List<UICamera> list = new List<UICamera>();
-
-	private void Awake() { if (!list.Contains(this)) list.Add(this); }
-	private void OnDestroy() { list.Remove(this); }
 }

@@ -11,12 +11,7 @@ public class UIButtonColor : MonoBehaviour
 	public void SetState(State newState, bool instant) { state = newState; }
 }
 
-/// <summary>A button: clickable while the component is enabled and its state is not Disabled.</summary>
+/// <summary>A button: holds its state and enabled flag.</summary>
 public class UIButton : UIButtonColor
 {
-	public bool isEnabled
-	{
-		get { return enabled && state != State.Disabled; }
-		set { SetState(value ? State.Normal : State.Disabled, true); }
-	}
 }

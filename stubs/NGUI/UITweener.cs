@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Animates a value between from (factor 0) and to (factor 1). It moves only after PlayForward,
-/// PlayReverse or Play: each Update advances the factor by Time.deltaTime / duration (a duration of
+/// Animates a value between from (factor 0) and to (factor 1). It moves only after PlayForward
+/// or PlayReverse: each Update advances the factor by Time.deltaTime / duration (a duration of
 /// 0 or less reaches the end on the next Update). On reaching the end it samples the end value,
 /// stops, and calls every callback added with AddOnFinished (they stay for later plays).
 /// Needs the object active for Update to run.
@@ -27,11 +27,10 @@ public abstract class UITweener : MonoBehaviour
 	public void PlayForward() { Play(true); }
 	public void PlayReverse() { Play(false); }
 
-	public void Play(bool playForward)
+	private void Play(bool playForward)
 	{
 		forward = playForward;
 		playing = true;
-		enabled = true;
 	}
 
 	protected virtual void Update()
