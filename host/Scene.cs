@@ -70,9 +70,9 @@ public static partial class HostScene
 		menu.LastServerIP.text = "-";
 		confirmation = (UIConfirmationDialogBox)UIPrefab(typeof(UIConfirmationDialogBox), "ConfirmationDialogBox");
 
-		logo = Prefab("CityLogo", typeof(CityLogo)).GetComponent<CityLogo>();
+		logo = Prefab<CityLogo>("CityLogo");
 		Fill(logo);
-		star = Prefab("Star", typeof(StarComponent)).GetComponent<StarComponent>();
+		star = Prefab<StarComponent>("Star");
 		star.Radius = 1500f;
 		star.DamagePerSecond = new FloatRange(10f, 50f);
 
@@ -121,9 +121,7 @@ public static partial class HostScene
 		world.NebulaPrefabs = new List<NebulaComponent> { nebula };
 		Networked(Prefab("Planet", typeof(Rigidbody), typeof(MovementComponent_Planet), typeof(MapComponent), typeof(SaveComponent)), true);
 
-		GameObject piece = Networked(Prefab("ControlCenter", typeof(SphereCollider), typeof(CollisionComponent), typeof(SSPieceComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent)), false);
-		piece.GetComponent<SSPieceComponent>().DisplayName = "Control Center";
-		piece.GetComponent<DamageComponent>().StartingHull = 1000f;
+		GameObject piece = PiecePrefab("ControlCenter", "Control Center", typeof(SSPieceComponent));
 		GameObject city = Networked(Prefab("City", typeof(FactionComponent), typeof(SSManagerComponent), typeof(InventoryComponent_City), typeof(MarketComponent), typeof(MapComponent), typeof(SaveComponent)), true);
 		SSManagerComponent ss = city.GetComponent<SSManagerComponent>();
 		ss.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = piece, Rotation = Quaternion.identity });
@@ -207,6 +205,18 @@ public static partial class HostScene
 		foreach (Type t in components) Defaults(go.AddComponent(t));
 		foreach (Rigidbody body in go.GetComponents<Rigidbody>()) body.useGravity = false;
 		foreach (SphereCollider sphere in go.GetComponents<SphereCollider>()) sphere.radius = 20f;
+		return go;
+	}
+
+	static T Prefab<T>(string name) where T : Component { return Prefab(name, typeof(T)).GetComponent<T>(); }
+
+	/// <summary>A station piece: selectable, of a faction, 1000 hull, with interactions.</summary>
+	static GameObject PiecePrefab(string name, string displayName, Type type)
+	{
+		GameObject go = Networked(Prefab(name, typeof(SphereCollider), typeof(CollisionComponent), type, typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent), typeof(InteractionComponent)), false);
+		go.GetComponent<SSPieceComponent>().DisplayName = go.GetComponent<SelectionComponent>().DisplayName = displayName;
+		go.GetComponent<SelectionComponent>().SelectionDistance = 30f;
+		go.GetComponent<DamageComponent>().StartingHull = 1000f;
 		return go;
 	}
 

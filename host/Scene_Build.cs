@@ -9,15 +9,15 @@ public static partial class HostScene
 	static partial void MakeBuildAssets()
 	{
 		// Game effects: registered and pooled, no network component; nebulae apply four of them.
-		GameEffect_RadarRangeModifier radar = GameEffectPrefab<GameEffect_RadarRangeModifier>("RadarDampening");
+		GameEffect_RadarRangeModifier radar = Prefab<GameEffect_RadarRangeModifier>("RadarDampening");
 		radar.Modifier = radar.AIModifier = 0.5f;
-		GameEffect_EngineModifier engine = GameEffectPrefab<GameEffect_EngineModifier>("EngineDrag");
+		GameEffect_EngineModifier engine = Prefab<GameEffect_EngineModifier>("EngineDrag");
 		engine.Modifier = engine.AccelerationModifier = 0.5f;
-		GameEffect_Tag convoyTag = GameEffectPrefab<GameEffect_Tag>("ConvoyTag");
+		GameEffect_Tag convoyTag = Prefab<GameEffect_Tag>("ConvoyTag");
 		convoyTag.Tags.Add("Convoy");
 		NebulaComponent nebula = world.NebulaPrefabs[0];
-		nebula.NebulaEffects.AddRange(new GameEffect[] { radar, engine, GameEffectPrefab<GameEffect_NebulaDisableMapIndicator>("NebulaMapHiding") });
-		nebula.LocalPlayerNebulaEffects.Add(GameEffectPrefab<GameEffect_DisableLocalPlayerRadar>("RadarBlackout"));
+		nebula.NebulaEffects.AddRange(new GameEffect[] { radar, engine, Prefab<GameEffect_NebulaDisableMapIndicator>("NebulaMapHiding") });
+		nebula.LocalPlayerNebulaEffects.Add(Prefab<GameEffect_DisableLocalPlayerRadar>("RadarBlackout"));
 		foreach (GameObject ship in new[] { world.PlayerPrefab, Resources.Load<GameObject>("Freighter") }) ship.GetComponent<MapComponent>().DisabledInNebulae = true;
 
 		// Station pieces: the control center (shared with the cities) and four more kinds.
@@ -30,10 +30,10 @@ public static partial class HostScene
 		SSManagerComponent city = world.CityPrefabs[0];
 		GameObject control = city.ControlCenterPrefab.gameObject;
 		StationPiece(control, recycle, mesh, 100, 0, 10);
-		StationPiece(PiecePrefab("StationMarket", typeof(SSPieceComponent_Market)), recycle, mesh, 100, 2, 0);
-		StationPiece(PiecePrefab("Population", typeof(SSPieceComponent_Population)), recycle, mesh, 100, 0, 5);
-		StationPiece(PiecePrefab("ShieldGenerator", typeof(SSPieceComponent_ShieldGenerator)), recycle, mesh, 100, 2, 0).GetComponent<SSPieceComponent_ShieldGenerator>().ShieldStrength = 100f;
-		StationPiece(PiecePrefab("CorporateOffice", typeof(SSPieceComponent_CorporateOffice)), recycle, mesh, 100, 2, 0);
+		StationPiece(PiecePrefab("StationMarket", "StationMarket", typeof(SSPieceComponent_Market)), recycle, mesh, 100, 2, 0);
+		StationPiece(PiecePrefab("Population", "Population", typeof(SSPieceComponent_Population)), recycle, mesh, 100, 0, 5);
+		StationPiece(PiecePrefab("ShieldGenerator", "ShieldGenerator", typeof(SSPieceComponent_ShieldGenerator)), recycle, mesh, 100, 2, 0).GetComponent<SSPieceComponent_ShieldGenerator>().ShieldStrength = 100f;
+		StationPiece(PiecePrefab("CorporateOffice", "CorporateOffice", typeof(SSPieceComponent_CorporateOffice)), recycle, mesh, 100, 2, 0);
 
 		// The control center shows its city's flag and banner, and a light that grows with the city.
 		GameObject flag = Child(control, "Flag");
@@ -100,13 +100,6 @@ public static partial class HostScene
 		atCity.RangeFromAnyPlayer = new FloatRange(1200f, 2500f);
 	}
 
-	static T GameEffectPrefab<T>(string name) where T : GameEffect { return Prefab(name, typeof(T)).GetComponent<T>(); }
-
-	static GameObject PiecePrefab(string name, System.Type type)
-	{
-		return Networked(Prefab(name, typeof(SphereCollider), typeof(CollisionComponent), type, typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent), typeof(InteractionComponent)), false);
-	}
-
 	/// <summary>What every piece holds: cost and workforce, the recycle interaction, a preview mesh, four
 	/// attach points at its edges (the first is the one a new piece aligns by) and the build-overlap sphere.</summary>
 	static GameObject StationPiece(GameObject go, Interaction recycle, GameObject mesh, int cost, int workerCost, int workers)
@@ -116,10 +109,6 @@ public static partial class HostScene
 		piece.WorkerCost = workerCost;
 		piece.Workers = workers;
 		piece.PreviewMesh = mesh;
-		if (string.IsNullOrEmpty(piece.DisplayName)) piece.DisplayName = go.name;
-		go.GetComponent<SelectionComponent>().DisplayName = piece.DisplayName;
-		go.GetComponent<SelectionComponent>().SelectionDistance = 30f;
-		go.GetComponent<DamageComponent>().StartingHull = 1000f;
 		go.GetComponent<InteractionComponent>().InteractionAssets.Add(recycle);
 		foreach (Vector3 edge in new[] { Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward })
 			Child(go, "AttachPoint").AddComponent<SSAttachPoint>().transform.localPosition = edge * 40f;

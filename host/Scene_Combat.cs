@@ -35,7 +35,7 @@ public static partial class HostScene
 		beam.ChargeUpTime = 0.5f;
 		beam.DamagePerSecond = 20f;
 		beam.DamageBonusCurve = new AnimationCurve();
-		beam.BeamPrefab = Prefab("BeamArc", typeof(ArcReactor_Arc)).GetComponent<ArcReactor_Arc>();
+		beam.BeamPrefab = Prefab<ArcReactor_Arc>("BeamArc");
 		beam.BeamTarget = Child(beam.gameObject, "BeamTarget").transform;
 		beam.ChargeUpSound = Sound(beam.gameObject, "ChargeUp");
 		beam.BeamSound = Sound(beam.gameObject, "Beam");
@@ -62,7 +62,7 @@ public static partial class HostScene
 		AI(missile, Asset<AIState_HomingMissile>("MissileAI"), null);
 
 		SpecialAction_Self boost = Ability<SpecialAction_Self>("Boost", 10f, 20f, 0.1f);
-		GameEffect_EngineModifier engine = Prefab("BoostEffect", typeof(GameEffect_EngineModifier)).GetComponent<GameEffect_EngineModifier>();
+		GameEffect_EngineModifier engine = Prefab<GameEffect_EngineModifier>("BoostEffect");
 		engine.Duration = 5f;
 		engine.Modifier = engine.AccelerationModifier = 1.5f;
 		boost.EffectPrefabs.Add(engine);
@@ -70,7 +70,7 @@ public static partial class HostScene
 		GameObject ship = world.PlayerPrefab;
 		Perceptible(ship);
 		Mortal(ship, death);
-		ship.GetComponent<PlayerControllerComponent>().AbilityIndicatorPrefab_Arrow = Prefab("AimArrow", typeof(UIAbilityIndicator_Arrow)).GetComponent<UIAbilityIndicator_Arrow>();
+		ship.GetComponent<PlayerControllerComponent>().AbilityIndicatorPrefab_Arrow = Prefab<UIAbilityIndicator_Arrow>("AimArrow");
 		Armed(ship, ship, "Front", 30f, laser, beam, shell, launcher, boost);
 
 		// AI: a raider fighting face on and patrolling space; a patrol ship strafing and patrolling cities (those
@@ -134,7 +134,7 @@ public static partial class HostScene
 
 	static T Ability<T>(string name, float cooldown, float energy, float duration) where T : SpecialAction
 	{
-		T action = Prefab(name, typeof(T)).GetComponent<T>();
+		T action = Prefab<T>(name);
 		action.DisplayName = action.IconAtlasSpriteName = name;
 		action.Cooldown = cooldown;
 		action.EnergyCost = energy;

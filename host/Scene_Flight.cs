@@ -1,7 +1,6 @@
 // The start: what flying, landing, the map, the radar and the HUD indicators need on the ship, the world's
 // objects and the screens (blank art: sprites and labels only hold their values).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -26,14 +25,10 @@ public static partial class HostScene
 		city.GetComponent<MapComponent>().DefaultIndicator = UIPrefab(typeof(UIMapIndicator_Station), "MapIndicator_Station").gameObject;
 		city.gameObject.AddComponent<RadarComponent>().DefaultIndicator = blip;
 		GameObject piece = city.ControlCenterPrefab.gameObject;
-		LandingAreaComponent landing = piece.AddComponent<LandingAreaComponent>();
-		landing.ValidLandingAngle = 45f;
-		landing.LandingSpots = new List<Transform> { Child(piece, "LandingSpot").transform };
-		landing.LandingSpots[0].localPosition = new Vector3(0f, 20f, 0f);
 		Interaction_Land land = Asset<Interaction_Land>("Land");
 		land.KeyboardShortcut = KeyCode.L;
 		land.DisplayName = "Land";
-		piece.AddComponent<InteractionComponent>().InteractionAssets = new List<Interaction> { land };
+		Landing(piece, land, 45f, 20f);
 		HUDIndicator(Child(piece, "Hull"), UIPrefab(typeof(UIHUDIndicator_Faction), "HUDIndicator_Faction"));
 
 		GameObject belt = Marker(typeof(UIMapIndicator_AsteroidBelt), "MapIndicator_AsteroidBelt");
@@ -45,6 +40,17 @@ public static partial class HostScene
 
 		screens.OfType<UIScreen_Map>().First().MapDisplayArea.SetDimensions(800, 800);
 		screens.OfType<UIScreen_HUD>().First().Radar.DisplayRadius = 100;
+	}
+
+	/// <summary>A piece to land at (L): a spot at that height over it, reached within the angle.</summary>
+	static void Landing(GameObject piece, Interaction_Land land, float angle, float height)
+	{
+		LandingAreaComponent area = piece.AddComponent<LandingAreaComponent>();
+		Defaults(area);
+		area.ValidLandingAngle = angle;
+		area.LandingSpots.Add(Child(piece, "LandingSpot").transform);
+		area.LandingSpots[0].localPosition = new Vector3(0f, height, 0f);
+		piece.GetComponent<InteractionComponent>().InteractionAssets.Add(land);
 	}
 
 	/// <summary>A map indicator prefab: the component and its widgets, on a sprite.</summary>

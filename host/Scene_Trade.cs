@@ -39,7 +39,7 @@ public static partial class HostScene
 		drone.MovementStates.StartingState = Asset<MovementState_MiningDrone>("MiningDrone");
 		drone.MovementStates.States.Add(drone.MovementStates.StartingState);
 		shuttle.GetComponent<InventoryComponent>().CargoSpace = 100;
-		SpecialAction_Harvest harvest = Prefab("Harvest", typeof(SpecialAction_Harvest)).GetComponent<SpecialAction_Harvest>();
+		SpecialAction_Harvest harvest = Prefab<SpecialAction_Harvest>("Harvest");
 		harvest.AimType = harvest.AIAimType = SpecialAction_Aimed.ESpecialActionAimType.ToTargetLocation;
 		harvest.Range = 100f;
 		harvest.AIStartRange = new FloatRange(0f, 100f);
@@ -48,7 +48,7 @@ public static partial class HostScene
 		harvest.Effect = Child(harvest.gameObject, "Tracer").AddComponent<VFXTracer>();
 		Armed(shuttle, shuttle, "Bay", 0f, harvest);
 
-		SpecialAction_LaunchMiningShuttle launch = Prefab("LaunchShuttle", typeof(SpecialAction_LaunchMiningShuttle)).GetComponent<SpecialAction_LaunchMiningShuttle>();
+		SpecialAction_LaunchMiningShuttle launch = Prefab<SpecialAction_LaunchMiningShuttle>("LaunchShuttle");
 		launch.AimType = SpecialAction_Aimed.ESpecialActionAimType.ToTargetLocation;
 		launch.Range = 600f;
 		launch.MaxShuttles = 1;
@@ -65,7 +65,7 @@ public static partial class HostScene
 		// The city: a market and a corporate office to land at, with shuttle bays in clear line, repair.
 		SSManagerComponent city = world.CityPrefabs[0];
 		city.CostPerRepairPoint = 1f;
-		city.RepairEffectPrefab = Prefab("StationRepair", typeof(GameEffect_StationRepair)).GetComponent<GameEffect_StationRepair>();
+		city.RepairEffectPrefab = Prefab<GameEffect_StationRepair>("StationRepair");
 		city.RepairEffectPrefab.RepairRatePerSec = 20f;
 		city.ShuttlePrefab = Asset<ShuttleObject>("StationShuttle");
 		city.ShuttlePrefab.Speed = 200f;
@@ -87,16 +87,8 @@ public static partial class HostScene
 	/// <summary>A city piece to land at (a spot 50 below it, L) with a shuttle bay 30 above it.</summary>
 	static GameObject Piece<T>(string name, string displayName, Interaction_Land land) where T : SSPieceComponent
 	{
-		GameObject piece = Networked(Prefab(name, typeof(SphereCollider), typeof(CollisionComponent), typeof(T), typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent),
-			typeof(LandingAreaComponent), typeof(InteractionComponent)), false);
-		piece.GetComponent<T>().DisplayName = piece.GetComponent<SelectionComponent>().DisplayName = displayName;
-		piece.GetComponent<SelectionComponent>().SelectionDistance = 30f;
-		piece.GetComponent<DamageComponent>().StartingHull = 1000f;
-		LandingAreaComponent area = piece.GetComponent<LandingAreaComponent>();
-		area.ValidLandingAngle = 60f;
-		area.LandingSpots.Add(Child(piece, "Spot").transform);
-		area.LandingSpots[0].localPosition = new Vector3(0f, -50f, 0f);
-		piece.GetComponent<InteractionComponent>().InteractionAssets.Add(land);
+		GameObject piece = PiecePrefab(name, displayName, typeof(T));
+		Landing(piece, land, 60f, -50f);
 		GameObject bay = Child(piece, "ShuttleBay");
 		bay.transform.localPosition = new Vector3(0f, 30f, 0f);
 		ShuttleBayComponent shuttleBay = bay.AddComponent<ShuttleBayComponent>();

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -20,12 +19,7 @@ public class CombatTests : System.IDisposable
 	}
 
 	/// <summary>The mouse over the point that far to the right of (+x) and ahead of (+z) the player's ship.</summary>
-	static string Mouse(float right, float ahead) { return Mouse(ship.transform.position + new Vector3(right, 0f, ahead)); }
-	static string Mouse(Vector3 point)
-	{
-		Vector3 s = Camera.main.WorldToScreenPoint(point);
-		return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", s.x, s.y);
-	}
+	static string Mouse(float right, float ahead) { return TestGame.Mouse(ship.transform.position + new Vector3(right, 0f, ahead)); }
 
 	static GameObject Spawn(string what, float right, float ahead)
 	{
@@ -144,7 +138,7 @@ public class CombatTests : System.IDisposable
 		foreach (SSManagerComponent city in CityService.Instance.GetCities()) city.Stats.NumberOfBuildings = 11;
 		AIControllerComponent patrol = Spawn("patrol", -100f, 0f).GetComponent<AIControllerComponent>();
 		Assert.True(TestGame.Until(() => patrol.CurrentState is AIState_Ship_Combat_Strafing && new[] { raider, turret }.Contains(patrol.Target.GetObject()), 1f));
-		TestGame.Do(Mouse(raider.transform.position), "click 0", "console KILL", Mouse(turret.transform.position), "click 0", "console KILL", "wait 0.5");
+		TestGame.Do(TestGame.Mouse(raider.transform.position), "click 0", "console KILL", TestGame.Mouse(turret.transform.position), "click 0", "console KILL", "wait 0.5");
 		Assert.IsType<AIState_Ship_PatrolCities>(patrol.CurrentState);
 		Vector3 goal = patrol.GetComponent<MovementComponent_Complex>().GetDesiredPosition();
 		Assert.InRange(CityService.Instance.GetCities().Min(c => (c.transform.position - goal).magnitude), 100f, 200f);

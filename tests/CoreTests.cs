@@ -25,7 +25,7 @@ public class CoreTests
 	[Fact]
 	public void TheServicesStartInTheAwakeSequenceWithoutErrors()
 	{
-		string log = SaveTests.Output(TestGame.Fresh);
+		string log = TestGame.Output(TestGame.Fresh);
 		Assert.DoesNotContain("Error: ", log);
 		Assert.DoesNotContain("Exception: ", log);
 		foreach (GameService service in GameManager.Instance.GetComponents<GameService>())
@@ -46,25 +46,9 @@ public class CoreTests
 	}
 
 	[Fact]
-	public void AWorldIsSavedWithItsObjectsAndPlayersAndLoadedBack()
-	{
-		SaveTests.Host();
-		Player bob = PlayerService.Instance.CreateInactivePlayer(Guid.NewGuid(), Guid.NewGuid());
-		bob.PlayerName = "Bob";
-		GameWorldService.Instance.WorldSave.SaveWorld();
-
-		WorldSave loaded = WorldSave.LoadWorld("Terra");
-		Assert.True(loaded.WorldGenerated);
-		Assert.Equal(new[] { "Alice", "Bob " + bob.PlayerGuid + " " + bob.Faction }, loaded.Players.Select(p => p.PlayerName == "Bob" ? p.PlayerName + " " + p.PlayerGuid + " " + p.FactionGuid : p.PlayerName).OrderBy(n => n));
-		Assert.Equal(Object.FindObjectsOfType<SaveComponent>().Select(s => s.name + s.transform.position).OrderBy(n => n), loaded.SaveObjects.Select(o => o.ObjectName + o.Position).OrderBy(n => n));
-		Assert.Equal(Object.FindObjectsOfType<SSManagerComponent>().Select(c => c.StationName).OrderBy(n => n),
-			loaded.SaveObjects.SelectMany(o => o.SaveComponentDataList.OfType<SaveComponentData_SSManager>()).Select(d => d.StationName).OrderBy(n => n));
-	}
-
-	[Fact]
 	public void AGameEffectsModifierChangesAValueUntilTheEffectEnds()
 	{
-		PlayerControllerComponent ship = SaveTests.Host().Controlled;
+		PlayerControllerComponent ship = TestGame.Hosted();
 		float radar = ship.RadarRange.CurrentValue;
 		ship.GetComponent<GameEffectComponent>().ApplyGameEffect(boost);
 		Assert.Equal(radar * 1.5f, ship.RadarRange.CurrentValue);

@@ -73,8 +73,7 @@ public class FlightTests
 	{
 		PlayerControllerComponent ship = TestGame.Hosted();
 		LandingAreaComponent area = NearCity(ship, 200f);
-		Vector3 onScreen = Camera.main.WorldToScreenPoint(area.transform.position);
-		TestGame.Do(Mouse(onScreen.x, onScreen.y), "click 0", "tap L", "wait 0.2");
+		TestGame.Do(TestGame.Mouse(area.transform.position), "click 0", "tap L", "wait 0.2");
 		Assert.Equal(area.gameObject, ship.Target.GetObject());
 		Assert.Contains("Not in range", UIService.Instance.GetScreen<UIScreen_HUD>().GetComponentsInChildren<UIQuickMessage>().Select(m => m.Label.text));
 		Assert.Equal(typeof(MovementState_Ship_Normal_Manual), State(ship));

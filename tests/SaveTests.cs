@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -10,40 +9,7 @@ using Object = UnityEngine.Object;
 /// <summary>Saving and reloading, the remaining console commands, music and sound, in hosted games.</summary>
 public class SaveTests
 {
-	/// <summary>A first start where Alice makes her profile and her world Terra.</summary>
-	static void AliceAndTerra()
-	{
-		TestGame.Fresh();
-		TestGame.Do(TestGame.Profile("Alice"));
-		TestGame.Do(TestGame.World("Terra"));
-	}
-
-	/// <summary>Alice hosts her new world Terra; returns her once her ship is out.</summary>
-	public static Player Host()
-	{
-		AliceAndTerra();
-		return Play();
-	}
-
-	static Player Play()
-	{
-		TestGame.Do("press UIScreen_MenuStart.OnPlayButtonPressed");
-		Assert.True(TestGame.Until(() => PlayerService.Instance.LocalPlayer != null && PlayerService.Instance.LocalPlayer.Controlled != null, 15f));
-		return PlayerService.Instance.LocalPlayer;
-	}
-
-	/// <summary>What standard output shows while the action runs.</summary>
-	public static string Output(Action action)
-	{
-		TextWriter was = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try { action(); }
-		finally { Console.SetOut(was); }
-		return output.ToString();
-	}
-
-	static string Output(params string[] lines) { return Output(() => TestGame.Do(lines)); }
+	static string Output(params string[] lines) { return TestGame.Output(() => TestGame.Do(lines)); }
 
 	/// <summary>The saved objects that stay put, with their save data: stations, nebulae, belts and the gate.</summary>
 	static string[] World()
@@ -59,7 +25,7 @@ public class SaveTests
 	[Fact]
 	public void TheWorldAndTheProfileAutosaveWhilePlaying()
 	{
-		Host();
+		TestGame.Hosted();
 		TestGame.Do("console ADDCREDITS 500");
 		Vector3 generated = SavedPlanet();
 		Assert.Equal(0, PlayerProfile.LoadProfile("Alice").Credits);
@@ -71,9 +37,9 @@ public class SaveTests
 	[Fact]
 	public void QuittingSavesAndRestartingLoadsTheWorldProfileAndPreferences()
 	{
-		AliceAndTerra();
+		TestGame.AliceAndTerra();
 		TestGame.Do(TestGame.Server("Home", "127.0.0.1"));
-		Play();
+		TestGame.Play();
 		TestGame.Do("console ADDCREDITS 500");
 		Guid bob = PlayerService.Instance.CreateInactivePlayer(Guid.NewGuid(), Guid.NewGuid()).PlayerGuid;
 		string[] world = World();
@@ -81,7 +47,7 @@ public class SaveTests
 
 		HostScene.Build();
 		Assert.Equal(new[] { "Alice", "Terra", "Home", "127.0.0.1" }, TestGame.Menu());
-		Player alice = Play();
+		Player alice = TestGame.Play().Player;
 		Assert.Contains(PlayerService.Instance.GetInactivePlayers(), p => p.PlayerGuid == bob);
 		Assert.Equal(world, World());
 		Assert.Equal(500, alice.CurrentCredits);
@@ -91,7 +57,7 @@ public class SaveTests
 	[Fact]
 	public void ConsoleCommandsRunAndBadInputIsReportedNotThrown()
 	{
-		Host();
+		TestGame.Hosted();
 		Assert.Contains("PlayerShip.DamageComponent_Player.StartingHull: 100", Output("console DUMPCOMPONENT damage"));
 
 		// The shake moves the camera off the place it follows for the shake's half second.
@@ -113,7 +79,7 @@ public class SaveTests
 	[Fact]
 	public void DisableAIIsReplicatedToAJoinedClient()
 	{
-		Host();
+		TestGame.Hosted();
 		using (ManualResetEvent told = new ManualResetEvent(false))
 		using (Process bob = TestGame.Peer("bob", line => { if (line == "AI disabled") told.Set(); },
 			TestGame.Profile("Bob").Concat(TestGame.Server("Home", NetworkService.Instance.LocalHostIPAddress)).Concat(new[] { "press UIScreen_MenuStart.OnJoinButtonPressed", "wait 30" })))
@@ -136,7 +102,7 @@ public class SaveTests
 	[Fact]
 	public void MusicPlaysItsSongsInTurnAndTheConsoleChangesThem()
 	{
-		Host();
+		TestGame.Hosted();
 		AudioService audio = AudioService.Instance;
 		Assert.Equal("SongA", audio.CurrentSong.name);
 		Assert.True(audio.MusicSource.clip == audio.CurrentSong && audio.MusicSource.isPlaying);
@@ -151,7 +117,7 @@ public class SaveTests
 	[Fact]
 	public void CombatMusicPlaysWhileTheLocalShipIsHit()
 	{
-		Host();
+		TestGame.Hosted();
 		AudioService audio = AudioService.Instance;
 		TestGame.Do("console GOD", "console DAMAGE 10", "console GOD");
 		Assert.Equal("SongA", audio.CurrentSong.name);
@@ -167,7 +133,7 @@ public class SaveTests
 	[Fact]
 	public void TheGateHumsForAShipThatComesInAndABuiltPiecePlaysItsLoop()
 	{
-		Host();
+		TestGame.Hosted();
 		AudioSource hum = GameWorldService.Instance.JumpGate.GetComponentInChildren<AudioTrigger>().Sound.GetComponent<AudioSource>();
 		Assert.True(TestGame.Until(() => hum.isPlaying, 1f));
 
@@ -181,10 +147,10 @@ public class SaveTests
 	public void GlobalSoundEffectsPlayByName()
 	{
 		Func<string> heard = () => Camera.main.GetComponent<AudioSource>().clip.name;
-		AliceAndTerra();
+		TestGame.AliceAndTerra();
 		TestGame.Do("press PlayGlobalSoundEffect.Play");
 		Assert.Equal("Click", heard());
-		Play();
+		TestGame.Play();
 		TestGame.Do("tap P");
 		Assert.Equal("Ping", heard());
 	}

@@ -39,15 +39,44 @@ public static class TestGame
 		return condition();
 	}
 
-	/// <summary>A hosted game of a new profile and world, once the HUD shows and the local player has a ship.</summary>
-	public static PlayerControllerComponent Hosted()
+	/// <summary>A first start where Alice makes her profile and her world Terra.</summary>
+	public static void AliceAndTerra()
 	{
 		Fresh();
 		Do(Profile("Alice"));
 		Do(World("Terra"));
+	}
+
+	/// <summary>A hosted game of a new profile and world, once the HUD shows and the local player has a ship.</summary>
+	public static PlayerControllerComponent Hosted()
+	{
+		AliceAndTerra();
+		return Play();
+	}
+
+	public static PlayerControllerComponent Play()
+	{
 		Do("press UIScreen_MenuStart.OnPlayButtonPressed");
-		Assert.True(Until(() => Shown<UIScreen_HUD>() && PlayerService.Instance.LocalPlayer.Controlled != null, 15f));
+		Assert.True(Until(() => Shown<UIScreen_HUD>() && PlayerService.Instance.LocalPlayer != null && PlayerService.Instance.LocalPlayer.Controlled != null, 15f));
 		return PlayerService.Instance.LocalPlayer.Controlled;
+	}
+
+	/// <summary>What standard output shows while the action runs.</summary>
+	public static string Output(Action action)
+	{
+		TextWriter was = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		try { action(); }
+		finally { Console.SetOut(was); }
+		return output.ToString();
+	}
+
+	/// <summary>The host line putting the mouse over a point of the world.</summary>
+	public static string Mouse(Vector3 point)
+	{
+		Vector3 s = Camera.main.WorldToScreenPoint(point);
+		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", s.x, s.y);
 	}
 
 	public static string[] Menu()

@@ -23,11 +23,7 @@ public class TradeTests
 		HostInput.Wait(1f);
 	}
 
-	static void Click(Component target)
-	{
-		Vector3 p = Camera.main.WorldToScreenPoint(target.transform.position);
-		TestGame.Do("mouse " + (int)p.x + " " + (int)p.y, "click 0");
-	}
+	static void Click(Component target) { TestGame.Do(TestGame.Mouse(target.transform.position), "click 0"); }
 
 	/// <summary>Targets the market piece and lands on it (L): the station screen opens.</summary>
 	static SSManagerComponent Land()

@@ -11,21 +11,12 @@ public class WorldTests
 	static PlayerControllerComponent Ship { get { return Alice.Controlled; } }
 	static SSManagerComponent City { get { return CityService.Instance.GetNearestCity(Ship.transform.position, false); } }
 
-	static void Host() { TestGame.Hosted(); }
-
 	/// <summary>Puts the ship at a point, as if flown there, and lets the camera catch up.</summary>
 	static void MoveTo(Vector3 p)
 	{
 		Ship.transform.position = p;
 		Ship.rigidbody.velocity = Vector3.zero;
 		HostInput.Wait(2f);
-	}
-
-	/// <summary>The host line putting the mouse over a point of the play plane.</summary>
-	static string Mouse(Vector3 p)
-	{
-		Vector3 s = Camera.main.WorldToScreenPoint(p);
-		return "mouse " + (int)Math.Round(s.x) + " " + (int)Math.Round(s.y);
 	}
 
 	/// <summary>The point at that distance from the centre farthest from every city and nebula.</summary>
@@ -45,13 +36,13 @@ public class WorldTests
 	static void Build(params object[] piecesAndPoints)
 	{
 		for (int i = 0; i < piecesAndPoints.Length; i += 2)
-			TestGame.Do("press UIScreen_Build.OnPieceButtonPressed " + piecesAndPoints[i], Mouse((Vector3)piecesAndPoints[i + 1]), "click 0");
+			TestGame.Do("press UIScreen_Build.OnPieceButtonPressed " + piecesAndPoints[i], TestGame.Mouse((Vector3)piecesAndPoints[i + 1]), "click 0");
 	}
 
 	[Fact]
 	public void BuildModePlacesPiecesOnAttachPointsWithAPreview()
 	{
-		Host();
+		TestGame.Hosted();
 		TestGame.Do("tap B");
 		Build("ControlCenter", Ship.transform.position);
 		Assert.Equal("Not enough credits", QuickMessage<UIQuickMessage>());
@@ -74,7 +65,7 @@ public class WorldTests
 		Near(center, station.transform.position);
 
 		// Each piece snaps to the free attach point nearest the mouse, 80 out from the center.
-		TestGame.Do("press UIScreen_Build.OnPieceButtonPressed StationMarket", Mouse(center + new Vector3(60f, 0f, 20f)), "wait 0.1");
+		TestGame.Do("press UIScreen_Build.OnPieceButtonPressed StationMarket", TestGame.Mouse(center + new Vector3(60f, 0f, 20f)), "wait 0.1");
 		Near(station.transform.position + new Vector3(80f, 0f, 0f), preview.transform.position);
 		Build("StationMarket", center + new Vector3(60f, 0f, 20f), "ShieldGenerator", center - new Vector3(60f, 0f, 0f),
 			"CorporateOffice", center + new Vector3(0f, 0f, 70f), "Population", center - new Vector3(0f, 0f, 70f));
@@ -94,18 +85,18 @@ public class WorldTests
 	[Fact]
 	public void RecyclingAPieceRefundsHalfItsCost()
 	{
-		Host();
+		TestGame.Hosted();
 		MoveTo(OpenSpace(7000f));
 		Vector3 center = Ship.transform.position + new Vector3(60f, 0f, 0f);
 		TestGame.Do("console ADDCREDITS 200", "tap B");
 		Build("ControlCenter", center, "StationMarket", center + new Vector3(0f, 0f, 60f));
-		TestGame.Do("tap B", Mouse(center + new Vector3(0f, 0f, 80f)), "click 0", "tap X", "wait 0.1");
+		TestGame.Do("tap B", TestGame.Mouse(center + new Vector3(0f, 0f, 80f)), "click 0", "tap X", "wait 0.1");
 		SSManagerComponent station = Alice.SpaceStation;
 		Assert.Equal(new[] { 50, 0, 1 }, new[] { Alice.CurrentCredits, station.Stats.MarketCount, station.Stats.NumberOfBuildings });
 		Assert.All(station.GetStationPieces().Single().GetAttachPoints(), a => Assert.False(a.AttachedToNeighbour));
 
 		// Recycling the last piece takes the station down.
-		TestGame.Do(Mouse(center), "click 0", "tap X", "wait 0.1");
+		TestGame.Do(TestGame.Mouse(center), "click 0", "tap X", "wait 0.1");
 		Assert.Equal(100, Alice.CurrentCredits);
 		Assert.True(Alice.SpaceStation == null && !station.gameObject.activeSelf && CityService.Instance.GetCities().Count == 2);
 		// Pooled, the station and its pieces serve the next build.
@@ -118,7 +109,7 @@ public class WorldTests
 	[Fact]
 	public void CitiesAreGeneratedWithNamesFactionsLogosFlagsAndLights()
 	{
-		Host();
+		TestGame.Hosted();
 		HostInput.Wait(1.5f);
 		Assert.Equal(2, CityService.Instance.GetCities().Count);
 		foreach (SSManagerComponent city in CityService.Instance.GetCities())
@@ -139,7 +130,7 @@ public class WorldTests
 	[Fact]
 	public void FactionsAreFriendlyNeutralOrHostile()
 	{
-		Host();
+		TestGame.Hosted();
 		int alice = Alice.FactionID, city = City.GetComponent<FactionComponent>().FactionID, pirates = "Pirates".GetHashCode();
 		Assert.Equal(EFactionRelationship.Friendly, FactionService.Instance.GetRelationship(alice, Ship.GetComponent<FactionComponent>().FactionID));
 		Assert.Equal(EFactionRelationship.Neutral, FactionService.Instance.GetRelationship(alice, city));
@@ -160,7 +151,7 @@ public class WorldTests
 	[Fact]
 	public void AttackingACitysShipsCostsReputationShownOnTheHUD()
 	{
-		Host();
+		TestGame.Hosted();
 		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR cutter " + City.StationName);
 		DamageComponent raider = Spawned<DamageComponent>().Single(d => d.name == "Cutter");
 		CityPlayerRelationship relation = City.GetPlayerRelationship(Alice);
@@ -184,7 +175,7 @@ public class WorldTests
 	[Fact]
 	public void ReputationCategoriesAreClampedCooledDownAndSummedIntoTheRelationship()
 	{
-		Host();
+		TestGame.Hosted();
 		CityPlayerRelationship relation = City.GetPlayerRelationship(Alice);
 		int alice = Alice.FactionID, city = relation.CityFaction;
 		for (int i = 0; i < 4; i++) relation.OnReputationEvent(ECityRelationshipCategory.DestroyShip);
@@ -209,7 +200,7 @@ public class WorldTests
 	[Fact]
 	public void AMissionNotifiesStartsSpawnsRewardsAndEnds()
 	{
-		Host();
+		TestGame.Hosted();
 		TestGame.Do("mouse 800 360", "console SPAWNATCURSOR mission", "wait 0.2");
 		UINotification_Location notice = Object.FindObjectOfType<UINotification_Location>();
 		Assert.Equal("DISTRESS CALL", notice.Title.text);
@@ -235,7 +226,7 @@ public class WorldTests
 	[Fact]
 	public void ALocationNotificationSetsCourseAndCloses()
 	{
-		Host();
+		TestGame.Hosted();
 		TestGame.Do("mouse 640 600", "console SPAWNATCURSOR mission", "wait 0.2", "press UINotification_Location.OnSetCourse", "wait 0.5");
 		Assert.Null(Object.FindObjectOfType<UINotification_Location>());
 		Assert.Equal(Spawned<EventComponent>().Single().transform.position, Ship.GetComponent<MovementComponent_Complex_Ship>().GetDesiredPosition());
@@ -252,7 +243,7 @@ public class WorldTests
 	[Fact]
 	public void BeaconsSpawnAtACityWithAPlayerInRangeOncePerCooldown()
 	{
-		Host();
+		TestGame.Hosted();
 		Vector3 city = Vector3.Scale(City.transform.position, new Vector3(1f, 0f, 1f));
 		// 424 from the city (at the gate) is too close, 3000 too far; 1800 is in range.
 		HostInput.Wait(Math.Max(0f, 4f - Time.time));
@@ -269,7 +260,7 @@ public class WorldTests
 	[Fact]
 	public void CometsSpawnInTheirRingNearAPlayerAtTheCategoryCooldown()
 	{
-		Host();
+		TestGame.Hosted();
 		Ship.transform.position = OpenSpace(16000f);
 		// The Comet category's 4 s, counted from the start and from each spawn, outlasts the comet's own 2 s.
 		float first = When(() => Spawned<MovementComponent_Comet>().Length == 1, 4f);
@@ -291,7 +282,7 @@ public class WorldTests
 	[Fact]
 	public void BeltSectionsFillWithAsteroidsNearAPlayerAndTheStarBurns()
 	{
-		Host();
+		TestGame.Hosted();
 		AsteroidBeltComponent belt = Object.FindObjectOfType<AsteroidBeltComponent>();
 		AsteroidBeltSectionComponent[] sections = belt.GetComponentsInChildren<AsteroidBeltSectionComponent>();
 		Assert.DoesNotContain(sections, s => s.SectionActive);
@@ -313,7 +304,7 @@ public class WorldTests
 	[Fact]
 	public void ANebulaDampensRadarAndEnginesAndHidesTheShipUntilItLeaves()
 	{
-		Host();
+		TestGame.Hosted();
 		MovementData engine = Ship.GetComponent<MovementComponent_Complex_Ship>().MovementData;
 		UIRadar radar = UIService.Instance.GetScreen<UIScreen_HUD>().Radar;
 		Ship.transform.position = GameWorldService.Instance.GetNebulae().First().transform.position;
@@ -327,21 +318,5 @@ public class WorldTests
 		Assert.Equal(new[] { 2000f, 60f, 40f, 2f, 4f }, new[] { Ship.RadarRange.CurrentValue, engine.MaxSpeed.CurrentValue, engine.Acceleration.CurrentValue, engine.MaxAngularSpeed.CurrentValue, engine.AngularAcceleration.CurrentValue });
 		Assert.False(Ship.GetComponent<MapComponent>().IndicatorDisabled.CurrentValue || radar.DisabledBackground.gameObject.activeSelf);
 		Assert.Empty(Ship.GetComponent<GameEffectComponent>().GetEffects());
-	}
-
-	[Fact]
-	public void AShipLandedAtAStationIsRepairedForCredits()
-	{
-		Host();
-		TestGame.Do("console ADDCREDITS 100", "console DAMAGE 80");
-		DamageComponent damage = Ship.GetComponent<DamageComponent>();
-		Assert.Equal(70f, damage.CurrentHull);
-		Ship.transform.position = Vector3.Scale(City.transform.position, new Vector3(1f, 0f, 1f));
-		TestGame.Do("key down LeftShift", "tap Tab", "key up LeftShift", "tap L");
-		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_StationInteraction>(), 5f));
-		TestGame.Do("press UIScreen_StationInteraction.OnRepairButtonPressed", "wait 0.1");
-		Assert.Equal(70, Alice.CurrentCredits);
-		Assert.NotNull(Ship.GetComponentInChildren<GameEffect_StationRepair>());
-		Assert.True(TestGame.Until(() => damage.CurrentHull == 100f && Ship.GetComponentInChildren<GameEffect_StationRepair>() == null, 2f));
 	}
 }
