@@ -17,7 +17,6 @@ namespace UnityEngine
         public Transform transform { get { return go == null ? null : go.transform; } }
         public override string name { get { return go == null ? base.name : go.name; } set { if (go == null) base.name = value; else go.name = value; } }
         public string tag { get { return go.tag; } set { go.tag = value; } }
-        public bool CompareTag(string t) { return go.tag == t; }
 
         /// <summary>Hooks for the engine's own lists (colliders, bodies, cameras...).</summary>
         internal virtual void Attached() { }
@@ -26,24 +25,17 @@ namespace UnityEngine
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return go.GetComponents(type); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return go.GetComponentsInParent<T>(includeInactive); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
         public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, value, options); }
 
         public Rigidbody rigidbody { get { return go.rigidbody; } }
         public Collider collider { get { return go.collider; } }
-        public Renderer renderer { get { return go.renderer; } }
         public AudioSource audio { get { return go.audio; } }
         public Light light { get { return go.light; } }
-        public Camera camera { get { return go.camera; } }
         public ParticleSystem particleSystem { get { return go.particleSystem; } }
     }
 
@@ -51,7 +43,6 @@ namespace UnityEngine
     {
         bool isEnabled = true;
         public bool enabled { get { return isEnabled; } set { if (isEnabled == value) return; isEnabled = value; Lifecycle.Refresh(this); } }
-        public bool isActiveAndEnabled { get { return onEnabled; } }
     }
 
     /// <summary>Base of every script: invokes and coroutines run by the frame loop.</summary>
@@ -61,12 +52,8 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) { Scheduler.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Scheduler.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return Scheduler.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
 
-        public Coroutine StartCoroutine(IEnumerator routine) { return Scheduler.Start(this, routine, null); }
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             MethodInfo m = Messages.Find(GetType(), methodName, value);
@@ -75,17 +62,11 @@ namespace UnityEngine
             return routine == null ? null : Scheduler.Start(this, routine, methodName);
         }
         public void StopCoroutine(string methodName) { Scheduler.Stop(this, c => c.methodName == methodName); }
-        public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, c => c.routine == routine); }
-        public void StopCoroutine(Coroutine routine) { Scheduler.Stop(this, c => c == routine); }
-        public void StopAllCoroutines() { Scheduler.Stop(this, c => true); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     /// <summary>A running coroutine; yielding it waits until it has finished.</summary>
     public sealed class Coroutine : YieldInstruction

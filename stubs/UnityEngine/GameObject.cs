@@ -18,9 +18,7 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; Attach(new Transform()); }
-        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
         public Transform transform { get { return (Transform)components[0]; } }
         public GameObject gameObject { get { return this; } }
@@ -43,8 +41,6 @@ namespace UnityEngine
             Lifecycle.RefreshTree(this);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         internal Component Attach(Component c)
         {
             c.go = this;
@@ -64,7 +60,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default(T); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -73,10 +68,6 @@ namespace UnityEngine
             CollectChildren(this, includeInactive, result);
             return result.ToArray();
         }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return GetComponentsInChildren<Component>(includeInactive).Where(type.IsInstanceOfType).ToArray();
-        }
         static void CollectChildren<T>(GameObject go, bool includeInactive, List<T> into)
         {
             if (!includeInactive && !go.activeInHierarchy) return;
@@ -84,13 +75,12 @@ namespace UnityEngine
             foreach (var child in go.transform.children) CollectChildren(child.gameObject, includeInactive, into);
         }
 
-        public T GetComponentInParent<T>() { return GetComponentsInParent<T>().FirstOrDefault(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        /// <summary>The first on this object or a parent, among the active ones.</summary>
+        public T GetComponentInParent<T>()
         {
-            var result = new List<T>();
             for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) result.AddRange(t.gameObject.components.OfType<T>());
-            return result.ToArray();
+                if (t.gameObject.activeInHierarchy) foreach (var c in t.gameObject.components) if (c is T found) return found;
+            return default(T);
         }
 
         /// <summary>Calls the named method (public or not, inherited too, with no argument or the one given)
@@ -105,22 +95,10 @@ namespace UnityEngine
         }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var go in GetComponentsInChildren<Transform>().Select(t => t.gameObject)) go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public Light light { get { return GetComponent<Light>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
     }
 }

@@ -5,29 +5,27 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Keys and mouse as the host sets them. A Down or Up reads true for the one frame after the change.</summary>
+    /// <summary>Keys and mouse as the host sets them. An Up reads true for the one frame after the release.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
         /// <summary>Host-facing: press or release a key.</summary>
         public static void SetKey(KeyCode key, bool pressed)
         {
-            if (pressed ? held.Add(key) : held.Remove(key)) (pressed ? down : up).Add(key);
+            if (pressed) held.Add(key);
+            else if (held.Remove(key)) up.Add(key);
         }
         /// <summary>Host-facing: press or release a mouse button (0 left, 1 right, 2 middle).</summary>
         public static void SetMouseButton(int button, bool pressed) { SetKey(KeyCode.Mouse0 + button, pressed); }
 
-        internal static void EndFrame() { down.Clear(); up.Clear(); }
+        internal static void EndFrame() { up.Clear(); }
         internal static void Reset() { EndFrame(); held.Clear(); mousePosition = Vector3.zero; }
     }
 
@@ -55,17 +53,9 @@ namespace UnityEngine
     {
         public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Write("", message); }
-        public static void Log(object message, Object context) { Write("", message); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
-        public static void LogError(object message, Object context) { Write("Error: ", message); }
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
-        public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
         static void Write(string prefix, object message) { global::System.Console.Out.WriteLine(prefix + (message ?? "Null")); }
     }
 
@@ -73,13 +63,6 @@ namespace UnityEngine
     {
         /// <summary>Host-facing: set once Quit has been called.</summary>
         public static bool QuitRequested { get; internal set; }
-        public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static int targetFrameRate = -1;
-        public static string persistentDataPath
-        {
-            get { return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d"); }
-        }
 
         /// <summary>Sends OnApplicationQuit to the live scripts and raises QuitRequested.</summary>
         public static void Quit()

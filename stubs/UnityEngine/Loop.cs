@@ -8,17 +8,14 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    /// <summary>Host-facing: drives the engine. Step runs one frame; Run runs frames of DefaultStep seconds.</summary>
+    /// <summary>Host-facing: drives the engine. Step runs one frame (of DefaultStep seconds, as the host runs it).</summary>
     public static class EngineLoop
     {
         public static float DefaultStep = 1f / 60f;
 
         public static void Step(float deltaTime)
         {
-            Time.frameCount++;
-            Time.unscaledDeltaTime = deltaTime;
-            Time.realtime += deltaTime;
-            double frameTime = Time.exactTime + deltaTime * Time.timeScale;
+            double frameTime = Time.exactTime + deltaTime;
             Lifecycle.StartPending();
             while (Time.exactFixedTime + Time.fixedDeltaTime <= frameTime + 1e-6)
             {
@@ -27,26 +24,19 @@ namespace UnityEngine
                 Time.deltaTime = Time.fixedDeltaTime;
                 Lifecycle.Call("FixedUpdate");
                 Physics.Simulate(Time.fixedDeltaTime);
-                Scheduler.RunCoroutines(typeof(WaitForFixedUpdate));
+                Scheduler.RunCoroutines(true);
                 Lifecycle.StartPending();
             }
             Time.exactTime = frameTime;
-            Time.deltaTime = deltaTime * Time.timeScale;
+            Time.deltaTime = deltaTime;
             Lifecycle.Call("Update");
             Scheduler.RunInvokes();
-            Scheduler.RunCoroutines(null);
+            Scheduler.RunCoroutines(false);
             Lifecycle.Call("LateUpdate");
             Renderer.Cull();
             ParticleSystem.SimulateAll(Time.deltaTime);
-            Scheduler.RunCoroutines(typeof(WaitForEndOfFrame));
             Scheduler.FlushDestroys();
             Input.EndFrame();
-        }
-
-        public static void Run(float seconds)
-        {
-            int frames = Mathf.Max(1, (int)Math.Ceiling(seconds / DefaultStep - 1e-4));
-            for (int i = 0; i < frames; i++) Step(DefaultStep);
         }
 
         /// <summary>A fresh start for another scene in the same process: scene objects and objects made at run
@@ -59,9 +49,7 @@ namespace UnityEngine
                     Destroyer.Destroy(o);
             Object.All.RemoveAll(o => o.destroyed);
             Scheduler.Clear();
-            Time.exactTime = Time.exactFixedTime = Time.realtime = 0;
-            Time.frameCount = 0;
-            Time.timeScale = 1f;
+            Time.exactTime = Time.exactFixedTime = 0;
             Input.Reset();
             Application.QuitRequested = false;
         }
@@ -69,16 +57,10 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double exactTime, exactFixedTime, realtime;
+        internal static double exactTime, exactFixedTime;
         public static float time { get { return (float)exactTime; } }
-        public static float fixedTime { get { return (float)exactFixedTime; } }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime = 0.02f;
-        public static float timeScale = 1f;
-        public static float realtimeSinceStartup { get { return (float)realtime; } }
-        public static float timeSinceLevelLoad { get { return (float)exactTime; } }
-        public static int frameCount { get; internal set; }
     }
 
     /// <summary>Awake/OnEnable/OnDisable as objects enter and leave the live scene, Start before the first update.</summary>
@@ -145,7 +127,7 @@ namespace UnityEngine
         class Invocation { public MonoBehaviour target; public string method; public double due; public float rate; }
         static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<KeyValuePair<double, Object>> destroys = new List<KeyValuePair<double, Object>>();
+        static readonly List<Object> destroys = new List<Object>();
 
         internal static void AddInvoke(MonoBehaviour target, string method, float delay, float rate)
         {
@@ -153,11 +135,7 @@ namespace UnityEngine
         }
         internal static void CancelInvoke(MonoBehaviour target, string method)
         {
-            invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
+            invokes.RemoveAll(i => i.target == (object)target && i.method == method);
         }
         internal static void RunInvokes()
         {
@@ -202,16 +180,15 @@ namespace UnityEngine
             if (wait != null) c.resumeAt = Time.exactTime + wait.seconds;
         }
 
-        /// <summary>Resumes coroutines waiting for this phase: null for the per-frame one (after Update), or
-        /// WaitForFixedUpdate / WaitForEndOfFrame.</summary>
-        internal static void RunCoroutines(Type phase)
+        /// <summary>Resumes coroutines waiting for this phase: the fixed step's (WaitForFixedUpdate) or the
+        /// per-frame one after Update.</summary>
+        internal static void RunCoroutines(bool fixedStep)
         {
             foreach (var c in coroutines.ToArray())
             {
                 if (c.done || c.owner.destroyed) continue;
                 object w = c.waitingFor;
-                Type waitType = w is WaitForFixedUpdate || w is WaitForEndOfFrame ? w.GetType() : null;
-                if (waitType != phase) continue;
+                if (w is WaitForFixedUpdate != fixedStep) continue;
                 if (w is WaitForSeconds && c.resumeAt > Time.exactTime + 1e-6) continue;
                 var inner = w as Coroutine;
                 if (inner != null && !inner.done) continue;
@@ -222,17 +199,14 @@ namespace UnityEngine
 
         internal static void Clear() { invokes.Clear(); coroutines.Clear(); destroys.Clear(); }
 
-        internal static void DestroyLater(Object obj, float delay)
-        {
-            destroys.Add(new KeyValuePair<double, Object>(Time.exactTime + delay, obj));
-        }
+        internal static void DestroyLater(Object obj) { destroys.Add(obj); }
 
         internal static void FlushDestroys()
         {
-            var due = destroys.Where(d => d.Key <= Time.exactTime + 1e-6).ToList();
-            if (due.Count == 0) return;
-            destroys.RemoveAll(due.Contains);
-            foreach (var d in due) Destroyer.Destroy(d.Value);
+            if (destroys.Count == 0) return;
+            var due = destroys.ToArray();
+            destroys.Clear();
+            foreach (var d in due) Destroyer.Destroy(d);
             Object.All.RemoveAll(o => o.destroyed);
             invokes.RemoveAll(i => i.target.destroyed);
         }
@@ -262,22 +236,16 @@ namespace UnityEngine
             return assets.Contains(o) || (go != null && go.transform.root.gameObject.isAsset);
         }
 
-        /// <summary>The registered assets (they sit in no folders, so the path does not narrow them).</summary>
-        public static Object[] LoadAll(string path) { return assets.Where(a => a).ToArray(); }
+        /// <summary>The registered assets in the folder: they all sit at the top ("").</summary>
+        public static Object[] LoadAll(string path) { return assets.Where(a => a && path == "").ToArray(); }
         /// <summary>The registered asset named as the path's last part.</summary>
-        public static Object Load(string path) { return assets.FirstOrDefault(a => a && a.name == path.Substring(path.LastIndexOf('/') + 1)); }
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
+        public static T Load<T>(string path) where T : Object { return assets.FirstOrDefault(a => a && a.name == path.Substring(path.LastIndexOf('/') + 1)) as T; }
 
         /// <summary>Every loaded object of the type: assets (with the parts of prefabs) and scene objects, active or not.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
             Object.All.RemoveAll(o => o.destroyed);
             return Object.All.OfType<T>().ToArray();
-        }
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            Object.All.RemoveAll(o => o.destroyed);
-            return Object.All.Where(type.IsInstanceOfType).ToArray();
         }
     }
 }

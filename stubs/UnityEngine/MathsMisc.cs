@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's maths types (UnityEngine): written for this project, not the engine's code.
 // Mathf, the seeded Random, Ray, Plane, Bounds and AnimationCurve.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -60,24 +59,20 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		Vector3 dir;
-		public Vector3 origin { get; set; }
-		public Vector3 direction { get => dir; set => dir = value.normalized; }
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-		public Vector3 GetPoint(float distance) => origin + dir * distance;
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", origin, dir);
+		public Vector3 origin { get; }
+		public Vector3 direction { get; }
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+		public Vector3 GetPoint(float distance) => origin + direction * distance;
 	}
 
 	/// <summary>The points p with Dot(normal, p) + distance == 0.</summary>
 	public struct Plane
 	{
 		Vector3 n;
-		public float distance { get; set; }
-		public Vector3 normal { get => n; set => n = value.normalized; }
+		float distance;
 		public Plane(Vector3 inNormal, Vector3 inPoint) { n = inNormal.normalized; distance = -Vector3.Dot(n, inPoint); }
-		public Plane(Vector3 inNormal, float d) { n = inNormal.normalized; distance = d; }
 
-		public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(n, p) + distance;
+		float GetDistanceToPoint(Vector3 p) => Vector3.Dot(n, p) + distance;
 
 		/// <summary>True when the ray meets the plane ahead of its origin; enter is the distance along the ray.</summary>
 		public bool Raycast(Ray ray, out float enter)
@@ -96,7 +91,6 @@ namespace UnityEngine
 		public Vector3 extents { get; set; }
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-		public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
 		public void SetMinMax(Vector3 lo, Vector3 hi) { extents = (hi - lo) * 0.5f; center = lo + extents; }
@@ -125,8 +119,6 @@ namespace UnityEngine
 			distance = float.IsNegativeInfinity(tmin) ? 0f : tmin;
 			return true;
 		}
-
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", center, extents);
 	}
 
 	public struct Keyframe

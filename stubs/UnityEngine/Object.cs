@@ -40,9 +40,8 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, false, default(Vector3), default(Quaternion)); }
 
-        /// <summary>Destroys at the end of the current frame (or after t seconds).</summary>
-        public static void Destroy(Object obj, float t = 0f) { if (obj) Scheduler.DestroyLater(obj, t); }
-        public static void DestroyImmediate(Object obj) { Destroyer.Destroy(obj); }
+        /// <summary>Destroys at the end of the current frame.</summary>
+        public static void Destroy(Object obj) { if (obj) Scheduler.DestroyLater(obj); }
         public static void DontDestroyOnLoad(Object target) { }
 
         /// <summary>Live, active scene objects of the type.</summary>
@@ -71,7 +70,6 @@ namespace UnityEngine
             Messages.Send(so, "Awake"); Messages.Send(so, "OnEnable");
             return so;
         }
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
     }
 
     /// <summary>Copies objects the way the engine does: every serialized field, references into the copied tree

@@ -1,13 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine): headless, not rebuilt. Written for this project from the game's calls.
 // Physics: rigidbodies integrated each fixed step, sphere and box colliders for overlap and ray queries, and the
-// trigger/collision messages sent while colliders overlap. Bodies pass through each other: there is no response.
+// trigger/collision messages sent when colliders begin to overlap. Bodies pass through each other: there is no response.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     public class Rigidbody : Component
@@ -17,31 +16,12 @@ namespace UnityEngine
         internal override void Detached() { all.Remove(this); }
 
         public Vector3 velocity, angularVelocity;
-        public float mass = 1f, drag, angularDrag = 0.05f, maxAngularVelocity = 7f;
+        public float drag, angularDrag = 0.05f, maxAngularVelocity = 7f;
         public bool isKinematic, useGravity = true;
         public RigidbodyInterpolation interpolation;
 
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += Change(force, mode); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { angularVelocity += Change(torque, mode); }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.TransformDirection(force), mode); }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { AddTorque(transform.TransformDirection(torque), mode); }
-        public void MovePosition(Vector3 p) { transform.position = p; }
+        public Quaternion rotation { get { return transform.rotation; } }
         public void MoveRotation(Quaternion r) { transform.rotation = r; }
-
-        Vector3 Change(Vector3 v, ForceMode mode)
-        {
-            if (isKinematic) return Vector3.zero;
-            switch (mode)
-            {
-                case ForceMode.Force: return v * (Time.fixedDeltaTime / mass);
-                case ForceMode.Acceleration: return v * Time.fixedDeltaTime;
-                case ForceMode.Impulse: return v / mass;
-                default: return v;
-            }
-        }
 
         internal void Integrate(float dt)
         {
@@ -56,45 +36,41 @@ namespace UnityEngine
         }
     }
 
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         internal static readonly List<Collider> all = new List<Collider>();
         internal override void Attached() { all.Add(this); }
         internal override void Detached() { all.Remove(this); }
 
-        public bool enabled = true;
         public bool isTrigger;
 
         public Rigidbody attachedRigidbody
         {
             get { for (Transform t = transform; t != null; t = t.parent) { var rb = t.GetComponent<Rigidbody>(); if (rb != null) return rb; } return null; }
         }
-        internal bool Live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
-        internal Vector3 WorldCenter(Vector3 center) { return transform.TransformPoint(center); }
+        internal bool Live { get { return !destroyed && gameObject.activeInHierarchy; } }
 
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        public abstract Bounds bounds { get; }
         /// <summary>The point of this collider nearest to p (p itself when inside).</summary>
-        internal virtual Vector3 Closest(Vector3 p) { return transform.position; }
-        internal virtual bool Ray(Ray ray, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
-        public Vector3 ClosestPointOnBounds(Vector3 p) { Bounds b = bounds; return Vector3.Max(b.min, Vector3.Min(b.max, p)); }
+        internal abstract Vector3 Closest(Vector3 p);
+        internal abstract bool Ray(Ray ray, out float distance, out Vector3 normal);
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
         public float radius = 0.5f;
 
         internal float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
-        public override Bounds bounds { get { float r = WorldRadius; return new Bounds(WorldCenter(center), new Vector3(r, r, r) * 2f); } }
+        public override Bounds bounds { get { float r = WorldRadius; return new Bounds(transform.position, new Vector3(r, r, r) * 2f); } }
         internal override Vector3 Closest(Vector3 p)
         {
-            Vector3 c = WorldCenter(center), d = p - c;
+            Vector3 c = transform.position, d = p - c;
             float r = WorldRadius;
             return d.sqrMagnitude <= r * r ? p : c + d.normalized * r;
         }
         internal override bool Ray(Ray ray, out float distance, out Vector3 normal)
         {
-            Vector3 c = WorldCenter(center), m = ray.origin - c;
+            Vector3 c = transform.position, m = ray.origin - c;
             float r = WorldRadius, b = Vector3.Dot(m, ray.direction), cc = m.sqrMagnitude - r * r, disc = b * b - cc;
             distance = 0f; normal = Vector3.zero;
             if (cc <= 0f || b > 0f || disc < 0f) return false;
@@ -106,7 +82,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         Vector3 Half { get { Vector3 s = Vector3.Scale(size, transform.lossyScale) * 0.5f; return new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)); } }
@@ -118,12 +93,12 @@ namespace UnityEngine
                 Quaternion r = transform.rotation;
                 foreach (var axis in new[] { r * new Vector3(h.x, 0, 0), r * new Vector3(0, h.y, 0), r * new Vector3(0, 0, h.z) })
                     ext += new Vector3(Mathf.Abs(axis.x), Mathf.Abs(axis.y), Mathf.Abs(axis.z));
-                return new Bounds(WorldCenter(center), ext * 2f);
+                return new Bounds(transform.position, ext * 2f);
             }
         }
         internal override Vector3 Closest(Vector3 p)
         {
-            Vector3 c = WorldCenter(center), h = Half;
+            Vector3 c = transform.position, h = Half;
             Quaternion r = transform.rotation;
             Vector3 l = Quaternion.Inverse(r) * (p - c);
             l = new Vector3(Mathf.Clamp(l.x, -h.x, h.x), Mathf.Clamp(l.y, -h.y, h.y), Mathf.Clamp(l.z, -h.z, h.z));
@@ -131,7 +106,7 @@ namespace UnityEngine
         }
         internal override bool Ray(Ray ray, out float distance, out Vector3 normal)
         {
-            Vector3 c = WorldCenter(center), h = Half;
+            Vector3 c = transform.position, h = Half;
             Quaternion r = transform.rotation, inv = Quaternion.Inverse(r);
             Vector3 lo = inv * (ray.origin - c), ld = inv * ray.direction;
             float[] o = { lo.x, lo.y, lo.z }, d = { ld.x, ld.y, ld.z }, e = { h.x, h.y, h.z }, n = new float[3];
@@ -159,33 +134,20 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
-    public struct ContactPoint
-    {
-        public Vector3 point, normal;
-        public Collider thisCollider, otherCollider;
-    }
-
-    /// <summary>What OnCollision* receives: the other collider, seen from the receiver.</summary>
+    /// <summary>What OnCollisionEnter receives: the other collider, seen from the receiver.</summary>
     public class Collision
     {
         public Collider collider;
-        public ContactPoint[] contacts;
-        public Vector3 relativeVelocity;
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~4, AllLayers = -1;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        const int DefaultRaycastLayers = ~4, AllLayers = -1;
+        internal static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-        static Dictionary<long, bool> touching = new Dictionary<long, bool>();
+        static HashSet<long> touching = new HashSet<long>();
 
         static IEnumerable<Collider> Live(int layerMask)
         {
@@ -211,38 +173,23 @@ namespace UnityEngine
         {
             return RaycastAll(new Ray(origin, direction), distance, layerMask);
         }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = RaycastAll(ray, distance, layerMask);
-            hit = hits.FirstOrDefault();
-            return hits.Length > 0;
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out hit, distance, layerMask);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(new Ray(origin, direction), out hit, distance, layerMask);
-        }
 
         static bool Overlap(Collider a, Collider b)
         {
-            if (a is SphereCollider s) return (b.Closest(s.WorldCenter(s.center)) - s.WorldCenter(s.center)).sqrMagnitude <= s.WorldRadius * s.WorldRadius;
+            if (a is SphereCollider s) return (b.Closest(s.transform.position) - s.transform.position).sqrMagnitude <= s.WorldRadius * s.WorldRadius;
             if (b is SphereCollider) return Overlap(b, a);
             return a.bounds.Intersects(b.bounds);
         }
 
-        /// <summary>One fixed step: moves the bodies, then sends Enter/Stay/Exit for pairs that overlap (a trigger
-        /// pair needs a body on one side, a collision pair a non-kinematic one).</summary>
+        /// <summary>One fixed step: moves the bodies, then sends OnTriggerEnter / OnCollisionEnter for pairs that begin
+        /// to overlap (a trigger pair needs a body on one side, a collision pair a non-kinematic one).</summary>
         internal static void Simulate(float dt)
         {
             foreach (var rb in Rigidbody.all.ToArray())
                 if (!rb.destroyed && !rb.isKinematic && rb.gameObject.activeInHierarchy) rb.Integrate(dt);
 
             var live = Collider.all.Where(c => c.Live).Select(c => new { c, b = c.bounds, rb = c.attachedRigidbody }).OrderBy(e => e.b.min.x).ToArray();
-            var now = new Dictionary<long, bool>();
+            var now = new HashSet<long>();
             var events = new List<KeyValuePair<string, Collider[]>>();
             for (int i = 0; i < live.Length; i++)
                 for (int j = i + 1; j < live.Length && live[j].b.min.x <= live[i].b.max.x; j++)
@@ -253,15 +200,8 @@ namespace UnityEngine
                     if (!trigger && (a.rb == null || a.rb.isKinematic) && (b.rb == null || b.rb.isKinematic)) continue;
                     if (!a.b.Intersects(b.b) || !Overlap(a.c, b.c)) continue;
                     long key = Key(a.c, b.c);
-                    now[key] = trigger;
-                    events.Add(new KeyValuePair<string, Collider[]>((trigger ? "OnTrigger" : "OnCollision") + (touching.ContainsKey(key) ? "Stay" : "Enter"), new[] { a.c, b.c }));
-                }
-            foreach (var old in touching)
-                if (!now.ContainsKey(old.Key))
-                {
-                    Collider a = Find((int)(old.Key >> 32)), b = Find((int)old.Key);
-                    if (a != null && b != null && a.Live && b.Live)
-                        events.Add(new KeyValuePair<string, Collider[]>((old.Value ? "OnTrigger" : "OnCollision") + "Exit", new[] { a, b }));
+                    now.Add(key);
+                    if (!touching.Contains(key)) events.Add(new KeyValuePair<string, Collider[]>(trigger ? "OnTriggerEnter" : "OnCollisionEnter", new[] { a.c, b.c }));
                 }
             touching = now;
             foreach (var e in events)
@@ -276,21 +216,12 @@ namespace UnityEngine
             int x = a.GetInstanceID(), y = b.GetInstanceID();
             return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x;
         }
-        static Collider Find(int id) { return Collider.all.FirstOrDefault(c => c.GetInstanceID() == id); }
 
         /// <summary>Sends the message to the receiver's object and, if elsewhere, its body's object.</summary>
         static void Notify(string message, Collider self, Collider other)
         {
             if (!self || !other || !self.gameObject.activeInHierarchy) return;
-            object arg = other;
-            if (message.StartsWith("OnCollision"))
-            {
-                Vector3 point = other.Closest(self.bounds.center);
-                Vector3 normal = (self.bounds.center - point).normalized;
-                Vector3 va = self.attachedRigidbody != null ? self.attachedRigidbody.velocity : Vector3.zero;
-                Vector3 vb = other.attachedRigidbody != null ? other.attachedRigidbody.velocity : Vector3.zero;
-                arg = new Collision { collider = other, relativeVelocity = vb - va, contacts = new[] { new ContactPoint { point = point, normal = normal, thisCollider = self, otherCollider = other } } };
-            }
+            object arg = message == "OnCollisionEnter" ? new Collision { collider = other } : (object)other;
             self.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
             Rigidbody rb = self.attachedRigidbody;
             if (rb != null && rb.gameObject != self.gameObject) rb.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);

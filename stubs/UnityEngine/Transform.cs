@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         public Vector3 localPosition;
@@ -16,20 +14,19 @@ namespace UnityEngine
         [System.NonSerialized] internal readonly List<Transform> children = new List<Transform>();
 
         /// <summary>Setting keeps the world position, rotation and scale, as the engine does.</summary>
-        public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
-
-        public void SetParent(Transform newParent, bool worldPositionStays = true)
+        public Transform parent
         {
-            if (newParent == parentTransform) return;
-            for (Transform p = newParent; p != null; p = p.parent) if (p == this) return;
-            Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
-            AttachTo(newParent);
-            if (worldPositionStays)
+            get { return parentTransform; }
+            set
             {
+                if (value == parentTransform) return;
+                for (Transform p = value; p != null; p = p.parent) if (p == this) return;
+                Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
+                AttachTo(value);
                 position = pos; rotation = rot;
-                localScale = newParent == null ? scale : Divide(scale, newParent.lossyScale);
+                localScale = value == null ? scale : Divide(scale, value.lossyScale);
+                Lifecycle.RefreshTree(gameObject);
             }
-            Lifecycle.RefreshTree(gameObject);
         }
 
         /// <summary>Re-links without keeping world values and without activation messages.</summary>
@@ -56,12 +53,9 @@ namespace UnityEngine
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); } }
 
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -73,47 +67,14 @@ namespace UnityEngine
             Vector3 local = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
             return Divide(Quaternion.Inverse(localRotation) * (local - localPosition), localScale);
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
-        }
-
-        public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulerAngles);
-            else rotation = Quaternion.Euler(eulerAngles) * rotation;
-        }
-        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
+        public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
 
         public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.parent = null; }
 
-        /// <summary>Finds a child by name, or by a path of names separated by '/'.</summary>
-        public Transform Find(string path)
-        {
-            Transform t = this;
-            foreach (var part in path.Split('/'))
-            {
-                Transform next = null;
-                foreach (var c in t.children) if (c.name == part) { next = c; break; }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
-        }
+        /// <summary>The child of that name.</summary>
+        public Transform Find(string name) { return children.Find(c => c.name == name); }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
