@@ -21,7 +21,6 @@ namespace UnityEngine
         public GameObject(string name) { this.name = name; Attach(new Transform()); }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
         /// <summary>Active itself and all its parents, and in the live scene (prefab assets are not).</summary>
         public bool activeInHierarchy

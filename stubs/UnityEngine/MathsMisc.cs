@@ -87,15 +87,13 @@ namespace UnityEngine
 	/// <summary>An axis-aligned box.</summary>
 	public struct Bounds
 	{
-		public Vector3 center { get; set; }
-		public Vector3 extents { get; set; }
+		public Vector3 center { get; }
+		public Vector3 extents { get; }
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
-		public void SetMinMax(Vector3 lo, Vector3 hi) { extents = (hi - lo) * 0.5f; center = lo + extents; }
 
-		public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
 		public bool Intersects(Bounds b) { Vector3 lo = min, hi = max, blo = b.min, bhi = b.max; return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z; }
 
 		/// <summary>True when the ray meets the box; distance is where it enters (negative when the origin is inside).</summary>
