@@ -26,14 +26,22 @@ public class UIGrid : MonoBehaviour
 		Reposition();
 	}
 
-	public void Reposition()
+	/// <summary>The children in the layout: active and not taken out, in child order.</summary>
+	public List<Transform> GetChildList()
 	{
 		removed.RemoveAll(t => t == null || t.parent != transform);
-		int i = 0;
+		List<Transform> list = new List<Transform>();
 		foreach (Transform child in transform)
 		{
-			if (child.gameObject.activeSelf && !removed.Contains(child)) child.localPosition = new Vector3(i++ * cellWidth, 0f, child.localPosition.z);
+			if (child.gameObject.activeSelf && !removed.Contains(child)) list.Add(child);
 		}
+		return list;
+	}
+
+	public void Reposition()
+	{
+		List<Transform> list = GetChildList();
+		for (int i = 0; i < list.Count; i++) list[i].localPosition = new Vector3(i * cellWidth, 0f, list[i].localPosition.z);
 	}
 }
 
