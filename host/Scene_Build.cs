@@ -61,24 +61,34 @@ public static partial class HostScene
 		preview.ValidMaterial = new Material((Shader)null) { name = "Valid" };
 		preview.InvalidMaterial = new Material((Shader)null) { name = "Invalid" };
 
-		// A ship to spawn (by missions or SPAWNATCURSOR cutter <faction>): a plain hull of a faction.
+		// A ship to spawn (a mission's convoy, or SPAWNATCURSOR cutter <faction>): a plain hull of a faction, that AIs perceive.
 		GameObject raider = Networked(Prefab("Cutter", typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(GameEffectComponent), typeof(SelectionComponent), typeof(MapComponent)), false);
 		raider.GetComponent<DamageComponent>().StartingHull = 100f;
 		raider.GetComponent<SelectionComponent>().DisplayName = "Cutter";
+		Perceptible(raider);
 
-		// The world event (SPAWNATCURSOR mission): pirates attack a city's convoy near by.
-		GameObject mission = Networked(Prefab("Mission", typeof(EventComponent)), false);
+		// The world event, spawned at a city a player is near (or SPAWNATCURSOR mission): armed pirates attack the city's convoy.
+		GameObject mission = Networked(Prefab("Mission", typeof(EventComponent), typeof(SpawnComponent_CityCentric)), false);
+		SpawnComponent_CityCentric nearCity = mission.GetComponent<SpawnComponent_CityCentric>();
+		nearCity.Category = "Mission";
+		nearCity.Cooldown = 30f;
+		nearCity.CitySize = new IntRange(1, 10);
+		nearCity.RangeFromAnyPlayer = new FloatRange(500f, 2500f);
+		world.CategoryCooldowns.Add(new WorldGeneratorData.SpawnCategoryCooldown { Category = "Mission", Cooldown = 30 });
 		MissionHandler<EventHandlerComponent_Notification_Location>(mission, "MissionSpawn", 0f, "Distress call").Notification = (UINotification)PopupPrefab(typeof(UINotification_Location), "LocationNotification");
 		MissionHandler<EventHandlerComponent_DialogBox>(mission, "MissionStart", 0f, "Convoy under attack").DialogBox = (UIDialogBox)PopupPrefab(typeof(UIDialogBox), "DialogBox");
 		EventHandlerComponent_Spawn pirates = MissionHandler<EventHandlerComponent_Spawn>(mission, "MissionStart", 0f, null);
-		pirates.SpawnDistance = new FloatRange(300f, 400f);
-		pirates.Spawns.Add(new EventHandlerComponent_Spawn.SpawnData { Number = 2, Prefab = raider, Faction = "Pirates", Effects = new List<GameEffect>(), RangeOffset = new FloatRange(0f, 50f) });
+		pirates.SpawnDistance = new FloatRange(100f, 150f);
+		pirates.Spawns.Add(new EventHandlerComponent_Spawn.SpawnData { Number = 2, Prefab = Resources.Load<GameObject>("PirateRaider"), Faction = "Pirates", Effects = new List<GameEffect>(), RangeOffset = new FloatRange(0f, 50f) });
 		EventHandlerComponent_Spawn convoy = MissionHandler<EventHandlerComponent_Spawn>(mission, "MissionStart", 0f, null);
 		convoy.AllSpawnsDiedEvent = "ConvoyLost";
 		convoy.Spawns.Add(new EventHandlerComponent_Spawn.SpawnData { Number = 1, Prefab = raider, UseNearestCityFaction = true, Effects = new List<GameEffect> { convoyTag } });
+		UINotification notification = (UINotification)PopupPrefab(typeof(UINotification), "Notification");
+		MissionHandler<EventHandlerComponent_Notification>(mission, "ConvoyLost", 0f, "Convoy lost").Notification = notification;
+		MissionHandler<EventHandlerComponent_End>(mission, "ConvoyLost", 1f, null);
 		MissionHandler<EventHandlerComponent_RewardCredits>(mission, "SpawnsDied", 0f, null).Amount = 100;
 		MissionHandler<EventHandlerComponent_ReputationEvent>(mission, "SpawnsDied", 0f, null).SpawnedTag = "Convoy";
-		MissionHandler<EventHandlerComponent_Notification>(mission, "SpawnsDied", 0f, "Convoy saved").Notification = (UINotification)PopupPrefab(typeof(UINotification), "Notification");
+		MissionHandler<EventHandlerComponent_Notification>(mission, "SpawnsDied", 0f, "Convoy saved").Notification = notification;
 		EventHandlerComponent_DialogBox_Stats stats = MissionHandler<EventHandlerComponent_DialogBox_Stats>(mission, "SpawnsDied", 0f, "Mission complete");
 		stats.DialogBox = (UIDialogBox)PopupPrefab(typeof(UIDialogBox_Stats), "StatsDialogBox");
 		stats.Stats.Add(new EventHandlerComponent_DialogBox_Stats.StatEntry { NameString = "Reward", ValueString = "100" });

@@ -198,16 +198,21 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void AMissionNotifiesStartsSpawnsRewardsAndEnds()
+	public void AMissionSpawnsAtACityNearAPlayerNotifiesStartsSpawnsRewardsAndEnds()
 	{
 		TestGame.Hosted();
-		TestGame.Do("mouse 800 360", "console SPAWNATCURSOR mission", "wait 0.2");
+		Vector3 city = Vector3.Scale(City.transform.position, new Vector3(1f, 0f, 1f));
+		Ship.transform.position = city - city.normalized * 1800f;
+		// The Mission category's 30 s count from the start.
+		Assert.InRange(When(() => Spawned<EventComponent>().Any(), 32f), 30f, 31f);
+		Assert.Equal(city, Spawned<EventComponent>().Single().transform.position);
+		HostInput.Wait(0.2f);
 		UINotification_Location notice = Object.FindObjectOfType<UINotification_Location>();
 		Assert.Equal("DISTRESS CALL", notice.Title.text);
 		Assert.True(TestGame.Until(() => Object.FindObjectOfType<UIDialogBox>() != null, 1f));
 		Assert.Equal("CONVOY UNDER ATTACK", Object.FindObjectOfType<UIDialogBox>().Title.text);
-		DamageComponent[] raiders = Spawned<DamageComponent>().Where(d => d.name == "Cutter").ToArray();
-		FactionComponent convoy = raiders.Select(r => r.GetComponent<FactionComponent>()).Single(f => f.Faction != "Pirates");
+		Assert.Equal(new[] { "Pirates", "Pirates" }, Spawned<AIControllerComponent_Ship>().Select(p => p.GetComponent<FactionComponent>().Faction));
+		FactionComponent convoy = Spawned<DamageComponent>().Single(d => d.name == "Cutter").GetComponent<FactionComponent>();
 		Assert.Equal(City.StationName, convoy.Faction);
 		Assert.Equal("Convoy", convoy.GetComponentInChildren<GameEffect_Tag>().Tags.Single());
 
@@ -221,6 +226,17 @@ public class WorldTests
 		// The mission ends a second later; its notifications close with it.
 		Assert.True(TestGame.Until(() => !Spawned<EventComponent>().Any() && !Object.FindObjectsOfType<UINotification>().Any(), 2f));
 		Assert.False(convoy.GetComponent<DamageComponent>().IsDead());
+	}
+
+	[Fact]
+	public void PiratesThatDestroyTheConvoyEndTheMission()
+	{
+		TestGame.Hosted();
+		TestGame.Do("mouse 800 360", "console SPAWNATCURSOR mission");
+		Assert.True(TestGame.Until(() => Object.FindObjectsOfType<UINotification>().Any(n => n.Title.text == "CONVOY LOST"), 20f));
+		Assert.True(TestGame.Until(() => !Spawned<EventComponent>().Any(), 2f));
+		Assert.Equal(2, Spawned<AIControllerComponent_Ship>().Length);
+		Assert.Equal(0, Alice.CurrentCredits);
 	}
 
 	[Fact]
