@@ -44,6 +44,7 @@ public static class HostInput
 			case "button": Button(int.Parse(w[2]), w[1] == "down"); break;
 			case "click": Button(int.Parse(w[1]), true); Wait(0f); Button(int.Parse(w[1]), false); Wait(0f); break;
 			case "press": Press(w[1], w.Length > 2 ? rest.Substring(w[1].Length).Trim() : null); break;
+			case "hover": Hover(w[1] == "off" ? null : w[1], w.Length > 2 ? rest.Substring(w[1].Length).Trim() : null); break;
 			case "text": Label(Live(w[1]), w[1]).text = w.Length > 2 ? rest.Substring(w[1].Length).Trim() : ""; break;
 			case "console": DevConsole.Console.ExecuteLine(rest); break;
 			case "wait": Wait(F(w[1])); break;
@@ -113,7 +114,7 @@ public static class HostInput
 		string[] parts = target.Split('.');
 		Type type = Type.GetType(parts[0] + ", Game", true);
 		MethodInfo m = type.GetMethod(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? throw new Exception("no method " + target);
-		Component[] live = Object.FindObjectsOfType(type).Cast<Component>().Where(c => m.GetParameters().Length > 0 || word == null || Shows(c.gameObject, word)).ToArray();
+		Component[] live = Showing(type, m.GetParameters().Length > 0 ? null : word);
 		if (live.Length == 0) throw new Exception("no live " + target + (word != null ? " showing " + word : ""));
 		object[] args = null;
 		if (m.GetParameters().Length > 0)
@@ -127,6 +128,24 @@ public static class HostInput
 		}
 		m.Invoke(live[0], args);
 	}
+
+	static GameObject hovered;
+
+	/// <summary>The pointer leaves the UI object it was over, then comes over the live component of that type (the
+	/// word picks as for press), if one is named.</summary>
+	static void Hover(string type, string word)
+	{
+		if (hovered) hovered.SendMessage("OnHover", false, SendMessageOptions.DontRequireReceiver);
+		hovered = null;
+		if (type == null) return;
+		Component[] live = Showing(Type.GetType(type + ", Game", true), word);
+		if (live.Length == 0) throw new Exception("no live " + type + (word != null ? " showing " + word : ""));
+		hovered = live[0].gameObject;
+		hovered.SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
+	}
+
+	/// <summary>The live components of a type, those with a label under them showing the word if one is given.</summary>
+	static Component[] Showing(Type type, string word) { return Object.FindObjectsOfType(type).Cast<Component>().Where(c => word == null || Shows(c.gameObject, word)).ToArray(); }
 
 	static bool Shows(GameObject go, string word) { return go.GetComponentsInChildren<UILabel>().Any(l => l.text == word); }
 

@@ -136,6 +136,7 @@ public static partial class HostScene
 		MakeTradeAssets();
 		MakeBuildAssets();
 		MakeSaveAssets();
+		MakePanelAssets();
 	}
 
 	// Each job's prefabs, in a file of its own.
@@ -144,6 +145,7 @@ public static partial class HostScene
 	static partial void MakeTradeAssets();
 	static partial void MakeBuildAssets();
 	static partial void MakeSaveAssets();
+	static partial void MakePanelAssets();
 
 	/// <summary>The player's ship: physics, ship movement with its states, damage, network, relevancy, selection,
 	/// map, radar, inventory and ability slots.</summary>

@@ -124,4 +124,23 @@ public class FlightTests
 		Assert.Empty(hud.GetComponentsInChildren<UIHUDIndicator_Faction>());
 		Assert.Contains(blips(), b => (b - new Vector3(-55f, 0f, 0f)).magnitude < 0.01f);
 	}
+
+	[Fact]
+	public void HoveringAnAbilityButtonACityOrAShipOnTheMapShowsItsInfoPanelUntilThePointerLeaves()
+	{
+		PlayerControllerComponent ship = TestGame.Hosted();
+		Func<string, string> texts = type => TestGame.Output(() => TestGame.Do("texts " + type));
+		TestGame.Do("wait 0.1", "hover UIAbilityButton Q");
+		Assert.Contains("LASER |  |  | Target Aim: launches towards your current target. | Cooldown: | 1 sec |  | Energy Cost: | 10 |", texts("UIInfoPanel_Ability"));
+		Assert.Contains("Damage Per Shot: | 10 |", texts("UIInfoPanel_Ability"));
+
+		SSManagerComponent city = Object.FindObjectsOfType<SSManagerComponent>().OrderBy(c => (c.transform.position - ship.transform.position).sqrMagnitude).First();
+		city.GetPlayerRelationship(PlayerService.Instance.LocalPlayer).OnReputationEvent(ECityRelationshipCategory.DestroyShip);
+		TestGame.Do("tap M", "wait 0.1", "hover UIMapIndicator_Station " + city.StationName);
+		Assert.Contains(city.StationName.ToUpper() + " | Ship repair, commodity market, ship vendor | Neutral (10) | 3 | Came to our aid (10)", texts("UIInfoPanel_City"));
+		TestGame.Do("hover UIMapIndicator_Player Alice");
+		Assert.Contains("SHUTTLE |  |  | Cost: | 0 |  | Hull: | 100 |  | Shields: | 50 |", texts("UIInfoPanel_Ship"));
+		TestGame.Do("hover off", "wait 0.5");
+		Assert.Empty(Object.FindObjectsOfType<UIInfoPanel>());
+	}
 }
