@@ -557,6 +557,18 @@ public class ConsoleService : GameService
 
     private void InternalSetSimulatedLag(string argument)
     {
+        int lag = 0;
+
+        if (int.TryParse(argument, out lag))
+        {
+            if (NetworkService.Instance.IsServer)
+            {
+                NetworkService.Instance.Server.NetServer.Configuration.SimulatedMinimumLatency = lag / 1000f;
+                ReplicateCommandToClients("InternalSetSimulatedLag", argument);
+            }
+
+            NetworkService.Instance.Client.NetClient.Configuration.SimulatedMinimumLatency = lag / 1000f;
+        }
     }
 
     [ConsoleCommand]

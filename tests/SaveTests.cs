@@ -77,6 +77,17 @@ public class SaveTests
 	}
 
 	[Fact]
+	public void SimulatedLagHoldsTheHostsThrustThatLongAndZeroPutsItBack()
+	{
+		MovementComponent_Complex_Ship move = TestGame.Hosted().GetComponent<MovementComponent_Complex_Ship>();
+		TestGame.Do("console SETSIMULATEDLAG 500", "tap Space", "wait 0.3");
+		Assert.False(move.ManualThrust);
+		Assert.True(TestGame.Until(() => move.ManualThrust, 1f));
+		TestGame.Do("console SETSIMULATEDLAG 0", "tap Space", "wait 0.1");
+		Assert.False(move.ManualThrust);
+	}
+
+	[Fact]
 	public void DisableAIIsReplicatedToAJoinedClient()
 	{
 		TestGame.Hosted();

@@ -1,8 +1,10 @@
 // Stand-in for the Lidgren.Network library: a small working replacement over System.Net.Sockets on loopback, written for this project from its callers.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 
 namespace Lidgren.Network
 {
@@ -17,6 +19,7 @@ namespace Lidgren.Network
 
         readonly NetPeer peer;
         readonly object sendLock = new object();
+        readonly Queue<KeyValuePair<DateTime, byte[]>> held = new Queue<KeyValuePair<DateTime, byte[]>>();
         readonly bool outgoing;
         TcpClient tcp;
         NetworkStream stream;
@@ -86,7 +89,30 @@ namespace Lidgren.Network
 
         public void Disconnect(string byeMessage) { Close(Frame.Disconnect, byeMessage); }
 
+        // Held by the peer's simulated latency: each message waits its time behind the ones before it.
         internal void SendData(byte[] data)
+        {
+            float latency = Math.Max(0f, peer.Configuration.SimulatedMinimumLatency);
+            DateTime due = DateTime.UtcNow.AddSeconds(latency);
+            lock (held)
+            {
+                if (latency == 0f && held.Count == 0) { Write(data); return; }
+                held.Enqueue(new KeyValuePair<DateTime, byte[]>(due, data));
+            }
+            Task.Delay(TimeSpan.FromSeconds(latency)).ContinueWith(t => SendHeld(due));
+        }
+
+        // Sends the held messages due by the given time (or now), stopping at the first one that is not.
+        void SendHeld(DateTime due)
+        {
+            lock (held)
+            {
+                if (DateTime.UtcNow > due) { due = DateTime.UtcNow; }
+                while (held.Count > 0 && held.Peek().Key <= due) { Write(held.Dequeue().Value); }
+            }
+        }
+
+        void Write(byte[] data)
         {
             lock (sendLock)
             {

@@ -20,6 +20,8 @@ namespace Lidgren.Network
         /// <summary>Local port; 0 picks a free one. A server listens for connections (TCP) and discovery (UDP) on it.</summary>
         public int Port { get; set; }
         public bool AcceptIncomingConnections { get; set; }
+        /// <summary>Seconds each outgoing data message is held before it is sent (in order); may change while the peer runs.</summary>
+        public float SimulatedMinimumLatency { get; set; }
 
         // Types are enabled before the peer starts, so the set is only read while its threads run.
         public void EnableMessageType(NetIncomingMessageType type) { enabled.Add(type); }
