@@ -60,6 +60,7 @@ public static class HostInput
 				foreach (Transform t in GameManager.Instance.SpawnedObjectContainer.transform)
 					if (t.gameObject.activeSelf) Print(t.name + " " + t.position);
 				break;
+			case "drawn": foreach (var d in Graphics.Drawn) Print(d.Key.name + " " + d.Value); break;
 			case "players":
 				foreach (Player p in PlayerService.Instance.GetActivePlayers())
 					Print(p.PlayerName + (p.IsLocalPlayer ? " (local)" : "") + (p.Controlled != null ? " ship at " + p.Controlled.transform.position : " no ship") + ", " + p.CurrentCredits + " credits");

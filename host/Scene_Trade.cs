@@ -69,6 +69,7 @@ public static partial class HostScene
 		city.RepairEffectPrefab.RepairRatePerSec = 20f;
 		city.ShuttlePrefab = Asset<ShuttleObject>("StationShuttle");
 		city.ShuttlePrefab.Speed = 200f;
+		city.ShuttlePrefab.ShuttleMesh = new Mesh { name = "StationShuttle" };
 		Interaction_Land land = Resources.Load<Interaction_Land>("Land");
 		city.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = Piece<SSPieceComponent_Market>("MarketPiece", "Market", land), Position = new Vector3(230f, 0f, -300f), Rotation = Quaternion.identity });
 		city.PieceData.Add(new SSManagerComponent.PieceSpawnData { PiecePrefab = Piece<SSPieceComponent_CorporateOffice>("OfficePiece", "Corporate Office", land), Position = new Vector3(-200f, 0f, 200f), Rotation = Quaternion.identity });

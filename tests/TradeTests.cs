@@ -73,12 +73,15 @@ public class TradeTests
 			TestGame.Do("console SPAWNSHUTTLE");
 			Assert.True(TestGame.Until(() => shuttles.Count > 0, 10f));
 			ShuttleObject shuttle = shuttles.First();
+			HostInput.Wait(0.5f);
+			Assert.Contains("StationShuttle " + shuttle.Position, TestGame.Output(() => TestGame.Do("drawn")));
 			Vector3 door = shuttle.EndBay.GetObject().StartEndTransform.position;
 			Assert.True(TestGame.Until(() => (shuttle.Position - door).magnitude < 10f, 8f));
 			TestGame.Do("console DISABLESHUTTLES true");
 			Assert.True(TestGame.Until(() => shuttles.Count == 0, 10f));
 			HostInput.Wait(5f);
 			Assert.Empty(shuttles);
+			Assert.DoesNotContain("StationShuttle", TestGame.Output(() => TestGame.Do("drawn")));
 		}
 		finally { TestGame.Do("console DISABLESHUTTLES false"); }
 	}

@@ -16,6 +16,7 @@ namespace UnityEngine
         public static void Step(float deltaTime)
         {
             double frameTime = Time.exactTime + deltaTime;
+            Graphics.Drawn.Clear();
             Lifecycle.StartPending();
             while (Time.exactFixedTime + Time.fixedDeltaTime <= frameTime + 1e-6)
             {

@@ -105,9 +105,12 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
     }
 
+    /// <summary>DrawMesh draws nothing; it keeps what was drawn in the frame (the loop clears it as a frame starts).</summary>
     public static class Graphics
     {
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
+        /// <summary>Host-facing: the meshes drawn in the last frame, with their positions.</summary>
+        public static readonly List<KeyValuePair<Mesh, Vector3>> Drawn = new List<KeyValuePair<Mesh, Vector3>>();
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { Drawn.Add(new KeyValuePair<Mesh, Vector3>(mesh, position)); }
     }
 
     public class Light : Behaviour
