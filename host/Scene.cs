@@ -146,7 +146,7 @@ public static partial class HostScene
 	static partial void MakeSaveAssets();
 
 	/// <summary>The player's ship: physics, ship movement with its states, damage, network, relevancy, selection,
-	/// map, radar, inventory and ability slots.</summary>
+	/// map, radar, inventory and ability slots; engine, thrust, fast-travel, landing, shield and hull sounds, a hull-hit camera shake.</summary>
 	static GameObject Ship(string name)
 	{
 		GameObject ship = Networked(Prefab(name, typeof(Rigidbody), typeof(SphereCollider), typeof(CollisionComponent), typeof(ShipComponent), typeof(PlayerControllerComponent),
@@ -160,6 +160,9 @@ public static partial class HostScene
 		damage.StartingHull = 100f;
 		damage.StartingShields = 50f;
 		damage.HullWarningThreshold = 0.25f;
+		damage.HullDamagedCameraShake = Asset<CameraShake>("HullHitShake");
+		damage.HullDamagedCameraShake.Range = 0f;
+		Sounds(damage);
 		SpecialActionComponent abilities = ship.GetComponent<SpecialActionComponent>();
 		abilities.StartingEnergy = 100f;
 		abilities.EnergyRegenRate = 5f;
@@ -171,6 +174,8 @@ public static partial class HostScene
 		move.MovementStates = Asset<MovementStateCollection>("ShipMovementStates");
 		move.MovementStates.States = game.GetTypes().Where(t => t.IsSubclassOf(typeof(MovementState_Ship)) && t != typeof(MovementState_Ship_Normal)).OrderBy(t => t.Name).Select(t => (MovementState)Asset(t, t.Name)).ToList();
 		move.MovementStates.StartingState = move.MovementStates.States.First(m => m is MovementState_Ship_Normal_Manual);
+		Sounds(move);
+		move.NormalEngineSound.audio.loop = move.FastTravelEngineSound.audio.loop = true;
 		return ship;
 	}
 

@@ -70,6 +70,7 @@ public static partial class HostScene
 		GameObject ship = world.PlayerPrefab;
 		Perceptible(ship);
 		Mortal(ship, death);
+		Sounds(ship.GetComponent<DeathComponent>());
 		ship.GetComponent<PlayerControllerComponent>().AbilityIndicatorPrefab_Arrow = Prefab<UIAbilityIndicator_Arrow>("AimArrow");
 		Armed(ship, ship, "Front", 30f, laser, beam, shell, launcher, boost);
 
@@ -142,10 +143,11 @@ public static partial class HostScene
 		return action;
 	}
 
+	/// <summary>A sound effect: a child holding an AudioSource with a 1 s blank clip of its name.</summary>
 	static AudioEffect Sound(GameObject parent, string name)
 	{
 		GameObject go = Child(parent, name);
-		go.AddComponent<AudioSource>();
+		go.AddComponent<AudioSource>().clip = Clip(name, 1f);
 		return go.AddComponent<AudioEffect>();
 	}
 

@@ -15,8 +15,6 @@ public class AudioService : GameService
 	public List<AudioClip> CombatSongs;
 	// Sounds played with PlayGlobalSoundEffect, found by clip name
 	public List<AudioClip> SoundEffects;
-	// How long combat music holds after the local player's ship was last hit
-	public float CombatMusicHoldTime;
 
 	public AudioClip CurrentSong { get; private set; }
 
@@ -71,17 +69,6 @@ public class AudioService : GameService
 			combatMusic = false;
 			PlayNextSong();
 		}
-	}
-
-	/// <summary>
-	/// The local player's ship was hit: combat music plays until CombatMusicHoldTime passes
-	/// without another hit.
-	/// </summary>
-	public void OnLocalPlayerDamaged()
-	{
-		OnCombatStarted();
-		CancelInvoke("OnCombatEnded");
-		Invoke("OnCombatEnded", CombatMusicHoldTime);
 	}
 
 	/// <summary>

@@ -77,11 +77,6 @@ public class DamageComponent_Player : DamageComponent
 
       if (isLocalPlayer)
         {
-        if (CurrentShields < lastShields || CurrentHull < lastHull)
-          {
-          AudioService.Instance.OnLocalPlayerDamaged();
-          }
-
         if (lastShields > 0f && CurrentShields <= 0f)
           {
           if (ShieldsDownSound != null)

@@ -115,19 +115,15 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void CombatMusicPlaysWhileTheLocalShipIsHit()
+	public void TheShipSoundsAHullHitThatShakesTheCameraAndItsThrust()
 	{
-		TestGame.Hosted();
-		AudioService audio = AudioService.Instance;
-		TestGame.Do("console GOD", "console DAMAGE 10", "console GOD");
-		Assert.Equal("SongA", audio.CurrentSong.name);
-		TestGame.Do("console DAMAGE 10");
-		Assert.Equal("CombatA", audio.CurrentSong.name);
-		HostInput.Wait(2f);
-		TestGame.Do("console DAMAGE 10");
-		HostInput.Wait(2f);
-		Assert.Equal("CombatA", audio.CurrentSong.name);
-		Assert.True(TestGame.Until(() => audio.CurrentSong.name == "SongB", 1.5f));
+		PlayerControllerComponent ship = TestGame.Hosted();
+		TestGame.Do("wait 1.5", "console DAMAGE 60", "wait 0.05");
+		Assert.Contains("HullDamagedSound: HullDamagedSound", Output("sounds"));
+		Vector3 off = Camera.main.transform.position - ship.transform.position;
+		Assert.True(new Vector2(off.x, off.z).magnitude > 0.1f);
+		TestGame.Do("tap Space", "wait 0.1");
+		Assert.Contains("ThrustOnSound: ThrustOnSound", Output("sounds"));
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 // Stand-in for the NGUI user interface library: helpers for making UI objects, nothing is drawn or played. Written for this project from its callers.
+using System.Linq;
 using UnityEngine;
 
 /// <summary>Helper calls of the UI library.</summary>
@@ -23,12 +24,13 @@ public static class NGUITools
 	/// <summary>The camera that sees the layer: cameras here have no culling mask, so every one sees every layer and the main camera is it.</summary>
 	public static Camera FindCameraForLayer(int layer) { return Camera.main; }
 
-	/// <summary>UI sound: the clip is played (silently) on an AudioSource on the main camera.</summary>
+	/// <summary>UI sound: the clip is played (silently) on an AudioSource on the main camera, one not playing, so that
+	/// sounds played together overlap as one-shots do.</summary>
 	public static void PlaySound(AudioClip clip)
 	{
 		Camera cam = Camera.main;
 		if (clip == null || cam == null) return;
-		AudioSource source = cam.GetComponent<AudioSource>() ?? cam.gameObject.AddComponent<AudioSource>();
+		AudioSource source = cam.GetComponents<AudioSource>().FirstOrDefault(s => !s.isPlaying) ?? cam.gameObject.AddComponent<AudioSource>();
 		source.clip = clip;
 		source.Play();
 	}
