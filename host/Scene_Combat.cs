@@ -140,6 +140,7 @@ public static partial class HostScene
 		action.Cooldown = cooldown;
 		action.EnergyCost = energy;
 		action.Duration = duration;
+		action.gameObject.AddComponent<AudioSource>().clip = Clip(name, 0.5f);
 		return action;
 	}
 
