@@ -7,6 +7,9 @@ using UnityEngine;
 
 public static partial class HostScene
 {
+	/// <summary>The projectiles' own layer (a user layer of the project's settings).</summary>
+	const int ProjectileLayer = 8;
+
 	static partial void MakeCombatAssets()
 	{
 		GameObject explosion = Prefab("Explosion", typeof(Lifetime));
@@ -97,9 +100,10 @@ public static partial class HostScene
 			ai.DesiredRangeToTarget = new FloatRange(100f, 200f);
 		}
 
-		GameObject turret = Networked(Prefab("PirateTurret", typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent),
+		GameObject turret = Networked(Prefab("PirateTurret", typeof(Rigidbody), typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(SelectionComponent),
 			typeof(TurretMovementComponent), typeof(AIControllerComponent_Turret)), false);
 		Target(turret, "Turret", 80f, 0f);
+		Mortal(turret, death);
 		TurretMovementComponent mount = turret.GetComponent<TurretMovementComponent>();
 		mount.TurretBase = Child(turret, "TurretBase");
 		mount.Turret = Child(mount.TurretBase, "Gun");
@@ -149,10 +153,11 @@ public static partial class HostScene
 		return go.AddComponent<AudioEffect>();
 	}
 
-	/// <summary>A networked trigger that explodes on contact or at the end of its flight (Spawn sets the lifetime).</summary>
+	/// <summary>A networked trigger on the projectiles' layer that explodes on contact or at the end of its flight (Spawn sets the lifetime).</summary>
 	static GameObject Projectile(string name, GameObject explosion, params Type[] movement)
 	{
 		GameObject p = Networked(Prefab(name, new[] { typeof(Rigidbody), typeof(SphereCollider), typeof(CollisionComponent), typeof(FactionComponent), typeof(Lifetime), typeof(ExplosionComponent) }.Concat(movement).ToArray()), false);
+		p.layer = ProjectileLayer;
 		SphereCollider sphere = p.GetComponent<SphereCollider>();
 		sphere.isTrigger = true;
 		sphere.radius = 5f;

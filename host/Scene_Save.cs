@@ -17,9 +17,11 @@ public static partial class HostScene
 		Asset<CameraShake>("HullHitShake").Range = 0f;
 
 		// The gate hums when a ship comes within 300 units. The zone sits on the Ignore Raycast layer (2), so rays
-		// (shuttle routes, beams, mouse picks) pass through it.
+		// (shuttle routes, beams, mouse picks) pass through it, and the layer collision matrix keeps projectiles
+		// passing through it from going off.
 		GameObject zone = Child(world.JumpGatePrefab, "GateSound");
 		zone.layer = 2;
+		Physics.IgnoreLayerCollision(2, ProjectileLayer);
 		SphereCollider trigger = zone.AddComponent<SphereCollider>();
 		trigger.isTrigger = true;
 		trigger.radius = 300f;

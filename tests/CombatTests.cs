@@ -57,9 +57,9 @@ public class CombatTests : System.IDisposable
 	public void HotkeysAndButtonsFireLaserBeamAimedShellHomingMissileAndBoost()
 	{
 		Host();
-		DamageComponent raider = Spawn("raider Pirates", 0f, 60f).GetComponent<DamageComponent>(), turret = Spawn("pirateturret Pirates", 60f, 0f).GetComponent<DamageComponent>();
+		DamageComponent raider = Spawn("raider Pirates", -60f, 60f).GetComponent<DamageComponent>(), turret = Spawn("pirateturret Pirates", 60f, 0f).GetComponent<DamageComponent>();
 		SpecialActionComponent energy = ship.GetComponent<SpecialActionComponent>();
-		TestGame.Do(Mouse(0f, 60f), "click 0", "tap Q", "wait 0.4");
+		TestGame.Do(Mouse(-60f, 60f), "click 0", "tap Q", "wait 0.4");
 		Assert.Equal(new[] { 0f, 50f }, new[] { raider.CurrentShields, raider.CurrentHull });
 		Assert.InRange(energy.CurrentEnergy, 90f, 93f);
 
@@ -139,7 +139,7 @@ public class CombatTests : System.IDisposable
 		AIControllerComponent patrol = Spawn("patrol", -100f, 0f).GetComponent<AIControllerComponent>();
 		Assert.True(TestGame.Until(() => patrol.CurrentState is AIState_Ship_Combat_Strafing && new[] { raider, turret }.Contains(patrol.Target.GetObject()), 1f));
 		TestGame.Do(TestGame.Mouse(raider.transform.position), "click 0", "console KILL", TestGame.Mouse(turret.transform.position), "click 0", "console KILL", "wait 0.5");
-		Assert.IsType<AIState_Ship_PatrolCities>(patrol.CurrentState);
+		Assert.True(patrol.CurrentState is AIState_Ship_PatrolCities && turret.GetComponentInChildren<FracturePieceGroup>().IsFractured && turret.transform.position.y < -1f);
 		Vector3 goal = patrol.GetComponent<MovementComponent_Complex>().GetDesiredPosition();
 		Assert.InRange(CityService.Instance.GetCities().Min(c => (c.transform.position - goal).magnitude), 100f, 200f);
 	}

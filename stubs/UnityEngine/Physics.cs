@@ -148,6 +148,10 @@ namespace UnityEngine
         internal static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         static HashSet<long> touching = new HashSet<long>();
+        // The project's layer collision matrix: pairs of layers marked here send no trigger or collision messages.
+        static readonly bool[,] ignoredLayers = new bool[32, 32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore; }
 
         static IEnumerable<Collider> Live(int layerMask)
         {
@@ -182,7 +186,8 @@ namespace UnityEngine
         }
 
         /// <summary>One fixed step: moves the bodies, then sends OnTriggerEnter / OnCollisionEnter for pairs that begin
-        /// to overlap (a trigger pair needs a body on one side, a collision pair a non-kinematic one).</summary>
+        /// to overlap (a trigger pair needs a body on one side, a collision pair a non-kinematic one; pairs of ignored layers
+        /// send none).</summary>
         internal static void Simulate(float dt)
         {
             foreach (var rb in Rigidbody.all.ToArray())
@@ -195,7 +200,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < live.Length && live[j].b.min.x <= live[i].b.max.x; j++)
                 {
                     var a = live[i]; var b = live[j];
-                    if (a.rb == null && b.rb == null || a.rb == b.rb) continue;
+                    if (a.rb == null && b.rb == null || a.rb == b.rb || ignoredLayers[a.c.gameObject.layer, b.c.gameObject.layer]) continue;
                     bool trigger = a.c.isTrigger || b.c.isTrigger;
                     if (!trigger && (a.rb == null || a.rb.isKinematic) && (b.rb == null || b.rb.isKinematic)) continue;
                     if (!a.b.Intersects(b.b) || !Overlap(a.c, b.c)) continue;
