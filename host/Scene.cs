@@ -16,10 +16,12 @@ public static partial class HostScene
 	static List<UIScreen> screens;
 	static UIConfirmationDialogBox confirmation;
 	static CityLogo logo;
+	/// <summary>The UI's layer, seen only by the UI camera.</summary>
+	const int UILayer = 5;
 
 	/// <summary>A fresh scene: the engine stand-in is reset, the assets are made once per process (the game
-	/// caches some of them in statics), then the camera, UI root and the GameManager object, whose activation
-	/// runs GameManager.Awake (Init and PostInit to every service).</summary>
+	/// caches some of them in statics), then the camera, UI root with its UI camera and the GameManager object, whose
+	/// activation runs GameManager.Awake (Init and PostInit to every service).</summary>
 	public static GameObject Build()
 	{
 		EngineLoop.Reset();
@@ -28,9 +30,16 @@ public static partial class HostScene
 		GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
 		cam.transform.position = new Vector3(0f, 150f, 0f);
 		cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-		cam.AddComponent<Camera>().farClipPlane = 5000f;
+		Camera main = cam.AddComponent<Camera>();
+		main.farClipPlane = 5000f;
+		main.cullingMask = ~(1 << UILayer);
 		cam.AddComponent<CameraComponent>();
-		GameObject uiRoot = new GameObject("UI Root");
+		// The UI camera sees the UI's layer only, orthographic at one unit a pixel, the screen's centre at the root.
+		GameObject uiRoot = new GameObject("UI Root") { layer = UILayer };
+		Camera uiCamera = Child(uiRoot, "Camera").AddComponent<Camera>();
+		uiCamera.orthographic = true;
+		uiCamera.orthographicSize = Screen.height / 2f;
+		uiCamera.cullingMask = 1 << UILayer;
 
 		GameObject gm = new GameObject("GameManager");
 		gm.SetActive(false);
@@ -264,11 +273,12 @@ public static partial class HostScene
 	#endregion
 
 	#region UI
-	/// <summary>A UI prefab: the component on a root, every widget field filled by a child holding it, and
-	/// prefab fields (named so, and the HUD's quick messages) by prefabs of their own.</summary>
+	/// <summary>A UI prefab on the UI's layer: the component on a root, every widget field filled by a child holding it,
+	/// and prefab fields (named so, and the HUD's quick messages) by prefabs of their own.</summary>
 	static Component UIPrefab(Type type, string name)
 	{
 		GameObject go = Root(name);
+		go.layer = UILayer;
 		Component c = go.AddComponent(type);
 		Fill(c);
 		return c;
@@ -297,9 +307,10 @@ public static partial class HostScene
 		}
 	}
 
+	/// <summary>A child on its parent's layer.</summary>
 	static GameObject Child(GameObject parent, string name)
 	{
-		GameObject go = new GameObject(name);
+		GameObject go = new GameObject(name) { layer = parent.layer };
 		go.transform.parent = parent.transform;
 		return go;
 	}

@@ -117,7 +117,10 @@ public class FlightTests
 		UIScreen_HUD hud = UIService.Instance.GetScreen<UIScreen_HUD>();
 		Func<Vector3[]> blips = () => hud.Radar.GetComponentsInChildren<Transform>().Where(t => t.name == "RadarBlip(Clone)").Select(t => t.localPosition).ToArray();
 		Assert.Contains(blips(), b => (b - new Vector3(-5f, 0f, 0f)).magnitude < 0.01f);
-		Assert.Equal(area.gameObject, hud.GetComponentsInChildren<UIHUDIndicator_Faction>().Single().GetComponent<UIAttachToWorldObject>().AttachedTo.GetObject().transform.parent.gameObject);
+		Transform indicator = hud.GetComponentsInChildren<UIHUDIndicator_Faction>().Single().transform, hull = indicator.GetComponent<UIAttachToWorldObject>().AttachedTo.GetObject().transform;
+		Vector3 onScreen = Camera.main.WorldToScreenPoint(hull.position) - new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+		Assert.Equal(area.gameObject, hull.parent.gameObject);
+		Assert.True((indicator.localPosition - new Vector3(onScreen.x, onScreen.y, 0f)).magnitude < 0.1f && onScreen.x < -100f);
 
 		ship.transform.position += new Vector3(1000f, 0f, 0f);
 		TestGame.Do("wait 1.5");

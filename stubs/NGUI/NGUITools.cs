@@ -1,4 +1,5 @@
 // Stand-in for the NGUI user interface library: helpers for making UI objects, nothing is drawn or played. Written for this project from its callers.
+using System.Linq;
 using UnityEngine;
 
 /// <summary>Helper calls of the UI library.</summary>
@@ -20,8 +21,8 @@ public static class NGUITools
 		return go;
 	}
 
-	/// <summary>The camera that sees the layer: cameras here have no culling mask, so every one sees every layer and the main camera is it.</summary>
-	public static Camera FindCameraForLayer(int layer) { return Camera.main; }
+	/// <summary>The first enabled camera whose culling mask holds the layer (the UI camera for the UI's layer).</summary>
+	public static Camera FindCameraForLayer(int layer) { return Camera.allCameras.FirstOrDefault(c => (c.cullingMask & (1 << layer)) != 0); }
 
 	/// <summary>UI sound: the clip is played (silently) on an AudioSource on the main camera.</summary>
 	public static void PlaySound(AudioClip clip)

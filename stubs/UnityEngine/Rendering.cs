@@ -13,21 +13,26 @@ namespace UnityEngine
         internal override void Attached() { all.Add(this); }
         internal override void Detached() { all.Remove(this); }
 
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f;
+        public bool orthographic;
+        /// <summary>The layers this camera sees (a bit each).</summary>
+        public int cullingMask = -1;
 
         /// <summary>The enabled camera tagged MainCamera, else the first enabled one.</summary>
         public static Camera main
         {
             get
             {
-                var live = all.Where(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy).ToList();
+                var live = allCameras;
                 return live.FirstOrDefault(c => c.tag == "MainCamera") ?? live.FirstOrDefault();
             }
         }
+        /// <summary>The enabled cameras, in the order they were made.</summary>
+        public static Camera[] allCameras { get { return all.Where(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy).ToArray(); } }
 
         float aspect { get { return Screen.width / (float)Screen.height; } }
-        // Half the view's height at distance 1.
-        float HalfHeight { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
+        // Half the view's height at distance 1 (perspective) or in world units (orthographic, used by ScreenToWorldPoint).
+        float HalfHeight { get { return orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
@@ -38,8 +43,8 @@ namespace UnityEngine
         }
         Vector3 ViewportToWorldPoint(Vector3 v)
         {
-            float h = HalfHeight;
-            Vector3 l = new Vector3((v.x - 0.5f) * 2f * h * aspect * v.z, (v.y - 0.5f) * 2f * h * v.z, v.z);
+            float h = HalfHeight, scale = orthographic ? 1f : v.z;
+            Vector3 l = new Vector3((v.x - 0.5f) * 2f * h * aspect * scale, (v.y - 0.5f) * 2f * h * scale, v.z);
             return transform.position + transform.rotation * l;
         }
         public Ray ViewportPointToRay(Vector3 v)
