@@ -21,8 +21,8 @@ public static class NGUITools
 		return go;
 	}
 
-	/// <summary>The camera that sees the layer: cameras here have no culling mask, so every one sees every layer and the main camera is it.</summary>
-	public static Camera FindCameraForLayer(int layer) { return Camera.main; }
+	/// <summary>The first enabled camera whose culling mask holds the layer (the UI camera for the UI's layer).</summary>
+	public static Camera FindCameraForLayer(int layer) { return Camera.allCameras.FirstOrDefault(c => (c.cullingMask & (1 << layer)) != 0); }
 
 	/// <summary>UI sound: the clip is played (silently) on an AudioSource on the main camera, one not playing, so that
 	/// sounds played together overlap as one-shots do.</summary>
