@@ -102,17 +102,20 @@ public class InventoryComponent : GameComponent
         {
             if (CargoSpace - UsedSpace > 0)
             {
-                // The test counts space per unit but the clamp below is in space units, not item
-                // units; with 10 free space and 2 space per unit, 10 items are added.
+                // Clamped to the whole units that fit; with 10 free space and 2 space per unit, 5
+                // items are added.
                 if ((amount * item.SpacePerUnit) > (CargoSpace - UsedSpace))
                 {
-                    addedAmount = (CargoSpace - UsedSpace);
+                    addedAmount = (CargoSpace - UsedSpace) / item.SpacePerUnit;
                 }
                 else
                 {
                     addedAmount = amount;
                 }
-                InternalModifyInventoryItem(PrefabRegistryService.Instance.GetPrefabID(item), addedAmount, showLocalPlayerUIMessage);
+                if (addedAmount > 0)
+                {
+                    InternalModifyInventoryItem(PrefabRegistryService.Instance.GetPrefabID(item), addedAmount, showLocalPlayerUIMessage);
+                }
             }
         }
         return addedAmount;
@@ -130,13 +133,16 @@ public class InventoryComponent : GameComponent
                 {
                     if ((amount * item.SpacePerUnit) > (CargoSpace - UsedSpace))
                     {
-                        addedAmount = (CargoSpace - UsedSpace);
+                        addedAmount = (CargoSpace - UsedSpace) / item.SpacePerUnit;
                     }
                     else
                     {
                         addedAmount = amount;
                     }
-                    InternalModifyInventoryItem(itemID, addedAmount, showLocalPlayerUIMessage);
+                    if (addedAmount > 0)
+                    {
+                        InternalModifyInventoryItem(itemID, addedAmount, showLocalPlayerUIMessage);
+                    }
                 }
             }
         }
@@ -218,8 +224,8 @@ public class InventoryComponent : GameComponent
             }
         }
 
-        // Changes by the raw item delta, not delta times SpacePerUnit, so UsedSpace counts items.
-        UsedSpace += delta;
+        // Changes by the item delta times its SpacePerUnit, so UsedSpace counts space.
+        UsedSpace += delta * (PrefabRegistryService.Instance.GetPrefabByID(itemID) as InventoryItem).SpacePerUnit;
 
         if (NetworkService.Instance.IsServer && replicate)
         {

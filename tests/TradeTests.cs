@@ -131,6 +131,24 @@ public class TradeTests
 	}
 
 	[Fact]
+	public void ItemsOfTwoSpacesAUnitAreAddedAsFarAsTheirSpaceFitsAndCountedBySpace()
+	{
+		Host();
+		InventoryItem crystal = Resources.Load<InventoryItem>("Crystal");
+		crystal.SpacePerUnit = 2;
+		try
+		{
+			TestGame.Do("console ADDINVENTORY ore 30", "console ADDINVENTORY crystal 50");
+			Assert.Equal(new[] { 30, 35, 100 }, new[] { Held("Ore"), Held("Crystal"), Cargo.UsedSpace });
+			Land();
+			OpenMarket();
+			TestGame.Do("press UIScreen_Market.OnSell5ButtonPressed Ore", "press UIScreen_Market.OnBuy5ButtonPressed Crystal");
+			Assert.Equal(new[] { 25, 37, 99 }, new[] { Held("Ore"), Held("Crystal"), Cargo.UsedSpace });
+		}
+		finally { crystal.SpacePerUnit = 1; }
+	}
+
+	[Fact]
 	public void RepairAtTheStationChargesTheMissingHullWhenCreditsExceedTheCost()
 	{
 		Host();
