@@ -43,8 +43,7 @@ public class EventHandlerComponent_Spawn : EventHandlerComponent
     {
         base.Awake();
 
-        // This list is never cleared on recycle, but the handler only fills it again after it is
-        // activated once more.
+        // Cleared on recycle, so a reused handler tracks only its new spawns.
         spawnInstances = new List<SoftReference<GameObject>>();
     }
 
@@ -54,6 +53,7 @@ public class EventHandlerComponent_Spawn : EventHandlerComponent
 
         CancelInvoke("EventHandlerUpdate");
 
+        spawnInstances.Clear();
         attachedTo = null;
     }
 

@@ -504,8 +504,8 @@ public class SSManagerComponent : GameComponent
         if (NetworkService.Instance.IsServer)
         {
             // Only the server destroys pieces, and clients receive the removals. Each recycle
-            // calls back into RemovePiece, which changes stationPieces during this loop.
-            foreach (var piece in stationPieces.Values)
+            // calls back into RemovePiece, which changes stationPieces, so a copy is walked.
+            foreach (var piece in new List<SSPieceComponent>(stationPieces.Values))
             {
                 if (piece != null)
                 {
@@ -536,6 +536,8 @@ public class SSManagerComponent : GameComponent
         cachedFactionComponent = null;
         nearbyHostilesTimestamp = 0;
         cachedRepairRequestedTarget = null;
+        playerRelationships.Clear();
+        postLoadCheckForNeighboursDone = false;
         OnPieceAdded = null;
         OnPieceRemoved = null;
 
@@ -1229,13 +1231,16 @@ public class SSManagerComponent : GameComponent
             {
                 var relation = new CityPlayerRelationship(this, keyPlayer);
                 relation.ReadRelationshipData(msg, false);
-                // A missing player skips the ReadRelationshipData call, so that relationship's
-                // bytes are never consumed and every field read after it is misaligned.
                 playerRelationships.Add(keyPlayer, relation);
             }
             else
             {
                 LogService.LogMessage(ELogChannel.Error, "Could not find player with ID " + playerKey + " when loading player-city relationship data from the server.");
+                // The relationship's floats are still read past, so the fields after it line up.
+                for (int idx = 0; idx < CityPlayerRelationship.CategoryMaxReputations.Length; ++idx)
+                {
+                    msg.ReadFloat();
+                }
             }
         }
 

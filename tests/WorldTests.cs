@@ -92,6 +92,8 @@ public class WorldTests
 		Build("ControlCenter", center, "StationMarket", center + new Vector3(0f, 0f, 60f));
 		TestGame.Do("tap B", TestGame.Mouse(center + new Vector3(0f, 0f, 80f)), "click 0", "tap X", "wait 0.1");
 		SSManagerComponent station = Alice.SpaceStation;
+		Player bob = PlayerService.Instance.CreateInactivePlayer(Guid.NewGuid(), Guid.NewGuid());
+		station.GetPlayerRelationship(bob).OnReputationEvent(ECityRelationshipCategory.AttackShip);
 		Assert.Equal(new[] { 50, 0, 1 }, new[] { Alice.CurrentCredits, station.Stats.MarketCount, station.Stats.NumberOfBuildings });
 		Assert.All(station.GetStationPieces().Single().GetAttachPoints(), a => Assert.False(a.AttachedToNeighbour));
 
@@ -104,6 +106,8 @@ public class WorldTests
 		Build("ControlCenter", center, "StationMarket", center + new Vector3(0f, 0f, 60f));
 		Assert.Equal(station, Alice.SpaceStation);
 		Assert.Equal(new[] { 1, 2, 1 }, new[] { station.Stats.MarketCount, station.Stats.NumberOfBuildings, station.GetStationPieces().First().GetNeighbours().Count() });
+		// The new station starts with no reputations of the old one.
+		Assert.Equal(0f, station.GetPlayerRelationship(bob).CategoryReputations[(int)ECityRelationshipCategory.AttackShip]);
 	}
 
 	[Fact]
@@ -235,8 +239,18 @@ public class WorldTests
 		TestGame.Do("mouse 800 360", "console SPAWNATCURSOR mission");
 		Assert.True(TestGame.Until(() => Object.FindObjectsOfType<UINotification>().Any(n => n.Title.text == "CONVOY LOST"), 20f));
 		Assert.True(TestGame.Until(() => !Spawned<EventComponent>().Any(), 2f));
-		Assert.Equal(2, Spawned<AIControllerComponent_Ship>().Length);
+		AIControllerComponent_Ship[] first = Spawned<AIControllerComponent_Ship>();
+		Assert.Equal(2, first.Length);
 		Assert.Equal(0, Alice.CurrentCredits);
+
+		// The next mission, reusing the pooled one, is won by killing its own pirates while the first ones live on.
+		TestGame.Do("console SPAWNATCURSOR mission", "wait 0.2");
+		foreach (AIControllerComponent_Ship pirate in Spawned<AIControllerComponent_Ship>().Except(first))
+		{
+			Ship.transform.position = pirate.transform.position + new Vector3(5f, 0f, 0f);
+			TestGame.Do("tap Tab", "console KILL");
+		}
+		Assert.True(TestGame.Until(() => Alice.CurrentCredits == 100, 2f));
 	}
 
 	[Fact]
