@@ -401,6 +401,14 @@ public class AsteroidBeltComponent : GameComponent
         {
             lastServerRotationDelta = newY - (rot - 360.0f);
         }
+        else if (newY > rot &&
+            newY > 350.0f &&
+            rot < 10.0f)
+        {
+            // The local yaw has wrapped past 0 ahead of the server's, so the delta is small and
+            // negative, and the client waits.
+            lastServerRotationDelta = (newY - 360.0f) - rot;
+        }
         else
         {
             lastServerRotationDelta = newY - rot;

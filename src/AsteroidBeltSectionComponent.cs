@@ -103,6 +103,7 @@ public class AsteroidBeltSectionComponent : GameComponent
 
         Owner = null;
 
+        SectionActive = false;
         DestroyAsteroids();
     }
 

@@ -19,11 +19,12 @@ public class Lifetime : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Calling this while enabled adds a second timer without cancelling the first.
+	/// Calling this while enabled cancels the pending timer and starts the new one.
 	/// </summary>
 	public void SetDuration(float duration)
 	{
 		this.Duration = duration;
+		this.CancelInvoke("LifeDone");
 		if (this.Duration > 0)
 		{
 			this.Invoke("LifeDone", this.Duration);

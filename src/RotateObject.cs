@@ -10,9 +10,8 @@ public class RotateObject : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		Vector3 currentRot = this.transform.localRotation.eulerAngles;
-		currentRot += this.DegreesPerSecond * Time.fixedDeltaTime;
+		Vector3 stepRot = this.DegreesPerSecond * Time.fixedDeltaTime;
 
-		this.transform.localRotation = Quaternion.Euler(currentRot);
+		this.transform.localRotation = this.transform.localRotation * Quaternion.Euler(stepRot);
 	}
 }
