@@ -10,8 +10,8 @@ public class DelayedActivateGameObject : MonoBehaviour
 
 	void OnEnable()
 	{
-		// With no positive delay the target is never activated.
-		if (this.Target != null && this.Delay > 0)
+		// A delay of zero activates the target as soon as invokes next run.
+		if (this.Target != null && this.Delay >= 0)
 		{
 			this.Invoke("DelayedActivate", this.Delay);
 		}

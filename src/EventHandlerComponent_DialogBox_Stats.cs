@@ -18,9 +18,9 @@ public class EventHandlerComponent_DialogBox_Stats : EventHandlerComponent_Dialo
 
     protected override UIDialogBox CreateDialogBox()
     {
-        // A prefab that is not a stats dialog comes back as null, so the dialog is never shown,
-        // not just shown without rows.
-        UIDialogBox_Stats statsDialogBox = base.CreateDialogBox() as UIDialogBox_Stats;
+        // A prefab that is not a stats dialog is shown without rows.
+        UIDialogBox dialogBox = base.CreateDialogBox();
+        UIDialogBox_Stats statsDialogBox = dialogBox as UIDialogBox_Stats;
         if (statsDialogBox != null)
         {
             for (int i = 0; i < Stats.Count; i++)
@@ -29,6 +29,6 @@ public class EventHandlerComponent_DialogBox_Stats : EventHandlerComponent_Dialo
             }
         }
 
-        return statsDialogBox;
+        return dialogBox;
     }
 }

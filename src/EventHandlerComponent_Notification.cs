@@ -25,7 +25,7 @@ public class EventHandlerComponent_Notification : EventHandlerComponent
             if (!OnlyInvolvedPlayers || (eventComponent != null && eventComponent.IsPlayerInvolvedInEvent(PlayerService.Instance.LocalPlayer)))
             {
                 // The notification should only be displayed for nearby players.
-                if (NetworkService.Instance.IsServer && !PlayerService.Instance.LocalPlayer.IsRelevant(eventComponent.gameObject))
+                if (NetworkService.Instance.IsServer && eventComponent != null && !PlayerService.Instance.LocalPlayer.IsRelevant(eventComponent.gameObject))
                 {
                     return;
                 }

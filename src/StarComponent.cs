@@ -103,7 +103,7 @@ public class StarComponent : GameComponent
 		foreach(DamageComponent damage in affectedObjects.Values)
 		{
 			// figure out temperature based on proximity to the star
-			float alpha = Mathf.Clamp((Radius - damage.transform.position.magnitude) / Radius, 0.0f, 1.0f);
+			float alpha = Mathf.Clamp((Radius - (damage.transform.position - transform.position).magnitude) / Radius, 0.0f, 1.0f);
 
 			// apply the damage
 			DamageComponent.DamageInfo info = new DamageComponent.DamageInfo();
@@ -113,7 +113,7 @@ public class StarComponent : GameComponent
 			info.ImpactEffectCooldown = 0.25f;
 			info.SourceID = damage.GetInstanceID();
 			info.ImpactPoint = damage.transform.position;
-			info.ImpactNormal = -damage.transform.position.normalized;
+			info.ImpactNormal = (transform.position - damage.transform.position).normalized;
 
 			// add extra information about the selected collider
 			info.SourceID = GetInstanceID();

@@ -116,9 +116,9 @@ public class WorldGeneratorData : PooledScriptableObject {
             // 30000 gives steps of 10000, each scaled by 0.8 to 1.2.
             float beltRadiusRange = (AsteroidBeltRange.Maximum - AsteroidBeltRange.Minimum) / beltCount;
 
-            // Radii accumulate from zero rather than from AsteroidBeltRange.Minimum, so the first
-            // belt sits near one step out.
-            float currentRadius = 0f;
+            // Radii accumulate from AsteroidBeltRange.Minimum, so the first belt sits near one step
+            // out from it.
+            float currentRadius = AsteroidBeltRange.Minimum;
             
             for (int beltID = 0; beltID < beltCount; ++beltID) {
                 GameObject newBelt = GameManager.Instance.InstantiateGameObject(AsteroidBeltPrefab.gameObject, Vector3.zero, Quaternion.identity, false);
