@@ -65,13 +65,13 @@ public class AIState_Ship_MiningShuttle_Mine : AIState_Ship_MiningShuttle
     public override void OnPopped()
     {
         // This runs whenever the state is left, including the early exit on a missing target, so
-        // the transfer below must cope with a null destination.
+        // the transfer below is skipped when the mining target is gone.
         base.OnPopped();
 
         // Transfer cargo from AI to his target
-        if (MiningShipAIComponent != null)
+        if (MiningShipAIComponent != null && MiningShipAIComponent.MiningTarget.GetObject() != null)
         {
-            // Inventory moves from the shuttle to the mining target, using the object the target
+            // Inventory moves from the mining target to the shuttle, using the object the target
             // resolves to at pop time.
             MiningShipAIComponent.TransferInventory(MiningShipAIComponent.gameObject, MiningShipAIComponent.MiningTarget.GetObject());
         }

@@ -62,6 +62,21 @@ public class TradeTests
 	}
 
 	[Fact]
+	public void AMiningShuttleWhoseAsteroidIsGoneWhileMiningDocksEmpty()
+	{
+		Host();
+		TestGame.Do("mouse 1056 360", "console SPAWNATCURSOR RichAsteroid", "wait 0.1");
+		AsteroidComponent_Rich rock = Nearest<AsteroidComponent_Rich>();
+		Click(rock);
+		TestGame.Do("tap H");
+		AIControllerComponent_Ship_MiningShuttle shuttle = Nearest<AIControllerComponent_Ship_MiningShuttle>();
+		Assert.True(TestGame.Until(() => shuttle.CurrentState is AIState_Ship_MiningShuttle_Mine, 10f));
+		GameManager.Instance.DestroyOrRecycleObject(rock.gameObject);
+		Assert.True(TestGame.Until(() => !shuttle.gameObject.activeInHierarchy, 10f));
+		Assert.Equal(0, Held("Ore"));
+	}
+
+	[Fact]
 	public void StationShuttlesFlyFromBayToBayUntilDisabled()
 	{
 		Host();
