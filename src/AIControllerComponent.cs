@@ -159,8 +159,8 @@ public class AIControllerComponent : ControllerComponent
 
 	/// <summary>
 	/// Scores hostile, living, perceptible objects within radar range by threat divided by distance
-	/// and targets the highest. Unless ignoreTickets is set, a target must have free AI tickets and
-	/// one is taken when it is chosen.
+	/// and targets the highest. Unless ignoreTickets is set, a target other than the current one must
+	/// have free AI tickets and one is taken when it is chosen.
 	/// </summary>
 	public void TargetNearestEnemy(bool ignoreTickets = false)
 	{
@@ -190,7 +190,7 @@ public class AIControllerComponent : ControllerComponent
 									bool validAITarget = ignoreTickets;
 									if(!validAITarget)
 									{
-										validAITarget = perceptibleComp.CurrentAITickets > 0;
+										validAITarget = perceptibleComp.CurrentAITickets > 0 || tempColComp.gameObject == Target.GetObject();
 									}
 
 									if(validAITarget)

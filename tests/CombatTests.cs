@@ -136,8 +136,11 @@ public class CombatTests : System.IDisposable
 		Assert.IsType<AIState_Ship_Combat_Basic>(raiderAI.CurrentState);
 
 		foreach (SSManagerComponent city in CityService.Instance.GetCities()) city.Stats.NumberOfBuildings = 11;
+		foreach (AIPerceptibleComponent busy in new[] { raider, turret }.Select(g => g.GetComponent<AIPerceptibleComponent>())) Assert.True(busy.TakeTicket(raiderAI) && busy.TakeTicket(turretAI));
 		AIControllerComponent patrol = Spawn("patrol", -100f, 0f).GetComponent<AIControllerComponent>();
 		Assert.True(TestGame.Until(() => patrol.CurrentState is AIState_Ship_Combat_Strafing && new[] { raider, turret }.Contains(patrol.Target.GetObject()), 1f));
+		GameObject chosen = patrol.Target.GetObject();
+		Assert.False(TestGame.Until(() => patrol.Target.GetObject() != chosen, 1f));
 		TestGame.Do(TestGame.Mouse(raider.transform.position), "click 0", "console KILL", TestGame.Mouse(turret.transform.position), "click 0", "console KILL", "wait 0.5");
 		Assert.True(patrol.CurrentState is AIState_Ship_PatrolCities && turret.GetComponentInChildren<FracturePieceGroup>().IsFractured && turret.transform.position.y < -1f);
 		Vector3 goal = patrol.GetComponent<MovementComponent_Complex>().GetDesiredPosition();
