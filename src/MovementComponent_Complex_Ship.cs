@@ -272,14 +272,14 @@ public class MovementComponent_Complex_Ship : MovementComponent_Complex
 
         // While cruising, a target closer than FastTravelIgnoreDesiredPosDist is swapped for a
         // point a world width away in the same direction. With the distance at 500, a target 200 m
-        // ahead becomes direction times WorldWidth, so the ship keeps cruising and does not stop
-        // short.
+        // ahead becomes the ship's position plus direction times WorldWidth, so the ship keeps
+        // cruising and does not stop short.
         if (CurrentState.GetType() == typeof(MovementState_Ship_FastTravel)
             && (newDesiredPosition - transform.position).sqrMagnitude 
                 < FastTravelMovementData.FastTravelIgnoreDesiredPosDist * FastTravelMovementData.FastTravelIgnoreDesiredPosDist)
         {
             desiredPosition
-                = (newDesiredPosition - transform.position).normalized * GameWorldService.Instance.WorldWidth;
+                = transform.position + (newDesiredPosition - transform.position).normalized * GameWorldService.Instance.WorldWidth;
 
             DesiredPositionReached = false;
         }

@@ -46,7 +46,7 @@ public class MovementState_Ship_FastTravel : MovementState_Ship
                 forwardHorizontal.y = 0;
                 forwardHorizontal.Normalize();
 
-                ShipComponent.SetDesiredPosition(forwardHorizontal * GameWorldService.Instance.WorldWidth);
+                ShipComponent.SetDesiredPosition(ShipComponent.transform.position + forwardHorizontal * GameWorldService.Instance.WorldWidth);
             }
         }
     }

@@ -55,10 +55,14 @@ public class FlightTests
 		Assert.Equal(typeof(MovementState_Ship_FastTravelChargeDown), State(ship));
 		Assert.True(TestGame.Until(() => State(ship) == typeof(MovementState_Ship_Normal_Manual), 3f));
 
+		ship.transform.position = new Vector3(12000f, 0f, 12000f);
 		PickOnMap(ship.transform.position + new Vector3(0f, 0f, 100f));
 		TestGame.Do("tap J");
 		Assert.True(TestGame.Until(() => State(ship) == typeof(MovementState_Ship_FastTravel), 8f));
 		Assert.True((Move(ship).GetDesiredPosition() - ship.transform.position).z > 10000f);
+		Assert.InRange(Vector3.Angle(Move(ship).GetDesiredPosition() - ship.transform.position, ship.transform.forward), 0f, 1f);
+		PickOnMap(ship.transform.position + ship.transform.forward * 200f);
+		Assert.InRange(Vector3.Angle(Move(ship).GetDesiredPosition() - ship.transform.position, ship.transform.forward), 0f, 1f);
 
 		Vector3 heading = ship.transform.forward, point = ship.transform.position + heading * 700f;
 		PickOnMap(point);
