@@ -175,9 +175,9 @@ public class DeathComponent : GameComponent
           {
           if (NetworkService.Instance.IsServer)
             {
-            // velocityAtDeathStart is still from before this call here. It is set further down
-            // only for a live death. A lateral velocity of zero normalizes to zero.
-            Vector2 lateralVelocity = new Vector2(velocityAtDeathStart.x, velocityAtDeathStart.z);
+            // The lateral direction follows the velocity the object has as it dies. A lateral
+            // velocity of zero normalizes to zero.
+            Vector2 lateralVelocity = new Vector2(rigidbody.velocity.x, rigidbody.velocity.z);
             lateralVelocity = lateralVelocity.normalized * DeathBehavior.DeathSpiralMaxLateralSpeed;
             // Minimum and maximum are negated to give a downward Y. With the default 1.5 range it
             // is always -1.5.

@@ -109,10 +109,12 @@ public class CombatTests : System.IDisposable
 		Host();
 		PlayerControllerComponent wreck = ship;
 		Player player = ship.Player;
-		TestGame.Do("console KILL", "wait 1");
+		Vector3 heading = ship.transform.forward;
+		TestGame.Do("tap Space", "wait 1", "console KILL", "wait 1");
 		Assert.Contains(wreck.GetComponentsInChildren<Lifetime>(), effect => effect.name == "Explosion");
 		Assert.True(wreck.GetComponentInChildren<FracturePieceGroup>().IsFractured && !wreck.GetComponent<AIPerceptibleComponent>().IsPerceptible);
 		Assert.True(wreck.transform.position.y < -5f);
+		Assert.InRange(Vector3.Dot(wreck.rigidbody.velocity, heading), 3f, 4.5f);
 		Assert.True(TestGame.Until(() => player.Controlled != wreck, 6f));
 		Assert.True(wreck.Player == null && wreck.LastPlayerGameID == player.GameID);
 		Assert.Equal(Vector3.Scale(GameManager.Instance.SpawnedObjectContainer.transform.Find("JumpGate").position, new Vector3(1f, 0f, 1f)), player.Controlled.transform.position);
