@@ -42,12 +42,12 @@ public class DamageComponent_Player : DamageComponent
 
     protected override void FixedUpdate()
       {
-      // Shields are sampled before regen to detect the rise from zero, which shows the message for
-      // any owner of this component.
+      // Shields are sampled before regen to detect the rise from zero, which shows the message
+      // only for the local player's ship.
       float lastShields = CurrentShields;
       base.FixedUpdate();
 
-      if (lastShields <= 0f && CurrentShields > 0f)
+      if (isLocalPlayer && lastShields <= 0f && CurrentShields > 0f)
         {
         if (ShieldsUpSound != null)
           {

@@ -97,6 +97,11 @@ public class CombatTests : System.IDisposable
 		TestGame.Do("console KILL", "console DAMAGE 10");
 		Assert.True(raider.IsDead() && raider.CurrentHull == 0f && deaths == 1);
 
+		DamageComponent other = Spawn("playership", 60f, 0f).GetComponent<DamageComponent>();
+		TestGame.Do(Mouse(60f, 0f), "click 0", "console DAMAGE 50", "wait 10.5");
+		Assert.True(other.CurrentShields > 0f);
+		Assert.DoesNotContain("Shields up", UIService.Instance.GetScreen<UIScreen_HUD>().GetComponentsInChildren<UIQuickMessage>().Select(m => m.Label.text));
+
 		TestGame.Do(Mouse(-60f, -60f), "click 0", "console GOD", "console DAMAGE 30");
 		Assert.Equal(new[] { 50f, 100f }, new[] { own.CurrentShields, own.CurrentHull });
 		TestGame.Do("console GOD", "console DAMAGE 70");
