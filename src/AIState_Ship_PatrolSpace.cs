@@ -48,7 +48,7 @@ public class AIState_Ship_PatrolSpace : AIState_Ship
 			}
 
 			// A new random point is picked as soon as the previous one is reached.
-			if(cachedMoveComp.DesiredPositionReached)
+			if(cachedMoveComp != null && cachedMoveComp.DesiredPositionReached)
 			{
 				PickRandomDestination();
 			}

@@ -115,6 +115,7 @@ public class DeathComponent : GameComponent
 
       // Stopping by name only works because the coroutine is started with the same string.
       StopCoroutine("UpdateDeathSpiral");
+      CancelInvoke("PlayDeathEffect");
 
       // Detach trail effects from this object so they don't recycle with it.
       for (int i = 0; i < deathEffectInstances.Count; ++i)
@@ -239,7 +240,8 @@ public class DeathComponent : GameComponent
           }
         }
 
-      if (NetworkService.Instance.IsServer)
+      // An object that starts out dead reaches clients through its initialization data instead.
+      if (NetworkService.Instance.IsServer && !spawnedDead)
         {
         SendReliableMessageToClients((byte)ENetworkMessageID.Died);
         }

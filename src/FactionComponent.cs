@@ -64,6 +64,7 @@ public class FactionComponent : GameComponent
         // Clears the faction and sets FactionID back to 0, so a pooled object does not keep its
         // old city.
         SetFaction(null);
+        instigator.Clear();
         playerTotalDamageReceived.Clear();
         playerDamageThresholdTracker.Clear();
     }

@@ -34,6 +34,12 @@ public class GameEffect_DisableLocalPlayerRadar : GameEffect
     {
         if (component != null)
         {
+            DamageComponent damageComp = component.GetComponent<DamageComponent>();
+            if (damageComp != null)
+            {
+                damageComp.OnDeath -= new DamageComponent.DeathDelegate(OnDeath);
+            }
+
             PlayerControllerComponent pcComp = component.GetComponent<PlayerControllerComponent>();
             if (pcComp != null && pcComp.Player != null && pcComp.Player.IsLocalPlayer)
             {

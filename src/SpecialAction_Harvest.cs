@@ -17,9 +17,9 @@ public class SpecialAction_Harvest : SpecialAction_Aimed
     protected override void PostInit()
     {
         base.PostInit();
-        // The seed is whole seconds of game time, so actions set up within the same second share a
+        // The seed is drawn at random, so actions set up within the same second do not share a
         // random sequence.
-        numberGenerator = new System.Random((int)Time.time);
+        numberGenerator = new System.Random(Random.Range(int.MinValue, int.MaxValue));
     }
 
     public override void StartAction(bool replicated)
@@ -53,6 +53,7 @@ public class SpecialAction_Harvest : SpecialAction_Aimed
 
                 if (hits != null)
                 {
+                    System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
                     for (int i = 0; i < hits.Length; i++)
                     {
                         if (hits[i].collider != null && hits[i].collider.gameObject != null)
@@ -65,8 +66,7 @@ public class SpecialAction_Harvest : SpecialAction_Aimed
                             if(collision.gameObject == Component.gameObject)
                                 continue;
 
-                            // Unlike the beam, this takes the first valid hit in array order, not
-                            // necessarily the nearest.
+                            // The hits are sorted by distance, so this takes the nearest valid hit.
                             aimLocation = hits[i].point;
                             break;
                         }

@@ -129,7 +129,7 @@ public class SpecialAction_Instant : SpecialAction_Aimed
 		if(!replicated)
 		{
 			// this is the client so make up a good random seed
-			cachedRandomSeed = (int)Time.time;
+			cachedRandomSeed = UnityEngine.Random.Range(int.MinValue, int.MaxValue);
 		}
 
 		// initialize the number generator
