@@ -127,8 +127,7 @@ public class DamageComponent : GameComponent
       }
 
     /// <summary>
-    /// OnDamagedByPlayer and OnKilledByPlayer are not cleared here, so their subscribers survive
-    /// recycling.
+    /// Every event is cleared here, since its subscribers hook in again on the next PostInit.
     /// </summary>
     public override void Recycle()
       {
@@ -139,6 +138,8 @@ public class DamageComponent : GameComponent
       OnDeath = null;
       OnShieldsUp = null;
       OnShieldsDown = null;
+      OnDamagedByPlayer = null;
+      OnKilledByPlayer = null;
       spawnedDead = false;
 
       ShieldRegenDisabled.ClearModifiers();

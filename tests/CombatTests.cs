@@ -109,6 +109,24 @@ public class CombatTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ShootingDownACityShipCostsReputationOnceInEachOfItsLives()
+	{
+		Host();
+		SSManagerComponent city = CityService.Instance.GetCities().First();
+		CityPlayerRelationship relation = city.GetPlayerRelationship(ship.Player);
+		GameObject first = null;
+		for (int life = 1; life <= 2; life++)
+		{
+			DamageComponent patrol = Spawn("patrol " + city.GetComponent<FactionComponent>().Faction, 0f, 60f).GetComponent<DamageComponent>();
+			Assert.Same(first ?? patrol.gameObject, first = patrol.gameObject);
+			TestGame.Do(Mouse(0f, 60f), "click 0");
+			Assert.True(TestGame.Until(() => { TestGame.Do("tap Q"); return patrol.IsDead(); }, 10f));
+			Assert.Equal(-15f * life, relation.CategoryReputations[(int)ECityRelationshipCategory.LoseShip]);
+			Assert.True(TestGame.Until(() => !patrol.gameObject.activeInHierarchy, 15f));
+		}
+	}
+
+	[Fact]
 	public void AKilledShipExplodesBreaksUpAndSinksAndThePlayerRespawnsAtTheGate()
 	{
 		Host();
