@@ -97,10 +97,33 @@ public class CombatTests : System.IDisposable
 		TestGame.Do("console KILL", "console DAMAGE 10");
 		Assert.True(raider.IsDead() && raider.CurrentHull == 0f && deaths == 1);
 
+		DamageComponent other = Spawn("playership", 60f, 0f).GetComponent<DamageComponent>();
+		TestGame.Do(Mouse(60f, 0f), "click 0", "console DAMAGE 50", "wait 10.5");
+		Assert.True(other.CurrentShields > 0f);
+		Assert.DoesNotContain("Shields up", UIService.Instance.GetScreen<UIScreen_HUD>().GetComponentsInChildren<UIQuickMessage>().Select(m => m.Label.text));
+
 		TestGame.Do(Mouse(-60f, -60f), "click 0", "console GOD", "console DAMAGE 30");
 		Assert.Equal(new[] { 50f, 100f }, new[] { own.CurrentShields, own.CurrentHull });
 		TestGame.Do("console GOD", "console DAMAGE 70");
 		Assert.Equal(new[] { 0f, 80f }, new[] { own.CurrentShields, own.CurrentHull });
+	}
+
+	[Fact]
+	public void ShootingDownACityShipCostsReputationOnceInEachOfItsLives()
+	{
+		Host();
+		SSManagerComponent city = CityService.Instance.GetCities().First();
+		CityPlayerRelationship relation = city.GetPlayerRelationship(ship.Player);
+		GameObject first = null;
+		for (int life = 1; life <= 2; life++)
+		{
+			DamageComponent patrol = Spawn("patrol " + city.GetComponent<FactionComponent>().Faction, 0f, 60f).GetComponent<DamageComponent>();
+			Assert.Same(first ?? patrol.gameObject, first = patrol.gameObject);
+			TestGame.Do(Mouse(0f, 60f), "click 0");
+			Assert.True(TestGame.Until(() => { TestGame.Do("tap Q"); return patrol.IsDead(); }, 10f));
+			Assert.Equal(-15f * life, relation.CategoryReputations[(int)ECityRelationshipCategory.LoseShip]);
+			Assert.True(TestGame.Until(() => !patrol.gameObject.activeInHierarchy, 15f));
+		}
 	}
 
 	[Fact]
@@ -109,10 +132,12 @@ public class CombatTests : System.IDisposable
 		Host();
 		PlayerControllerComponent wreck = ship;
 		Player player = ship.Player;
-		TestGame.Do("console KILL", "wait 1");
+		Vector3 heading = ship.transform.forward;
+		TestGame.Do("tap Space", "wait 1", "console KILL", "wait 1");
 		Assert.Contains(wreck.GetComponentsInChildren<Lifetime>(), effect => effect.name == "Explosion");
 		Assert.True(wreck.GetComponentInChildren<FracturePieceGroup>().IsFractured && !wreck.GetComponent<AIPerceptibleComponent>().IsPerceptible);
 		Assert.True(wreck.transform.position.y < -5f);
+		Assert.InRange(Vector3.Dot(wreck.rigidbody.velocity, heading), 3f, 4.5f);
 		Assert.True(TestGame.Until(() => player.Controlled != wreck, 6f));
 		Assert.True(wreck.Player == null && wreck.LastPlayerGameID == player.GameID);
 		Assert.Equal(Vector3.Scale(GameManager.Instance.SpawnedObjectContainer.transform.Find("JumpGate").position, new Vector3(1f, 0f, 1f)), player.Controlled.transform.position);
@@ -136,8 +161,11 @@ public class CombatTests : System.IDisposable
 		Assert.IsType<AIState_Ship_Combat_Basic>(raiderAI.CurrentState);
 
 		foreach (SSManagerComponent city in CityService.Instance.GetCities()) city.Stats.NumberOfBuildings = 11;
+		foreach (AIPerceptibleComponent busy in new[] { raider, turret }.Select(g => g.GetComponent<AIPerceptibleComponent>())) Assert.True(busy.TakeTicket(raiderAI) && busy.TakeTicket(turretAI));
 		AIControllerComponent patrol = Spawn("patrol", -100f, 0f).GetComponent<AIControllerComponent>();
 		Assert.True(TestGame.Until(() => patrol.CurrentState is AIState_Ship_Combat_Strafing && new[] { raider, turret }.Contains(patrol.Target.GetObject()), 1f));
+		GameObject chosen = patrol.Target.GetObject();
+		Assert.False(TestGame.Until(() => patrol.Target.GetObject() != chosen, 1f));
 		TestGame.Do(TestGame.Mouse(raider.transform.position), "click 0", "console KILL", TestGame.Mouse(turret.transform.position), "click 0", "console KILL", "wait 0.5");
 		Assert.True(patrol.CurrentState is AIState_Ship_PatrolCities && turret.GetComponentInChildren<FracturePieceGroup>().IsFractured && turret.transform.position.y < -1f);
 		Vector3 goal = patrol.GetComponent<MovementComponent_Complex>().GetDesiredPosition();
