@@ -923,11 +923,13 @@ public class PlayerControllerComponent : ControllerComponent
 
                                 if (quantity > 0)
                                 {
+                                    int unitPrice = spaceStationMarket.GetPrice(inventoryItemID);
+
 									quantity = Math.Min(quantity, spaceStationInventory.GetCount(inventoryItemID));
+                                    // No more than the player's credits pay for.
+                                    quantity = (unitPrice > 0) ? Math.Min(quantity, Math.Max(this.Player.CurrentCredits, 0) / unitPrice) : quantity;
                                     quantity = inventoryComponent.AddInventoryItem(inventoryItemID, quantity, false);
                                     spaceStationInventory.RemoveInventoryItem(inventoryItemID, quantity, false);
-
-                                    int unitPrice = spaceStationMarket.GetPrice(inventoryItemID);
 
                                     if (unitPrice > 0)
                                     {

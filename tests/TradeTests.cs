@@ -90,7 +90,7 @@ public class TradeTests
 	public void TheMarketTradesAtItsPricesAndTradingRaisesTheCitysReputation()
 	{
 		Host();
-		TestGame.Do("console ADDINVENTORY ore 10");
+		TestGame.Do("console ADDINVENTORY ore 10", "console ADDCREDITS 100");
 		SSManagerComponent city = Land();
 		OpenMarket();
 		MarketComponent market = city.GetComponent<MarketComponent>();
@@ -103,14 +103,14 @@ public class TradeTests
 		Assert.Equal(new[] { orePrice.ToString("N0"), oreStock.ToString("N0"), "10" }, new[] { row.PriceLabel.text, row.StationCountLabel.text, row.PlayerCountLabel.text });
 
 		TestGame.Do("press UIScreen_Market.OnSell5ButtonPressed Ore", "press UIScreen_Market.OnBuy1ButtonPressed Crystal");
-		Assert.Equal(5 * orePrice - crystalPrice, Me.CurrentCredits);
+		Assert.Equal(100 + 5 * orePrice - crystalPrice, Me.CurrentCredits);
 		Assert.Equal(new[] { 5, 1, oreStock + 5, crystalStock - 1 }, new[] { Held("Ore"), Held("Crystal"), stock.GetCount(ore), stock.GetCount(crystal) });
 		Assert.Equal(5f, city.GetPlayerRelationship(Me).CategoryReputations[(int)ECityRelationshipCategory.Trade]);
 		Assert.Contains(city.StationName + " reputation (5)", Texts<UIQuickMessage_Reputation>());
 	}
 
 	[Fact]
-	public void APurchaseIsBoundedByStockAndCargoSpaceAndASaleByWhatTheShipHolds()
+	public void APurchaseIsBoundedByCreditsStockAndCargoSpaceAndASaleByWhatTheShipHolds()
 	{
 		Host();
 		TestGame.Do("console ADDINVENTORY ore 3", "console ADDINVENTORY crystal 90");
@@ -122,12 +122,15 @@ public class TradeTests
 
 		TestGame.Do("press UIScreen_Market.OnSell25ButtonPressed Ore");
 		Assert.Equal(new[] { 0, 3 * orePrice }, new[] { Held("Ore"), Me.CurrentCredits });
+		TestGame.Do("press UIScreen_Market.OnBuy5ButtonPressed Ore");
+		Assert.Equal(new[] { 3, 0 }, new[] { Held("Ore"), Me.CurrentCredits });
+		TestGame.Do("mouse 1200 700", "click 0", "console ADDCREDITS 10000");
 		stock.RemoveInventoryItem(Id("Crystal"), stock.GetCount(Id("Crystal")) - 2, false);
 		TestGame.Do("press UIScreen_Market.OnBuy5ButtonPressed Crystal");
 		Assert.Equal(new[] { 92, 0 }, new[] { Held("Crystal"), stock.GetCount(Id("Crystal")) });
 		TestGame.Do("press UIScreen_Market.OnBuy25ButtonPressed Ore");
 		Assert.Equal(new[] { 8, 100 }, new[] { Held("Ore"), Cargo.UsedSpace });
-		Assert.Equal(-5 * orePrice - 2 * crystalPrice, Me.CurrentCredits);
+		Assert.Equal(10000 - 5 * orePrice - 2 * crystalPrice, Me.CurrentCredits);
 	}
 
 	[Fact]
