@@ -88,6 +88,8 @@ public class MapComponent : GameComponent
         if (!isDead)
         {
             isActive = relevant;
+            // The range check runs only while relevant, one at a time.
+            CancelInvoke("CheckLocalPlayerRange");
 
             // Once relevant, the local player sees the object directly, so the marker is hidden
             // while within relevancy range.

@@ -63,6 +63,7 @@ public class RelevancyComponent : GameComponent
 		// Listeners are dropped so a pooled object does not notify old subscribers.
 		OnRelevancyChanged = null;
 		discoveredBy.Clear();
+		CancelInvoke("NotRelevantDestroy");
 	}
 	#endregion
 
@@ -171,8 +172,11 @@ public class RelevancyComponent : GameComponent
 			{
 				if (NotRelevantDestroyDelay > 0.0f)
 				{
-					// The invoke is queued again on every irrelevant check, once each second.
-					Invoke("NotRelevantDestroy", NotRelevantDestroyDelay);
+					// Queued once; later irrelevant checks leave the pending destroy to run.
+					if (!IsInvoking("NotRelevantDestroy"))
+					{
+						Invoke("NotRelevantDestroy", NotRelevantDestroyDelay);
+					}
 				}
 				else
 				{

@@ -129,6 +129,30 @@ public class FlightTests
 	}
 
 	[Fact]
+	public void AnIrrelevantObjectShowsNoMapMarkerAndIsRecycledOnceAfterItsDelay()
+	{
+		PlayerControllerComponent ship = TestGame.Hosted();
+		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR cutter", "wait 1.1");
+		GameObject cutter = GameManager.Instance.SpawnedObjectContainer.transform.Cast<Transform>().Last().gameObject;
+		MapComponent map = cutter.GetComponent<MapComponent>();
+		RelevancyComponent relevancy = cutter.GetComponent<RelevancyComponent>();
+		map.DeactivateInPlayerRelevancyRange = true;
+		Vector3 home = ship.transform.position, away = home + new Vector3(5000f, 0f, 0f);
+		foreach (Vector3 at in new[] { away, home, away })
+		{
+			ship.transform.position = at;
+			TestGame.Do("wait 2");
+			Assert.False(map.IsActive());
+		}
+		Assert.False(relevancy.IsRelevant);
+
+		relevancy.DestroyIfNotRelevant = true;
+		relevancy.NotRelevantDestroyDelay = 2.5f;
+		TestGame.Do("wait 5");
+		Assert.True(cutter && !cutter.activeInHierarchy);
+	}
+
+	[Fact]
 	public void HoveringAnAbilityButtonACityOrAShipOnTheMapShowsItsInfoPanelUntilThePointerLeaves()
 	{
 		PlayerControllerComponent ship = TestGame.Hosted();

@@ -53,6 +53,7 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) { Scheduler.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
+        public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
 
         public Coroutine StartCoroutine(string methodName, object value = null)
         {

@@ -138,6 +138,10 @@ namespace UnityEngine
         {
             invokes.RemoveAll(i => i.target == (object)target && i.method == method);
         }
+        internal static bool IsInvoking(MonoBehaviour target, string method)
+        {
+            return invokes.Exists(i => i.target == (object)target && i.method == method);
+        }
         internal static void RunInvokes()
         {
             foreach (var i in invokes.ToArray())
