@@ -35,9 +35,8 @@ public class UITargetFrame : UIHUDFrame
 		if (this.InteractionBarSprite != null)
 		{
 			this.InteractionBarSprite.gameObject.SetActive(true);
-			// Inactive buttons are not found, so ones hidden for a previous target may be left out
-			// and new ones created.
-			UIInteractionButton[] interactionButtons = this.InteractionGrid.GetComponentsInChildren<UIInteractionButton>();
+			// Hidden buttons are found too, so ones hidden for a previous target are reused.
+			UIInteractionButton[] interactionButtons = this.InteractionGrid.GetComponentsInChildren<UIInteractionButton>(true);
 
 			bool atLeastOneActiveInteraction = false;
 
@@ -86,6 +85,13 @@ public class UITargetFrame : UIHUDFrame
 							i++;
 						}
 					}
+
+					// Buttons left over from a previous target drop its interactions and hide.
+					for (; i < interactionButtons.Length; i++)
+					{
+						interactionButtons[i].SetInteraction(null);
+						interactionButtons[i].gameObject.SetActive(false);
+					}
 				}
 			}
 			else if (interactionButtons != null)
@@ -114,9 +120,9 @@ public class UITargetFrame : UIHUDFrame
 
 		bool atLeastOneActiveInteraction = false;
 
-		// Visibility is rechecked every step, since an interaction can become enabled or disabled
-		// at any time.
-		UIInteractionButton[] interactionButtons = this.InteractionGrid.GetComponentsInChildren<UIInteractionButton>();
+		// Visibility is rechecked every step, hidden buttons included, since an interaction can
+		// become enabled or disabled at any time.
+		UIInteractionButton[] interactionButtons = this.InteractionGrid.GetComponentsInChildren<UIInteractionButton>(true);
 		if (interactionButtons != null)
 		{
 			foreach (UIInteractionButton interactionButton in interactionButtons)

@@ -54,6 +54,28 @@ public class CombatTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TheTargetFrameShowsTheTargetsEnabledInteractionsReusingItsButtons()
+	{
+		Host();
+		SSManagerComponent city = CityService.Instance.GetNearestCity(ship.transform.position, false);
+		SSPieceComponent center = city.GetStationPieces().Single(p => p.name == "ControlCenter"), market = city.GetStationPieces().OfType<SSPieceComponent_Market>().Single();
+		ship.transform.position = Vector3.Scale(center.transform.position + market.transform.position, new Vector3(0.5f, 0f, 0.5f));
+		TestGame.Do("wait 1.5");
+		UIGrid grid = Live<UITargetFrame>().InteractionGrid;
+		System.Func<bool, string[]> buttons = all => grid.GetComponentsInChildren<UIInteractionButton>(true).Where(b => all || b.gameObject.activeSelf)
+			.Select(b => b.Interaction == null ? "-" : b.Interaction.DisplayName + " " + b.Interaction.Component.name).ToArray();
+		TestGame.Do(TestGame.Mouse(center.transform.position), "click 0", "wait 0.1", TestGame.Mouse(market.transform.position), "click 0", "wait 0.1");
+		Assert.Equal(new[] { "Land MarketPiece", "-" }, buttons(true));
+		TestGame.Do(TestGame.Mouse(center.transform.position), "click 0", "wait 0.1");
+		Assert.Equal(new[] { "Land ControlCenter", "Recycle ControlCenter" }, buttons(true));
+		Assert.Equal(new[] { "Land ControlCenter" }, buttons(false));
+		// Recycling becomes hers to do once the city is her station: its hidden button shows.
+		PlayerService.Instance.LocalPlayer.SetSpaceStation(city);
+		TestGame.Do("wait 0.1");
+		Assert.Equal(new[] { "Land ControlCenter", "Recycle ControlCenter" }, buttons(false));
+	}
+
+	[Fact]
 	public void HotkeysAndButtonsFireLaserBeamAimedShellHomingMissileAndBoost()
 	{
 		Host();
