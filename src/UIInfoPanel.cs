@@ -76,17 +76,17 @@ public abstract class UIInfoPanel : UIPopup
             }
             if(position.y + Frame.transform.localPosition.y - (Frame.localSize.y * 0.5f) < -(Screen.height * 0.5f))
             { // Outside bottom
-                position.y += Mathf.Abs(position.y + Frame.transform.localPosition.y - (Frame.localSize.y * 0.5f) - (Screen.height * 0.5f));
+                position.y += Mathf.Abs(position.y + Frame.transform.localPosition.y - (Frame.localSize.y * 0.5f) + (Screen.height * 0.5f));
             }
             if(position.x + Frame.transform.localPosition.x + (Frame.localSize.x * 0.5f) > (Screen.width * 0.5f))
             { // Outside right
-                // Flips the panel to the left of the cursor. Unlike the top case, the frame's
-                // local x offset is not subtracted here.
-                position.x = Input.mousePosition.x - MouseOffset.x - (Screen.width * 0.5f) - (Frame.localSize.x * 0.5f);
+                // Flips the panel to the left of the cursor by mirroring the offset on x.
+                position.x = Input.mousePosition.x - MouseOffset.x - (Screen.width * 0.5f) - (Frame.localSize.x * 0.5f) -
+                             Frame.transform.localPosition.x;
             }
             if(position.x + Frame.transform.localPosition.x - (Frame.localSize.x * 0.5f) < -(Screen.width * 0.5f))
             { // Outside left
-                position.x += Mathf.Abs(position.x + Frame.transform.localPosition.x - (Frame.localSize.x * 0.5f) - (Screen.width * 0.5f));
+                position.x += Mathf.Abs(position.x + Frame.transform.localPosition.x - (Frame.localSize.x * 0.5f) + (Screen.width * 0.5f));
             }
 
             transform.localPosition = position;

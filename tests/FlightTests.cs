@@ -170,4 +170,18 @@ public class FlightTests
 		TestGame.Do("hover off", "wait 0.5");
 		Assert.Empty(Object.FindObjectsOfType<UIInfoPanel>());
 	}
+
+	[Fact]
+	public void AnInfoPanelTooBigToFitBesideThePointerIsKeptOnTheScreen()
+	{
+		TestGame.Hosted();
+		UISprite frame = Resources.Load<GameObject>("UIInfoPanel_Ability").GetComponent<UIInfoPanel>().Frame;
+		frame.SetDimensions(700, 500);
+		try
+		{
+			TestGame.Do("wait 0.1", "mouse 640 300", "hover UIAbilityButton Q", "wait 0.1");
+			Assert.Equal(new Vector3(-290f, -110f, 0f), Object.FindObjectOfType<UIInfoPanel_Ability>().transform.localPosition);
+		}
+		finally { frame.SetDimensions(100, 100); }
+	}
 }
