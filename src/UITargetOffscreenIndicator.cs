@@ -34,9 +34,10 @@ public class UITargetOffscreenIndicator : MonoBehaviour
 			if (target != null)
 			{
 				Vector3 screenPos = Camera.main.WorldToViewportPoint(target.transform.position);
-				// Viewport coordinates outside 0 to 1 on either axis mean the target is off
-				// screen.
-				if ((screenPos.x < 0) ||
+				// Viewport coordinates outside 0 to 1 on either axis, or a target behind the
+				// camera, mean the target is off screen.
+				if ((screenPos.z < 0) ||
+					(screenPos.x < 0) ||
 					(screenPos.x > 1) ||
 					(screenPos.y < 0) ||
 					(screenPos.y > 1))
@@ -48,6 +49,12 @@ public class UITargetOffscreenIndicator : MonoBehaviour
 
 					// Figure out the direction to the original screen position.
 					Vector3 screenCenter = new Vector3((float)Screen.width * 0.5f, (float)Screen.height * 0.5f, 0);
+					// Behind the camera the projection comes out mirrored through the screen centre, so
+					// it is turned back and pushed past the screen's edges.
+					if (screenPos.z < 0)
+					{
+						desiredScreenPosition = screenCenter - (desiredScreenPosition - screenCenter).normalized * (Screen.width + Screen.height);
+					}
 					Vector3 directionToScreenPosition = (desiredScreenPosition - screenCenter).normalized;
 
 					// Figure out the size of the bounds this object has to remain within on the screen.

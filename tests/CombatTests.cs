@@ -76,6 +76,20 @@ public class CombatTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TheOffscreenArrowPointsTowardATargetAboveTheCameraOfALandedShip()
+	{
+		Host();
+		GameObject cutter = Spawn("cutter Pirates", 80f, 0f);
+		SSPieceComponent_Market market = Object.FindObjectsOfType<SSPieceComponent_Market>().OrderBy(m => (m.transform.position - ship.transform.position).sqrMagnitude).First();
+		TestGame.Do(TestGame.Mouse(market.transform.position), "click 0", "tap L");
+		Assert.True(TestGame.Until(() => TestGame.Shown<UIScreen_StationInteraction>(), 10f));
+		TestGame.Do("tap Tab", "wait 0.1");
+		UITargetOffscreenIndicator arrow = Live<UITargetOffscreenIndicator>();
+		Assert.True(ship.Target.GetObject() == cutter && Camera.main.transform.position.y < cutter.transform.position.y && arrow.IsActive);
+		Assert.True(Vector3.Dot(arrow.transform.rotation * Vector3.up, Vector3.right) > 0.99f);
+	}
+
+	[Fact]
 	public void HotkeysAndButtonsFireLaserBeamAimedShellHomingMissileAndBoost()
 	{
 		Host();
