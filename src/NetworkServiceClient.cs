@@ -29,7 +29,7 @@ public class NetworkServiceClient
 	public void Shutdown()
 	{
         // This should clean shutdown.
-        NetClient.Disconnect("Client disconnecting.");
+        NetClient.Shutdown("Client disconnecting.");
         // After this, Update and ReadDataMessage would dereference a null client, so they must not
         // be called again once Shutdown has run.
         NetClient = null;
