@@ -400,7 +400,7 @@ public class NetworkServiceServer
         }
 
         DamageComponent damage = oldControlled.GetComponent<DamageComponent>();
-        if (damage)
+        if (damage && shipPrefab != null)
         {
             damage.Invincible = true;
         }

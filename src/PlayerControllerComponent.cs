@@ -25,7 +25,7 @@ public class PlayerControllerComponent : ControllerComponent
 	private int cachedInventoryItemID;
 	private int cachedInventoryItemQuantity;
 
-	public readonly List<KeyCode> AbilityHotkeys = new List<KeyCode>() { KeyCode.Q, KeyCode.W, KeyCode.E, KeyCode.R, KeyCode.T, KeyCode.Y, KeyCode.U, KeyCode.I };
+	public readonly List<KeyCode> AbilityHotkeys = new List<KeyCode>() { KeyCode.Q, KeyCode.W, KeyCode.E, KeyCode.R, KeyCode.T, KeyCode.Y, KeyCode.U, KeyCode.O };
 
 	#endregion
 
