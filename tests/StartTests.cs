@@ -175,6 +175,9 @@ public class StartTests
 				Assert.True(TestGame.Until(() => PlayerService.Instance.GetActivePlayers().Count(p => p.Controlled != null) == 2 && TestGame.WorldLive() && TestGame.Shown<UIScreen_HUD>(), 15f));
 				Assert.False(NetworkService.Instance.IsServer);
 				Assert.Contains(PlayerService.Instance.GetActivePlayers(), p => p.PlayerName == "Alice" && !p.IsLocalPlayer);
+				// Bob's ping, set by the server, comes back to him.
+				TestGame.Do("tap P");
+				Assert.True(TestGame.Until(() => PlayerService.Instance.LocalPlayer.Controlled.GetComponent<RelevancyComponent>().IsRelevantOverride, 2f));
 			}
 			finally { if (!host.HasExited) host.Kill(); }
 		}
