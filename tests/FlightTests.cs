@@ -133,6 +133,30 @@ public class FlightTests
 	}
 
 	[Fact]
+	public void AnIrrelevantObjectShowsNoMapMarkerAndIsRecycledOnceAfterItsDelay()
+	{
+		PlayerControllerComponent ship = TestGame.Hosted();
+		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR cutter", "wait 1.1");
+		GameObject cutter = GameManager.Instance.SpawnedObjectContainer.transform.Cast<Transform>().Last().gameObject;
+		MapComponent map = cutter.GetComponent<MapComponent>();
+		RelevancyComponent relevancy = cutter.GetComponent<RelevancyComponent>();
+		map.DeactivateInPlayerRelevancyRange = true;
+		Vector3 home = ship.transform.position, away = home + new Vector3(5000f, 0f, 0f);
+		foreach (Vector3 at in new[] { away, home, away })
+		{
+			ship.transform.position = at;
+			TestGame.Do("wait 2");
+			Assert.False(map.IsActive());
+		}
+		Assert.False(relevancy.IsRelevant);
+
+		relevancy.DestroyIfNotRelevant = true;
+		relevancy.NotRelevantDestroyDelay = 2.5f;
+		TestGame.Do("wait 5");
+		Assert.True(cutter && !cutter.activeInHierarchy);
+	}
+
+	[Fact]
 	public void HoveringAnAbilityButtonACityOrAShipOnTheMapShowsItsInfoPanelUntilThePointerLeaves()
 	{
 		PlayerControllerComponent ship = TestGame.Hosted();
@@ -149,5 +173,19 @@ public class FlightTests
 		Assert.Contains("SHUTTLE |  |  | Cost: | 0 |  | Hull: | 100 |  | Shields: | 50 |", texts("UIInfoPanel_Ship"));
 		TestGame.Do("hover off", "wait 0.5");
 		Assert.Empty(Object.FindObjectsOfType<UIInfoPanel>());
+	}
+
+	[Fact]
+	public void AnInfoPanelTooBigToFitBesideThePointerIsKeptOnTheScreen()
+	{
+		TestGame.Hosted();
+		UISprite frame = Resources.Load<GameObject>("UIInfoPanel_Ability").GetComponent<UIInfoPanel>().Frame;
+		frame.SetDimensions(700, 500);
+		try
+		{
+			TestGame.Do("wait 0.1", "mouse 640 300", "hover UIAbilityButton Q", "wait 0.1");
+			Assert.Equal(new Vector3(-290f, -110f, 0f), Object.FindObjectOfType<UIInfoPanel_Ability>().transform.localPosition);
+		}
+		finally { frame.SetDimensions(100, 100); }
 	}
 }
