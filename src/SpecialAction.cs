@@ -216,7 +216,7 @@ public abstract class SpecialAction : GameComponent, IDisplayInfoPanel
                     Lidgren.Network.NetOutgoingMessage msg = NetworkService.Instance.Server.NetServer.CreateMessage();
                     // Message header order is type byte, network ID, action index, message ID,
                     // then subclass data; readers must match this order.
-                    msg.Write((byte)11);
+                    msg.Write((byte)ENetworkGameMessageType.ServerSpecialActionReliableMessage);
                     msg.Write(networkComponent.NetworkID);
                     msg.Write(Component.GetActionIndex(this));
                     msg.Write(messageID);
