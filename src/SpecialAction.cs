@@ -223,7 +223,7 @@ public abstract class SpecialAction : GameComponent, IDisplayInfoPanel
 
                     WriteReliableMessageToClientData(msg, messageID);
 
-                    NetworkService.Instance.Server.NetServer.SendMessage(msg, clients, Lidgren.Network.NetDeliveryMethod.ReliableOrdered, 0);
+                    NetworkService.Instance.Server.NetServer.SendMessage(msg, clients, Lidgren.Network.NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
                 }
             }
         }
