@@ -70,29 +70,27 @@ public class MovementComponent : GameComponent
 		base.PostInit ();
 
 		// Snaps the height onto the plane for the starting kind; Custom keeps the placed height.
-		// The literals match ShipPlane, SpaceStationPlane and CometPlane and must change with
-		// them.
 		switch(StartingPlane)
 		{
 		case MovementComponent.EStartingPlane.Ship:
 		{
 		Transform transform = this.gameObject.transform;
 			Vector3 position = transform.position;
-			transform.position = new Vector3(position.x, 0.0f, position.z);
+			transform.position = new Vector3(position.x, ShipPlane, position.z);
 			break;
 			}
 		case MovementComponent.EStartingPlane.SpaceStation:
 		{
 		Transform transform = this.gameObject.transform;
 			Vector3 position = transform.position;
-			transform.position = new Vector3(position.x, -130f, position.z);
+			transform.position = new Vector3(position.x, SpaceStationPlane, position.z);
 			break;
 			}
 		case MovementComponent.EStartingPlane.Comet:
 		{
 		Transform transform = this.gameObject.transform;
 			Vector3 position = transform.position;
-			transform.position = new Vector3(position.x, -40f, position.z);
+			transform.position = new Vector3(position.x, CometPlane, position.z);
 			break;
 			}
 		}
