@@ -271,7 +271,7 @@ public class SpecialActionComponent : GameComponent {
 							cachedStartSpecialActionSuccess = true;
 							// On success the start is broadcast to every client, the requester
 							// included, and the requester also gets a response.
-							SendReliableMessageToClients((byte)messageID);
+							SendReliableMessageToClients(messageID);
 						} else {
 							cachedStartSpecialActionSuccess = false;
 						}
