@@ -228,7 +228,7 @@ public class SpecialAction_LaunchMiningShuttle : SpecialAction_Aimed
 				// how many shuttles are available
 
 				// write
-				msg.Write((int)AvailableShuttles);
+				msg.Write(AvailableShuttles);
 			}
 			break;
 
