@@ -13,7 +13,7 @@ public class UIDisplayInfoPanel_City : UIDisplayInfoPanel
 
 	protected override UIInfoPanel CreatePanel()
 	{
-		UIInfoPanel panel = base.CreatePanel() as UIInfoPanel;
+		UIInfoPanel panel = base.CreatePanel();
 		if (panel != null && stationMapIndicator != null)
 		{
 			stationMapIndicator.PopulateInfoPanel(panel);
