@@ -54,8 +54,6 @@ public class UIPlayerFrame : MonoBehaviour
 			{
 				this.EnergyBackSprite.alpha = this.cachedEnergyBackAlpha;
 				this.EnergyFrontSprite.alpha = 1.0f;
-				// Both operands are used without a cast here, unlike the shield and hull bars
-				// below.
 				this.EnergyFrontSprite.fillAmount = specialActions.CurrentEnergy / specialActions.MaxEnergy;
 
 				this.EnergyLabel.text = specialActions.CurrentEnergy.ToString("N0");
@@ -75,9 +73,7 @@ public class UIPlayerFrame : MonoBehaviour
 				{
 					this.ShieldBackSprite.alpha = this.cachedShieldBackAlpha;
 					this.ShieldFrontSprite.alpha = 1.0f;
-					// Cast to float so integer division does not snap the bar to 0 or 1; 250 of
-					// 1000 gives 0.25.
-					this.ShieldFrontSprite.fillAmount = damageComp.CurrentShields / (float)damageComp.MaxShields;
+					this.ShieldFrontSprite.fillAmount = damageComp.CurrentShields / damageComp.MaxShields;
 
 					this.ShieldLabel.text = damageComp.CurrentShields.ToString("N0");
 					this.ShieldLabel.alpha = 1.0f;
@@ -93,7 +89,7 @@ public class UIPlayerFrame : MonoBehaviour
 				{
 					this.HullBackSprite.alpha = this.cachedHullBackAlpha;
 					this.HullFrontSprite.alpha = 1.0f;
-					this.HullFrontSprite.fillAmount = damageComp.CurrentHull / (float)damageComp.MaxHull;
+					this.HullFrontSprite.fillAmount = damageComp.CurrentHull / damageComp.MaxHull;
 
 					this.HullLabel.text = damageComp.CurrentHull.ToString("N0");
 					this.HullLabel.alpha = 1.0f;

@@ -163,7 +163,7 @@ public class UISelectionTargetLabel : MonoBehaviour
 						{
 							this.ShieldBackSprite.alpha = this.cachedShieldBackAlpha;
 							this.ShieldFrontSprite.alpha = 1.0f;
-							this.ShieldFrontSprite.fillAmount = damageComp.CurrentShields / (float)damageComp.MaxShields;
+							this.ShieldFrontSprite.fillAmount = damageComp.CurrentShields / damageComp.MaxShields;
 						}
 						else
 						{
@@ -177,7 +177,7 @@ public class UISelectionTargetLabel : MonoBehaviour
 						{
 							this.HullBackSprite.alpha = this.cachedHullBackAlpha;
 							this.HullFrontSprite.alpha = 1.0f;
-							this.HullFrontSprite.fillAmount = damageComp.CurrentHull / (float)damageComp.MaxHull;
+							this.HullFrontSprite.fillAmount = damageComp.CurrentHull / damageComp.MaxHull;
 						}
 						else
 						{
