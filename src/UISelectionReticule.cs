@@ -56,16 +56,16 @@ public class UISelectionReticule : MonoBehaviour
 
 							// Neutral is the default for anything not dead or hostile, including
 							// friendly targets.
-							Color attackerColor = this.OuterColor.NeutralColor;
-							Color defenderColor = this.InnerColor.NeutralColor;
+							Color outerSpriteColor = this.OuterColor.NeutralColor;
+							Color innerSpriteColor = this.InnerColor.NeutralColor;
 
 							DamageComponent damageComp = target.GetComponent<DamageComponent>();
 							if (damageComp != null)
 							{
 								if (damageComp.IsDead() == true)
 								{
-									attackerColor = this.OuterColor.DeadColor;
-									defenderColor = this.InnerColor.DeadColor;
+									outerSpriteColor = this.OuterColor.DeadColor;
+									innerSpriteColor = this.InnerColor.DeadColor;
 								}
 								else
 								{
@@ -75,14 +75,14 @@ public class UISelectionReticule : MonoBehaviour
 										EFactionRelationship relationship = FactionService.Instance.GetRelationship(localPlayer.FactionID, targetFactionComp.FactionID);
 										if (relationship == EFactionRelationship.Hostile)
 										{
-											attackerColor = this.OuterColor.HostileColor;
-											defenderColor = this.InnerColor.HostileColor;
+											outerSpriteColor = this.OuterColor.HostileColor;
+											innerSpriteColor = this.InnerColor.HostileColor;
 										}
 									}
 								}
 							}
-							this.OuterSprite.color = attackerColor;
-							this.InnerSprite.color = defenderColor;
+							this.OuterSprite.color = outerSpriteColor;
+							this.InnerSprite.color = innerSpriteColor;
 						}
 					}
 					else

@@ -86,12 +86,12 @@ public class UITargetOffscreenIndicator : MonoBehaviour
 						}
 					}
 
-					Color attackerColor = this.NeutralColor;
+					Color spriteColor = this.NeutralColor;
 
 					DamageComponent damageComp = target.GetComponent<DamageComponent>();
 					if ((damageComp != null) && damageComp.IsDead() == true)
 					{
-						attackerColor = this.DeadColor;
+						spriteColor = this.DeadColor;
 					}
 					else
 					{
@@ -101,11 +101,11 @@ public class UITargetOffscreenIndicator : MonoBehaviour
 							EFactionRelationship relationship = FactionService.Instance.GetRelationship(localPlayer.FactionID, targetFactionComp.FactionID);
 							if (relationship == EFactionRelationship.Hostile)
 							{
-								attackerColor = this.HostileColor;
+								spriteColor = this.HostileColor;
 							}
 						}
 					}
-					this.Sprite.color = attackerColor;
+					this.Sprite.color = spriteColor;
 
 					// Lets other code check whether the arrow is being shown this frame.
 					this.IsActive = true;
