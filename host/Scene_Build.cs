@@ -1,4 +1,4 @@
-// Issue 10's prefabs: game effects, the player's station and its pieces, what cities show (flag, light,
+// The start: game effects, the player's station and its pieces, what cities show (flag, light,
 // banner), the world event (mission) with its popups, and the props the world spawns (comets, beacons).
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 17's prefabs: the info panels shown while the pointer is over a UI object (blank art: the widgets the
+// The start: the info panels shown while the pointer is over a UI object (blank art: the widgets the
 // panels fill, a stat row prefab, a fade to close by), and the display components on the UI objects that open them.
 using System;
 using System.Linq;
