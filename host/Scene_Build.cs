@@ -62,10 +62,10 @@ public static partial class HostScene
 		preview.InvalidMaterial = new Material((Shader)null) { name = "Invalid" };
 
 		// A ship to spawn (a mission's convoy, or SPAWNATCURSOR cutter <faction>): a plain hull of a faction, that AIs perceive.
-		GameObject raider = Networked(Prefab("Cutter", typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(GameEffectComponent), typeof(SelectionComponent), typeof(MapComponent)), false);
-		raider.GetComponent<DamageComponent>().StartingHull = 100f;
-		raider.GetComponent<SelectionComponent>().DisplayName = "Cutter";
-		Perceptible(raider);
+		GameObject cutter = Networked(Prefab("Cutter", typeof(SphereCollider), typeof(CollisionComponent), typeof(DamageComponent), typeof(FactionComponent), typeof(GameEffectComponent), typeof(SelectionComponent), typeof(MapComponent)), false);
+		cutter.GetComponent<DamageComponent>().StartingHull = 100f;
+		cutter.GetComponent<SelectionComponent>().DisplayName = "Cutter";
+		Perceptible(cutter);
 
 		// The world event, spawned at a city a player is near (or SPAWNATCURSOR mission): armed pirates attack the city's convoy.
 		GameObject mission = Networked(Prefab("Mission", typeof(EventComponent), typeof(SpawnComponent_CityCentric)), false);
@@ -82,7 +82,7 @@ public static partial class HostScene
 		pirates.Spawns.Add(new EventHandlerComponent_Spawn.SpawnData { Number = 2, Prefab = Resources.Load<GameObject>("PirateRaider"), Faction = "Pirates", Effects = new List<GameEffect>(), RangeOffset = new FloatRange(0f, 50f) });
 		EventHandlerComponent_Spawn convoy = MissionHandler<EventHandlerComponent_Spawn>(mission, "MissionStart", 0f, null);
 		convoy.AllSpawnsDiedEvent = "ConvoyLost";
-		convoy.Spawns.Add(new EventHandlerComponent_Spawn.SpawnData { Number = 1, Prefab = raider, UseNearestCityFaction = true, Effects = new List<GameEffect> { convoyTag } });
+		convoy.Spawns.Add(new EventHandlerComponent_Spawn.SpawnData { Number = 1, Prefab = cutter, UseNearestCityFaction = true, Effects = new List<GameEffect> { convoyTag } });
 		UINotification notification = (UINotification)PopupPrefab(typeof(UINotification), "Notification");
 		MissionHandler<EventHandlerComponent_Notification>(mission, "ConvoyLost", 0f, "Convoy lost").Notification = notification;
 		MissionHandler<EventHandlerComponent_End>(mission, "ConvoyLost", 1f, null);

@@ -157,15 +157,15 @@ public class WorldTests
 	{
 		TestGame.Hosted();
 		TestGame.Do("mouse 640 500", "console SPAWNATCURSOR cutter " + City.StationName);
-		DamageComponent raider = Spawned<DamageComponent>().Single(d => d.name == "Cutter");
+		DamageComponent cutter = Spawned<DamageComponent>().Single(d => d.name == "Cutter");
 		CityPlayerRelationship relation = City.GetPlayerRelationship(Alice);
 		// Hull 100: past min(50, 30) damage since the last event is an attack; a kill after as much is a loss.
-		Hit(raider, 20f);
+		Hit(cutter, 20f);
 		Assert.Equal(0f, relation.CategoryReputations[(int)ECityRelationshipCategory.AttackShip]);
-		Hit(raider, 20f);
+		Hit(cutter, 20f);
 		Assert.Equal(-5f, relation.CategoryReputations[(int)ECityRelationshipCategory.AttackShip]);
 		Assert.Equal(City.StationName + " reputation (-5)", QuickMessage<UIQuickMessage_Reputation>());
-		Hit(raider, 100f);
+		Hit(cutter, 100f);
 		Assert.Equal(new[] { -10f, -15f }, new[] { relation.CategoryReputations[(int)ECityRelationshipCategory.AttackShip], relation.CategoryReputations[(int)ECityRelationshipCategory.LoseShip] });
 		Assert.Equal(-25f, FactionService.Instance.GetRelationshipValue(Alice.FactionID, City.GetComponent<FactionComponent>().FactionID));
 		Assert.Equal(Color.red, Object.FindObjectsOfType<UIQuickMessage_Reputation>().Last().Label.color);
