@@ -144,7 +144,7 @@ public static partial class HostScene
 		MakeCombatAssets();
 		MakeTradeAssets();
 		MakeBuildAssets();
-		MakeSaveAssets();
+		MakeSoundAssets();
 		MakePanelAssets();
 	}
 
@@ -153,7 +153,7 @@ public static partial class HostScene
 	static partial void MakeCombatAssets();
 	static partial void MakeTradeAssets();
 	static partial void MakeBuildAssets();
-	static partial void MakeSaveAssets();
+	static partial void MakeSoundAssets();
 	static partial void MakePanelAssets();
 
 	/// <summary>The player's ship: physics, ship movement with its states, damage, network, relevancy, selection,

@@ -9,7 +9,7 @@ public static partial class HostScene
 {
 	static List<AudioClip> songs, combatSongs, soundEffects;
 
-	static partial void MakeSaveAssets()
+	static partial void MakeSoundAssets()
 	{
 		songs = new List<AudioClip> { Clip("SongA", 5f), Clip("SongB", 5f) };
 		combatSongs = new List<AudioClip> { Clip("CombatA", 5f) };
