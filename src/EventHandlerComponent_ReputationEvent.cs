@@ -67,10 +67,10 @@ public class EventHandlerComponent_ReputationEvent : EventHandlerComponent
                 // Modify the reputation
                 foreach (Player player in eventComponent.GetInvolvedPlayers())
                 {
-                    CityPlayerRelationship requestor = ssManager.GetPlayerRelationship(player);
-                    if (requestor != null)
+                    CityPlayerRelationship relationship = ssManager.GetPlayerRelationship(player);
+                    if (relationship != null)
                     {
-                        requestor.OnReputationEvent(ReputationCategory);
+                        relationship.OnReputationEvent(ReputationCategory);
                     }
                 }
             }
