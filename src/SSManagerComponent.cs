@@ -1187,10 +1187,10 @@ public class SSManagerComponent : GameComponent
         }
         // reputations
         msg.Write(playerRelationships.Count);
-        foreach (var postRelation in playerRelationships)
+        foreach (var playerRelation in playerRelationships)
         {
-            msg.Write(postRelation.Key.GameID);
-            postRelation.Value.WriteRelationshipData(msg);
+            msg.Write(playerRelation.Key.GameID);
+            playerRelation.Value.WriteRelationshipData(msg);
         }
 
         // stats
@@ -1222,8 +1222,8 @@ public class SSManagerComponent : GameComponent
         }
 
         // reputations
-        var numPostRelations = msg.ReadInt32();
-        for (int i = 0; i < numPostRelations; i++)
+        var numPlayerRelations = msg.ReadInt32();
+        for (int i = 0; i < numPlayerRelations; i++)
         {
             var playerKey = msg.ReadUInt32();
             var keyPlayer = PlayerService.Instance.GetPlayerByID(playerKey);
