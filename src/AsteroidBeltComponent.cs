@@ -422,18 +422,18 @@ public class AsteroidBeltComponent : GameComponent
             SaveComponentData = new SaveComponentData_AsteroidBelt();
         }
 
-        SaveComponentData_AsteroidBelt testComponentData = SaveComponentData as SaveComponentData_AsteroidBelt;
+        SaveComponentData_AsteroidBelt saveData = SaveComponentData as SaveComponentData_AsteroidBelt;
 
-        testComponentData.Radius = BeltRadius;
+        saveData.Radius = BeltRadius;
     }
 
     public override void LoadData()
     {
-        SaveComponentData_AsteroidBelt testComponentData = SaveComponentData as SaveComponentData_AsteroidBelt;
+        SaveComponentData_AsteroidBelt saveData = SaveComponentData as SaveComponentData_AsteroidBelt;
 
-        if (testComponentData != null)
+        if (saveData != null)
         {
-            SetBeltRadius(testComponentData.Radius);
+            SetBeltRadius(saveData.Radius);
         }
     }
 }
