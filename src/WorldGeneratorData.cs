@@ -225,8 +225,8 @@ public class WorldGeneratorData : PooledScriptableObject {
                         // Min distance from objects
                         bool isValidPosition = true;
                         foreach (GameObject city in cities) {
-                            float minDistFromPlanets = 6000f;
-                            if ((randomPosition - city.transform.position).sqrMagnitude < minDistFromPlanets * minDistFromPlanets) {
+                            float minDistFromCities = 6000f;
+                            if ((randomPosition - city.transform.position).sqrMagnitude < minDistFromCities * minDistFromCities) {
                                 isValidPosition = false;
                                 break;
                             }
