@@ -43,11 +43,11 @@ public class RelevancyComponent_Station : RelevancyComponent
 
 					if ((transform.position - player.Controlled.transform.position).sqrMagnitude < relevancyRange * relevancyRange)
 					{
-						foreach (RelevancyComponent_StationPiece spawnedSpareSpreePiece in deactivatedPieces)
+						foreach (RelevancyComponent_StationPiece deactivatedPiece in deactivatedPieces)
 						{
-							if (spawnedSpareSpreePiece != null)
+							if (deactivatedPiece != null)
 							{
-								spawnedSpareSpreePiece.gameObject.SetActive(true);
+								deactivatedPiece.gameObject.SetActive(true);
 							}
 						}
 
