@@ -1,6 +1,6 @@
 /// <summary>
-/// The first byte of every game data message. The values are fixed by the literal bytes some
-/// writers use (0, 1, 2, 4, 5, 6, 7, 8, 11), so they must never be renumbered.
+/// The first byte of every game data message. The values go over the wire as they are, so they
+/// must never be renumbered.
 /// </summary>
 public enum ENetworkGameMessageType : byte
 {

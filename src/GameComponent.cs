@@ -75,7 +75,7 @@ public abstract class GameComponent : MonoBehaviour
         NetOutgoingMessage msg = netClient.NetClient.CreateMessage();
         // Message type byte the server uses to route a component message from a client; the layout
         // after it must match the reader.
-        msg.Write((byte)7);
+        msg.Write((byte)ENetworkGameMessageType.ClientGameComponentReliableMessage);
         msg.Write(netComp.NetworkID);
         // The type ID lets the receiver find which component on the object should read the
         // payload.
@@ -134,7 +134,7 @@ public abstract class GameComponent : MonoBehaviour
             NetOutgoingMessage msg = netServer.NetServer.CreateMessage();
             // Message type byte for server-to-client component messages, paired with 7 in the
             // other direction.
-            msg.Write((byte)8);
+            msg.Write((byte)ENetworkGameMessageType.ServerGameComponentReliableMessage);
             msg.Write(netComp.NetworkID);
             msg.Write(TypeIDService.Instance.GetIDFromType(this.GetType()));
             msg.Write(messageID);

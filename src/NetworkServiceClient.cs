@@ -163,7 +163,7 @@ public class NetworkServiceClient
                     // The single byte 1 acts as the acknowledgement that the init data was
                     // received. It goes out on reliable ordered channel 2, and the server must
                     // read it on that channel.
-                    returnMessage.Write((byte)1);
+                    returnMessage.Write((byte)ENetworkGameMessageType.ClientGameWorldReady);
 
                     NetClient.SendMessage(returnMessage, NetClient.ServerConnection, NetDeliveryMethod.ReliableOrdered, 2);
                 }

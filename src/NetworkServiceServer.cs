@@ -106,7 +106,7 @@ public class NetworkServiceServer
                             player.SetClientNetConnection(message.SenderConnection);
 
                             NetOutgoingMessage response = NetServer.CreateMessage();
-                            response.Write((byte)0);
+                            response.Write((byte)ENetworkGameMessageType.ServerGameWorldInfo);
                             response.Write(player.GameID);
 
                             //the other active players:
@@ -202,7 +202,7 @@ public class NetworkServiceServer
 
                 //tell everybody else about the new player:
                 NetOutgoingMessage joined = NetServer.CreateMessage();
-                joined.Write((byte)2);
+                joined.Write((byte)ENetworkGameMessageType.ServerPlayerJoined);
                 joined.Write(playerClient.Faction.ToString());
                 playerClient.WriteNetworkInitializationData(joined);
 
@@ -306,7 +306,7 @@ public class NetworkServiceServer
         player.SetIsKnown(component, true);
 
         NetOutgoingMessage response = NetServer.CreateMessage();
-        response.Write((byte)4);
+        response.Write((byte)ENetworkGameMessageType.ServerGameObjectInitializationData);
         response.Write(PrefabRegistryService.Instance.GetPrefabID(component.gameObject));
         response.Write(component.NetworkID);
 
@@ -326,7 +326,7 @@ public class NetworkServiceServer
         {
             player.SetIsKnown(component, false);
             NetOutgoingMessage response = NetServer.CreateMessage();
-            response.Write((byte)5);
+            response.Write((byte)ENetworkGameMessageType.ServerGameObjectDestructionMessage);
             response.Write(component.NetworkID);
             NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, 0);
         }
@@ -337,7 +337,7 @@ public class NetworkServiceServer
         if (!player || player.ClientNetConnection == null || component == null || component.gameObject == null) { return; }
 
         NetOutgoingMessage response = NetServer.CreateMessage();
-        response.Write((byte)6);
+        response.Write((byte)ENetworkGameMessageType.ServerGameObjectUpdateData);
         response.Write(component.NetworkID);
         foreach(GameComponent gameComponent in component.gameObject.GetComponents<GameComponent>())
         {
