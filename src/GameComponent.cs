@@ -139,7 +139,7 @@ public abstract class GameComponent : MonoBehaviour
             msg.Write(TypeIDService.Instance.GetIDFromType(this.GetType()));
             msg.Write(messageID);
             WriteReliableMessageToClientData(msg, messageID);
-            netServer.NetServer.SendMessage(msg, clients, NetDeliveryMethod.ReliableOrdered, 0);
+            netServer.NetServer.SendMessage(msg, clients, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
         }
     }
 

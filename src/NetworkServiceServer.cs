@@ -146,7 +146,7 @@ public class NetworkServiceServer
                                     p.WriteNetworkInitializationData(response);
                                 }
                             }
-                            NetServer.SendMessage(response, message.SenderConnection, NetDeliveryMethod.ReliableOrdered, 0);
+                            NetServer.SendMessage(response, message.SenderConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
                             break;
                         }
                         case NetConnectionStatus.Disconnected:
@@ -210,7 +210,7 @@ public class NetworkServiceServer
                 others.Remove(msg.SenderConnection);
                 if (others.Count > 0)
                 {
-                    NetServer.SendMessage(joined, others, NetDeliveryMethod.ReliableOrdered, 0);
+                    NetServer.SendMessage(joined, others, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
                 }
                 break;
             }
@@ -317,7 +317,7 @@ public class NetworkServiceServer
             gameComponent.LastTimeNetworkUpdateSent = Time.time;
         }
 
-        NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, 0);
+        NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
         component.OnPlayerUpdateSent(player);
     }
     void SendGameObjectDestroyedMessage(Player player, NetworkComponent component)
@@ -328,7 +328,7 @@ public class NetworkServiceServer
             NetOutgoingMessage response = NetServer.CreateMessage();
             response.Write((byte)ENetworkGameMessageType.ServerGameObjectDestructionMessage);
             response.Write(component.NetworkID);
-            NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, 0);
+            NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
         }
     }
 

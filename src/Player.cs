@@ -295,7 +295,7 @@ public class Player : PooledScriptableObject
 			msg.Write(GameID);
 			msg.Write(messageID);
 			WriteReliableMessageToClientData(msg, messageID);
-			netServer.SendMessage(msg, ClientNetConnection, NetDeliveryMethod.ReliableOrdered, 0);
+			netServer.SendMessage(msg, ClientNetConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
 		}
 	}
 
