@@ -1035,12 +1035,12 @@ public class PlayerControllerComponent : ControllerComponent
         if (this.Player != null)
         {
             msg.Write(true);
-            msg.Write((uint)this.Player.GameID);
+            msg.Write(this.Player.GameID);
         }
         else
         {
             msg.Write(false);
-            msg.Write((uint)LastPlayerGameID);
+            msg.Write(LastPlayerGameID);
         }
 	}
 
