@@ -130,10 +130,10 @@ public class NetworkServiceClient
 
                         for (int i = 0; i < numOfPlayers; i++)
                         {
-                            Guid networkID = new Guid(msg.ReadString());
+                            Guid factionGuid = new Guid(msg.ReadString());
 
                             // Instantiate a new player with net init data
-                            Player player = PlayerService.Instance.ActivatePlayer(Guid.NewGuid(), networkID);
+                            Player player = PlayerService.Instance.ActivatePlayer(Guid.NewGuid(), factionGuid);
                             if (player != null)
                             {
                                 player.ReadNetworkInitializationData(msg);
@@ -144,10 +144,10 @@ public class NetworkServiceClient
 
                         for (int i = 0; i < numOfPlayers; i++)
                         {
-                            Guid networkID = new Guid(msg.ReadString());
+                            Guid factionGuid = new Guid(msg.ReadString());
 
                             // Instantiate a new player with net init data
-                            Player player = PlayerService.Instance.CreateInactivePlayer(Guid.NewGuid(), networkID);
+                            Player player = PlayerService.Instance.CreateInactivePlayer(Guid.NewGuid(), factionGuid);
                             if (player != null)
                             {
                                 player.ReadNetworkInitializationData(msg);
@@ -172,10 +172,10 @@ public class NetworkServiceClient
                 {
                     if (NetworkService.Instance.IsServer == false)
                     {
-                        string playerID = msg.ReadString();
+                        string factionGuid = msg.ReadString();
 
                         // Instantiate a new player with net init data
-                        Player player = PlayerService.Instance.ActivatePlayer(Guid.NewGuid(), new Guid(playerID));
+                        Player player = PlayerService.Instance.ActivatePlayer(Guid.NewGuid(), new Guid(factionGuid));
                         if (player != null)
                         {
                             player.ReadNetworkInitializationData(msg);
