@@ -123,11 +123,11 @@ public class SaveComponent : GameComponent
 
 		cachedGameComponents = new Dictionary<int, GameComponent>();
 
-		GameComponent[] offlineResources = gameObject.GetComponents<GameComponent>();
+		GameComponent[] gameComponents = gameObject.GetComponents<GameComponent>();
 
-		foreach (GameComponent offlineRes in offlineResources)
+		foreach (GameComponent gameComponent in gameComponents)
 		{
-			cachedGameComponents.Add(TypeIDService.Instance.GetIDFromType(offlineRes.GetType()), offlineRes);
+			cachedGameComponents.Add(TypeIDService.Instance.GetIDFromType(gameComponent.GetType()), gameComponent);
 		}
 	}
 
