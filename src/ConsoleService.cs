@@ -306,9 +306,9 @@ public class ConsoleService : GameService
                     {
                         Type type = component.GetType();
                         BindingFlags flags = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-                        FieldInfo[] functions = type.GetFields(flags);
+                        FieldInfo[] fields = type.GetFields(flags);
 
-                        foreach (FieldInfo info in functions)
+                        foreach (FieldInfo info in fields)
                         {
                             object value = info.GetValue(component);
                             string result = gameObject.name + "." + component.GetType().Name + "." + info.Name + ": " + (value != null ? value.ToString() : "null");
