@@ -517,10 +517,10 @@ public class NetworkServiceServer
 
         foreach (Player player in PlayerService.Instance.GetActivePlayers())
         {
-            foreach (NetworkComponent relevant in player.GetKnownObjectsNoLongerRelevant())
+            foreach (NetworkComponent noLongerRelevant in player.GetKnownObjectsNoLongerRelevant())
             {
-                if (relevant == null) { continue; }
-                SendGameObjectDestroyedMessage(player, relevant);
+                if (noLongerRelevant == null) { continue; }
+                SendGameObjectDestroyedMessage(player, noLongerRelevant);
             }
             player.ClearKnownObjectsNoLongerRelevant();
         } 
