@@ -106,7 +106,7 @@ public class NetworkServiceServer
                             player.SetClientNetConnection(message.SenderConnection);
 
                             NetOutgoingMessage response = NetServer.CreateMessage();
-                            response.Write((byte)0);
+                            response.Write((byte)ENetworkGameMessageType.ServerGameWorldInfo);
                             response.Write(player.GameID);
 
                             //the other active players:
@@ -146,7 +146,7 @@ public class NetworkServiceServer
                                     p.WriteNetworkInitializationData(response);
                                 }
                             }
-                            NetServer.SendMessage(response, message.SenderConnection, NetDeliveryMethod.ReliableOrdered, 0);
+                            NetServer.SendMessage(response, message.SenderConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
                             break;
                         }
                         case NetConnectionStatus.Disconnected:
@@ -202,7 +202,7 @@ public class NetworkServiceServer
 
                 //tell everybody else about the new player:
                 NetOutgoingMessage joined = NetServer.CreateMessage();
-                joined.Write((byte)2);
+                joined.Write((byte)ENetworkGameMessageType.ServerPlayerJoined);
                 joined.Write(playerClient.Faction.ToString());
                 playerClient.WriteNetworkInitializationData(joined);
 
@@ -210,7 +210,7 @@ public class NetworkServiceServer
                 others.Remove(msg.SenderConnection);
                 if (others.Count > 0)
                 {
-                    NetServer.SendMessage(joined, others, NetDeliveryMethod.ReliableOrdered, 0);
+                    NetServer.SendMessage(joined, others, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
                 }
                 break;
             }
@@ -306,7 +306,7 @@ public class NetworkServiceServer
         player.SetIsKnown(component, true);
 
         NetOutgoingMessage response = NetServer.CreateMessage();
-        response.Write((byte)4);
+        response.Write((byte)ENetworkGameMessageType.ServerGameObjectInitializationData);
         response.Write(PrefabRegistryService.Instance.GetPrefabID(component.gameObject));
         response.Write(component.NetworkID);
 
@@ -317,7 +317,7 @@ public class NetworkServiceServer
             gameComponent.LastTimeNetworkUpdateSent = Time.time;
         }
 
-        NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, 0);
+        NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
         component.OnPlayerUpdateSent(player);
     }
     void SendGameObjectDestroyedMessage(Player player, NetworkComponent component)
@@ -326,9 +326,9 @@ public class NetworkServiceServer
         {
             player.SetIsKnown(component, false);
             NetOutgoingMessage response = NetServer.CreateMessage();
-            response.Write((byte)5);
+            response.Write((byte)ENetworkGameMessageType.ServerGameObjectDestructionMessage);
             response.Write(component.NetworkID);
-            NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, 0);
+            NetServer.SendMessage(response, player.ClientNetConnection, NetDeliveryMethod.ReliableOrdered, (int)EChannelType.GenericReliableSequenced);
         }
     }
 
@@ -337,7 +337,7 @@ public class NetworkServiceServer
         if (!player || player.ClientNetConnection == null || component == null || component.gameObject == null) { return; }
 
         NetOutgoingMessage response = NetServer.CreateMessage();
-        response.Write((byte)6);
+        response.Write((byte)ENetworkGameMessageType.ServerGameObjectUpdateData);
         response.Write(component.NetworkID);
         foreach(GameComponent gameComponent in component.gameObject.GetComponents<GameComponent>())
         {
@@ -517,10 +517,10 @@ public class NetworkServiceServer
 
         foreach (Player player in PlayerService.Instance.GetActivePlayers())
         {
-            foreach (NetworkComponent relevant in player.GetKnownObjectsNoLongerRelevant())
+            foreach (NetworkComponent noLongerRelevant in player.GetKnownObjectsNoLongerRelevant())
             {
-                if (relevant == null) { continue; }
-                SendGameObjectDestroyedMessage(player, relevant);
+                if (noLongerRelevant == null) { continue; }
+                SendGameObjectDestroyedMessage(player, noLongerRelevant);
             }
             player.ClearKnownObjectsNoLongerRelevant();
         } 
