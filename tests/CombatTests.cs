@@ -198,6 +198,9 @@ public class CombatTests : System.IDisposable
 
 		foreach (SSManagerComponent city in CityService.Instance.GetCities()) city.Stats.NumberOfBuildings = 11;
 		foreach (AIPerceptibleComponent busy in new[] { raider, turret }.Select(g => g.GetComponent<AIPerceptibleComponent>())) Assert.True(busy.TakeTicket(raiderAI) && busy.TakeTicket(turretAI));
+		// Threats far apart, so the patrol's choice is not overtaken by distances as it strafes.
+		turret.GetComponent<AIPerceptibleComponent>().ThreatRating = AIPerceptibleComponent.EThreatRating.HighThreat;
+		raider.GetComponent<AIPerceptibleComponent>().ThreatRating = AIPerceptibleComponent.EThreatRating.NoThreat;
 		AIControllerComponent patrol = Spawn("patrol", -100f, 0f).GetComponent<AIControllerComponent>();
 		Assert.True(TestGame.Until(() => patrol.CurrentState is AIState_Ship_Combat_Strafing && new[] { raider, turret }.Contains(patrol.Target.GetObject()), 1f));
 		GameObject chosen = patrol.Target.GetObject();

@@ -156,7 +156,7 @@ public class TradeTests
 		crystal.SpacePerUnit = 2;
 		try
 		{
-			TestGame.Do("console ADDINVENTORY ore 30", "console ADDINVENTORY crystal 50");
+			TestGame.Do("console ADDINVENTORY ore 30", "console ADDINVENTORY crystal 50", "console ADDCREDITS 10000");
 			Assert.Equal(new[] { 30, 35, 100 }, new[] { Held("Ore"), Held("Crystal"), Cargo.UsedSpace });
 			Land();
 			OpenMarket();

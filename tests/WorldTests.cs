@@ -243,8 +243,10 @@ public class WorldTests
 		Assert.Equal(2, first.Length);
 		Assert.Equal(0, Alice.CurrentCredits);
 
-		// The next mission, reusing the pooled one, is won by killing its own pirates while the first ones live on.
-		TestGame.Do("console SPAWNATCURSOR mission", "wait 0.2");
+		// The next mission, reusing the pooled one, is won by killing its own pirates while the first ones live on,
+		// out of the way of the Tab that picks the nearest and with every AI held.
+		foreach (AIControllerComponent_Ship pirate in first) pirate.transform.position += new Vector3(0f, 0f, 1000f);
+		TestGame.Do("console DISABLEAI true", "console SPAWNATCURSOR mission", "wait 0.2");
 		foreach (AIControllerComponent_Ship pirate in Spawned<AIControllerComponent_Ship>().Except(first))
 		{
 			Ship.transform.position = pirate.transform.position + new Vector3(5f, 0f, 0f);
